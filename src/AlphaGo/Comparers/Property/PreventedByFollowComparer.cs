@@ -1,0 +1,31 @@
+using System;
+using System.Runtime.Serialization;
+using Assets.Scripts.Game;
+
+namespace Assets.Scripts.AlphaGo.Comparers.Property
+{
+    [Serializable]
+    [DataContract]
+    public sealed class PreventedByFollowComparer :
+        AbstractButtonComparer
+    {
+        public override string Name =>
+            nameof(PreventedByFollowComparer);
+
+        /// <summary>
+        /// PreventedByFollow maps to 1 or 0, and a null button scores 0, the same as one that is
+        /// not prevented.
+        /// </summary>
+        public PreventedByFollowComparer(bool stronger,
+            SortType sortType)
+            : base(
+                stronger,
+                sortType,
+                button => Convert.ToInt32(
+                    button?.PreventedByFollow ?? false
+                )
+            )
+        {
+        }
+    }
+}

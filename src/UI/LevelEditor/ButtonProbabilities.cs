@@ -1,0 +1,107 @@
+using System;
+using System.Collections.Generic;
+using Assets.Scripts.Core.Random;
+using Assets.Scripts.Models;
+using UnityEngine;
+
+namespace Assets.Scripts.UI.LevelEditor
+{
+    /// <summary>
+    /// A simple class containing the probability of each button.
+    /// This is mostly used for randomly generated levels.
+    /// </summary>
+    [Serializable]
+    [System.Runtime.Serialization.DataContract]
+    public sealed class ButtonProbabilities
+    {
+        /// <summary>
+        /// Each button's odds lie in 0 to 1 and are independent; they need not add up to 1.
+        /// </summary>
+        public const double DefaultProbability = 0.5;
+
+        [Header("Probabilities")]
+        [Range(0f, 1f)] public double SolidProbability = 0.5;
+
+        [Range(0f, 1f)] public double EmptyProbability = 0.5;
+
+        [Range(0f, 1f)] public double HalfProbability = 0.5;
+
+        [Range(0f, 1f)] public double LockProbability = 0.5;
+
+        [Range(0f, 1f)] public double KeyProbability = 0.5;
+
+        [Range(0f, 1f)] public double FirstProbability = 0.5;
+
+        [Range(0f, 1f)] public double LastProbability = 0.5;
+
+        [Range(0f, 1f)] public double SwapProabability = 0.5;
+
+        [Range(0f, 1f)] public double InsideProbability = 0.5;
+
+        [Range(0f, 1f)] public double NearNothingProbability = 0.5;
+
+        [Range(0f, 1f)] public double TwiceProbability = 0.5;
+
+        [Range(0f, 1f)] public double NextProbability = 0.5;
+
+        [Range(0f, 1f)] public double FollowProbability = 0.5;
+
+        [Range(0f, 1f)] public double EraseProbability  = 0.5;
+
+        [Range(0f, 1f)] public double DisableProbability = 0.5;
+
+        [Range(0f, 1f)] public double DestroyProbability = 0.5;
+
+        /// <summary>
+        /// Builds a new dictionary on each read, so edits to it never reach the fields.
+        /// </summary>
+        public Dictionary<ButtonType, double> Probabilities => new Dictionary<ButtonType, double>
+        {
+            [ButtonType.Solid] = SolidProbability,
+            [ButtonType.Empty] = EmptyProbability,
+            [ButtonType.Half] = HalfProbability,
+            [ButtonType.Lock] = LockProbability,
+            [ButtonType.Key] = KeyProbability,
+            [ButtonType.Last] = LastProbability,
+            [ButtonType.First] = FirstProbability,
+            [ButtonType.Swap] = SwapProabability,
+            [ButtonType.Inside] = InsideProbability,
+            [ButtonType.NearNothing] = NearNothingProbability,
+            [ButtonType.Twice] = TwiceProbability,
+            [ButtonType.Next] = NextProbability,
+            [ButtonType.Follow] = FollowProbability,
+            [ButtonType.Erase] = EraseProbability,
+            [ButtonType.Disable] = DisableProbability,
+            [ButtonType.Destroy] = DestroyProbability
+        };
+
+        /// <summary>
+        /// Without a generator the shared PcgRandom instance is used; each field gets its own draw
+        /// in a fixed order, so a seeded generator yields repeatable odds.
+        /// </summary>
+        public void Randomize(IRandom random = null)
+        {
+            if (random == null)
+            {
+                random = PcgRandom.Instance;
+            }
+            
+            SolidProbability = random.NextDouble();
+            EmptyProbability = random.NextDouble();
+            HalfProbability = random.NextDouble();
+            LockProbability = random.NextDouble();
+            KeyProbability = random.NextDouble();
+            FirstProbability = random.NextDouble();
+            LastProbability = random.NextDouble();
+            SwapProabability = random.NextDouble();
+            InsideProbability = random.NextDouble();
+            NearNothingProbability = random.NextDouble();
+            TwiceProbability = random.NextDouble();
+            NextProbability = random.NextDouble();
+            FollowProbability = random.NextDouble();
+            EraseProbability  = random.NextDouble();
+            DisableProbability = random.NextDouble();
+            DestroyProbability = random.NextDouble();
+        }
+    }
+}
