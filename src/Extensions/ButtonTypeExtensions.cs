@@ -5,16 +5,16 @@ namespace Assets.Scripts.Extensions
     public static class ButtonTypeExtensions
     {
         /// <summary>
-        /// Only the four arrow types count; every other type, including any added later, returns
+        /// Only the four directional types (Destroy, Disable, Next, Follow) count; every other type, including any added later, returns
         /// false.
         /// </summary>
         public static bool Directional(this ButtonType buttonType)
         {
             switch (buttonType) {
-                case ButtonType.Up:
-                case ButtonType.Down:
-                case ButtonType.Left:
-                case ButtonType.Right:
+                case ButtonType.Destroy:
+                case ButtonType.Disable:
+                case ButtonType.Next:
+                case ButtonType.Follow:
                     return true;
                 default:
                     return false;

@@ -27,5 +27,24 @@ namespace Assets.Scripts.Extensions
 
             return Direction.None;
         }
+
+        /// <summary>
+        /// A quarter turn clockwise with Y growing upward: Up, Right, Down, Left. None stays None.
+        /// </summary>
+        public static Direction NextClockwise(this Direction direction)
+        {
+            switch (direction) {
+                case Direction.Up: return Direction.Right;
+                case Direction.Right: return Direction.Down;
+                case Direction.Down: return Direction.Left;
+                case Direction.Left: return Direction.Up;
+                default: return Direction.None;
+            }
+        }
+
+        public static Direction NextCounterClockwise(this Direction direction)
+        {
+            return direction.NextClockwise().Opposite();
+        }
     }
 }

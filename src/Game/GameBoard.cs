@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.Serialization;
 using Assets.Scripts.Extensions;
-using Assets.Scripts.Game.MoveChange;
 using Assets.Scripts.Models;
 using UnityEngine;
 using Object = UnityEngine.Object;

@@ -40,7 +40,7 @@ namespace Assets.Scripts.Models
 		/// <param name="columnCount">The column count.</param>
 		/// <param name="maxMovesToWin">The maximum moves allowed to win the game.</param>
 		/// <param name="board">The board.</param>
-		/// <exception cref="ArgumentException">Boards cannot contain buttons with a type of Invalid.</exception>
+		/// <exception cref="ArgumentException">Boards cannot contain buttons with a type of None.</exception>
 		[JsonConstructor]
 		public Level(int? id, string name, int rowCount, int columnCount, int maxMovesToWin, Dictionary<Location, Button> board)
 		{
@@ -52,7 +52,7 @@ namespace Assets.Scripts.Models
 			Board         = board;
 
 			// Runs after every field is set because it checks the instance itself. It throws on
-			// counts below 1, on out-of-range locations, and on null or Invalid buttons.
+			// counts below 1, on out-of-range locations, and on null or None buttons.
 			ValidateLevel(this);
 		}
 
@@ -126,7 +126,7 @@ namespace Assets.Scripts.Models
 					throw new ArgumentNullException("Board contained a null button at location " + location.ToString() + ".");
 				}
 
-				if (button.Type == ButtonType.Invalid)
+				if (button.Type == ButtonType.None)
 				{
 					throw new ArgumentException("Board contained a button with a default type (" + button + ") at location " + location.ToString() + ".");
 				}

@@ -50,13 +50,13 @@ namespace Assets.Scripts.Models
 		}
 
 		/// <summary>
-		/// Rejects Invalid availability, a null move list and any null move in it.
+		/// Rejects None availability, a null move list and any null move in it.
 		/// </summary>
 		private static void ValidateLevelProgression(LevelProgression levelProgression)
 		{
 			if (levelProgression == null) { throw new ArgumentNullException("levelProgression"); }
 
-			if (levelProgression.Availability == LevelAvailability.Invalid)
+			if (levelProgression.Availability == LevelAvailability.None)
 			{
 				throw new ArgumentException("availability");
 			}

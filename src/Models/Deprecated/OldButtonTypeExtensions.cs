@@ -72,9 +72,9 @@ namespace Assets.Scripts.Models.Deprecated
                 case OldButtonType.Last:
                     return new Button(ButtonType.Last);
                 case OldButtonType.Twice:
-                    return new Button(ButtonType.Twice);
+                    return new Button(ButtonType.Twice_First);
                 case OldButtonType.Click:
-                    return new Button(ButtonType.Click);
+                    return new Button(ButtonType.Solid);
                 case OldButtonType.Lock:
                     return new Button(ButtonType.Lock);
                 case OldButtonType.Swap:
