@@ -38,7 +38,7 @@ namespace Assets.Scripts.Models
 		{
 			Moves = moves;
 			Availability = availability;
-			if (bypassValidation) { ValidateLevelProgression(this); }
+			if (!bypassValidation) { ValidateLevelProgression(this); }
 		}
 
 		/// <summary>
