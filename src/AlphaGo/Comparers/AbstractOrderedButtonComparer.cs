@@ -5,6 +5,7 @@ using Assets.Scripts.AlphaGo.Models;
 using Assets.Scripts.Extensions;
 using Assets.Scripts.Game;
 using Assets.Scripts.Models;
+using Button = Assets.Scripts.Game.Button;
 
 namespace Assets.Scripts.AlphaGo.Comparers
 {

@@ -107,7 +107,7 @@ namespace Assets.Scripts.AlphaGo.Models
                 case "StrictNeighborProxyComparer":
                     return new StrictNeighborProxyComparer(Core.ToComparer());
                 case "StrictNeighborOfProxyComparer":
-                    return new StrictNeighborProxyComparer(Core.ToComparer());
+                    return new StrictNeighborOfProxyComparer(Core.ToComparer());
                 // An unknown kind throws instead of being skipped, so one gene naming a kind
                 // missing from this list fails the whole chromosome load.
                 default:

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 
 using Assets.Scripts.Game;
 using Assets.Scripts.Models;
+using Button = Assets.Scripts.Game.Button;
 using Assets.Scripts.Extensions;
 
 namespace Assets.Scripts.AlphaGo.Solver

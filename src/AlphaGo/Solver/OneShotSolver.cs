@@ -4,6 +4,7 @@ using System.Linq;
 
 using Assets.Scripts.Game;
 using Assets.Scripts.Models;
+using Button = Assets.Scripts.Game.Button;
 using Assets.Scripts.Extensions;
 
 namespace Assets.Scripts.AlphaGo.Solver

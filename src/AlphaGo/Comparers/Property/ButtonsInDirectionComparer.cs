@@ -2,6 +2,7 @@ using System;
 using System.Runtime.Serialization;
 using Assets.Scripts.Game;
 using Assets.Scripts.Models;
+using Button = Assets.Scripts.Game.Button;
 using JetBrains.Annotations;
 
 namespace Assets.Scripts.AlphaGo.Comparers.Property

@@ -4,6 +4,7 @@ using System.Runtime.Serialization;
 
 using Assets.Scripts.Game;
 using Assets.Scripts.Models;
+using Button = Assets.Scripts.Game.Button;
 
 namespace Assets.Scripts.AlphaGo.Comparers.Proxy
 {
