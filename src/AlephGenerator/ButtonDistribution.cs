@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using Assets.Scripts.AlephGenerator.Math;
 using Assets.Scripts.Models;
 
 namespace Assets.Scripts.AlephGenerator

@@ -132,7 +132,7 @@ namespace Assets.Scripts.AlephGenerator
                     {
                         if (moveElement.Button.Type != ButtonType.Follow && moveElement.Button.Type != ButtonType.Disable)
                             continue;
-                        if (!moveElement.Button.Direction.HasValue || moveElement.Button.Direction.Value == Direction.Center)
+                        if (!moveElement.Button.Direction.HasValue || moveElement.Button.Direction.Value == Direction.None)
                             continue;
 
                         var location = moveElement.Location;
@@ -226,7 +226,7 @@ namespace Assets.Scripts.AlephGenerator
                     {
                         if (moveElement.Button.Type != ButtonType.Follow && moveElement.Button.Type != ButtonType.Disable)
                             continue;
-                        if (!moveElement.Button.Direction.HasValue || moveElement.Button.Direction.Value == Direction.Center)
+                        if (!moveElement.Button.Direction.HasValue || moveElement.Button.Direction.Value == Direction.None)
                             continue;
 
                         var location = moveElement.Location;
@@ -388,7 +388,7 @@ namespace Assets.Scripts.AlephGenerator
                     var directions = TryGenerateDirectionTowardsExistingButtons(shape, newButtonLocation);
                     foreach (var direction in directions)
                     {
-                        if (direction == Direction.Center)
+                        if (direction == Direction.None)
                             continue;
                         if (buttonType == ButtonType.Disable && direction == newButtonDirection.Opposite())
                             continue;
@@ -414,7 +414,7 @@ namespace Assets.Scripts.AlephGenerator
         /// <summary>
         /// Lazy and infinite. It first yields, in random order, the direction from the new location
         /// toward each existing button in the same column or row. After that it yields random
-        /// non-Center directions forever. Callers must stop the enumeration with break.
+        /// non-None directions forever. Callers must stop the enumeration with break.
         /// </summary>
         private IEnumerable<Direction> TryGenerateDirectionTowardsExistingButtons(PuzzleShape shape, Location newButtonLocation)
         {
@@ -456,7 +456,7 @@ namespace Assets.Scripts.AlephGenerator
             while (true)
             {
                 Direction direction = Random.NextEnum<Direction>();
-                if (direction == Direction.Center)
+                if (direction == Direction.None)
                     continue;
 
                 // An edge-facing direction passes only when the random draw is at most 0.25. All
@@ -606,12 +606,10 @@ namespace Assets.Scripts.AlephGenerator
                 foreach (var newDirection in directions)
                 {
                     direction = newDirection;
-                    if (direction.Value == Direction.Center) continue;
-                    // C# precedence reads this as (sameColumn && below) ? test Up : test Down, so
-                    // outside the same column Down is rejected too. The line in the next statement
-                    // has the same form.
-                    if (sameColumn && movingButtonLocation.Y < eraseButtonLocation.Y ? direction == Direction.Up : direction == Direction.Down) continue;
-                    if (sameRow && movingButtonLocation.X < eraseButtonLocation.X ? direction == Direction.Right : direction == Direction.Left) continue;
+                    if (direction.Value == Direction.None) continue;
+                    // In the same column or row, a direction facing the Erase button is rejected.
+                    if (sameColumn && (movingButtonLocation.Y < eraseButtonLocation.Y ? direction == Direction.Up : direction == Direction.Down)) continue;
+                    if (sameRow && (movingButtonLocation.X < eraseButtonLocation.X ? direction == Direction.Right : direction == Direction.Left)) continue;
 
                     break;
                 }
@@ -680,7 +678,7 @@ namespace Assets.Scripts.AlephGenerator
             }
 
             // When the previous step placed a NearNothing without an Erase or Destroy, all cells
-            // around it, Center included, are excluded. That keeps its neighbourhood empty.
+            // around it, None included, are excluded. That keeps its neighbourhood empty.
             if (lastMoveElements.Any(moveElement => moveElement.Button.Type == ButtonType.NearNothing))
             {
                 if (lastMoveElements.All(moveElement => moveElement.Button.Type != ButtonType.Erase) &&
@@ -913,11 +911,11 @@ namespace Assets.Scripts.AlephGenerator
                         continue;
                 } else {
                     // Non-directional kinds other than NearNothing and Inside use the
-                    // Swap-targeting probability as well.
+                    // non-direction targeting probability.
                     if (!externalElement.Button.Type.Directional()
                         && externalElement.Button.Type != ButtonType.NearNothing
                         && externalElement.Button.Type != ButtonType.Inside
-                        && _restrictions.SwapTargetingSwapProbability <= Random.NextDouble())
+                        && _restrictions.SwapTargetingNonDirectionProbability <= Random.NextDouble())
                         continue;
                 }
 
@@ -968,7 +966,7 @@ namespace Assets.Scripts.AlephGenerator
                 var neighborDisables = false;
                 foreach (var direction in Enum.GetValues(typeof(Direction))
                     .OfType<Direction>()
-                    .Where(direction => direction != Direction.Center))
+                    .Where(direction => direction != Direction.None))
                 {
                     if (shape.TryGetExistingNeighbor(location, direction, out var button)
                         && currentLevel.Board.TryGetValue(button, out var buttonDisable)
@@ -1092,7 +1090,7 @@ namespace Assets.Scripts.AlephGenerator
         }
         /// <summary>
         /// After the restriction draw, an Empty sample gives a Solid and an Empty worth two moves.
-        /// Otherwise a single Empty worth one move is placed.
+        /// Otherwise a single Solid worth one move is placed.
         /// </summary>
         private bool TryGenerateSolid(Level currentLevel, PuzzleShape shape, List<MoveElement> lastMoveElements, int maxMoves, out List<MoveElement> moveElements, out int moves)
         {
@@ -1119,7 +1117,7 @@ namespace Assets.Scripts.AlephGenerator
             {
                 var solidLocation = Random.Next(shape.Shape);
                 var moveElementList = new List<MoveElement>(1);
-                moveElementList.Add(new MoveElement(solidLocation, new Button(ButtonType.Empty), true));
+                moveElementList.Add(new MoveElement(solidLocation, new Button(ButtonType.Solid), true));
                 moveElements = moveElementList;
                 moves = 1;
                 return true;

@@ -69,6 +69,8 @@ namespace Assets.Scripts.AlephGenerator
 
             switch (_layout)
             {
+                case PuzzleLayout.Perfect:
+                    return GenerateWholeBoard();
                 case PuzzleLayout.Mirrored:
                     return GenerateMirrored(_targetMoveCount);
                 case PuzzleLayout.Rectangular:
@@ -166,9 +168,9 @@ namespace Assets.Scripts.AlephGenerator
                 var remainingMoveSpaceInDirection = arm switch
                 {
                     Direction.Up => Math.Min(7 - nextDiagonalStart.Y, 4 - nextDiagonalStart.X),
-                    Direction.Down => Math.Min(7 - nextDiagonalStart.Y, nextDiagonalStart.X),
-                    Direction.Right => Math.Min(nextDiagonalStart.Y, nextDiagonalStart.X),
-                    Direction.Left => Math.Min(nextDiagonalStart.Y, 4 - nextDiagonalStart.X),
+                    Direction.Down => Math.Min(nextDiagonalStart.Y, nextDiagonalStart.X),
+                    Direction.Right => Math.Min(nextDiagonalStart.Y, 4 - nextDiagonalStart.X),
+                    Direction.Left => Math.Min(7 - nextDiagonalStart.Y, nextDiagonalStart.X),
                     Direction.None => 0,
                     _ => 0,
                 };
@@ -265,9 +267,9 @@ namespace Assets.Scripts.AlephGenerator
         private PuzzleShape GenerateDisperse(int targetMoveCount)
         {
             var locationToNumNeighbors = new Dictionary<Location, int>(MaxMoves);
-            for (var x = 0; x < Level.MaxColumns; x++)
+            for (var x = 0; x < Level.DefaultColumns; x++)
             {
-                for (var y = 0; y < Level.MaxRows; y++)
+                for (var y = 0; y < Level.DefaultRows; y++)
                 {
                     locationToNumNeighbors[new Location(x, y)] = 0;
                 }
@@ -370,21 +372,21 @@ namespace Assets.Scripts.AlephGenerator
             // to three. Cells on a mirror axis map onto themselves and add fewer.
             while (puzzleLocations.Count < targetMoveCount)
             {
-                var x = _random.Next(0, Level.MaxColumns);
-                var y = _random.Next(0, Level.MaxRows);
+                var x = _random.Next(0, Level.DefaultColumns);
+                var y = _random.Next(0, Level.DefaultRows);
 
                 var aLocation = new Location(x, y);
                 _ = puzzleLocations.Add(aLocation);
 
                 if (mirrorHorizontally)
                 {
-                    var bLocation = new Location(Level.MaxColumns - 1 - x, y);
+                    var bLocation = new Location(Level.DefaultColumns - 1 - x, y);
                     _ = puzzleLocations.Add(bLocation);
                 }
 
                 if (mirrorVertically)
                 {
-                    var bLocation = new Location(x, Level.MaxRows - 1 - y);
+                    var bLocation = new Location(x, Level.DefaultRows - 1 - y);
                     _ = puzzleLocations.Add(bLocation);
                 }
 
@@ -393,7 +395,7 @@ namespace Assets.Scripts.AlephGenerator
                 // through the centre. Example on the five-by-eight board: (1, 2) also adds (3, 5).
                 if (mirrorHorizontally == mirrorVertically)
                 {
-                    var bLocation = new Location(Level.MaxColumns - 1 - x, Level.MaxRows - 1 - y);
+                    var bLocation = new Location(Level.DefaultColumns - 1 - x, Level.DefaultRows - 1 - y);
                     _ = puzzleLocations.Add(bLocation);
                 }
             }
@@ -443,8 +445,8 @@ namespace Assets.Scripts.AlephGenerator
                     // Width and height must both stay strictly below the board size, so a
                     // full-width or full-height block is never chosen.
                     if (possibleXSize * possibleYSize != remainingMoves ||
-                        possibleYSize >= Level.MaxRows ||
-                        possibleXSize >= Level.MaxColumns ||
+                        possibleYSize >= Level.DefaultRows ||
+                        possibleXSize >= Level.DefaultColumns ||
                         possibleXSize <= 0)
                     {
                         // Must fill the target number of moves exactly and not go off the grid
@@ -463,8 +465,8 @@ namespace Assets.Scripts.AlephGenerator
             }
 
             // These upper bounds let the block touch the far edge without crossing it.
-            var startColumn = _random.Next(0, Level.MaxColumns - xSize.Value + 1);
-            var startRow = _random.Next(0, Level.MaxRows - ySize.Value + 1);
+            var startColumn = _random.Next(0, Level.DefaultColumns - xSize.Value + 1);
+            var startRow = _random.Next(0, Level.DefaultRows - ySize.Value + 1);
 
             var puzzleLocations = new HashSet<Location>();
 
@@ -586,9 +588,9 @@ namespace Assets.Scripts.AlephGenerator
         private PuzzleShape GenerateRandom(int targetMoveCount)
         {
             var candidateLocations = new List<Location>(MaxMoves);
-            for (var x = 0; x < Level.MaxColumns; x++)
+            for (var x = 0; x < Level.DefaultColumns; x++)
             {
-                for (var y = 0; y < Level.MaxRows; y++)
+                for (var y = 0; y < Level.DefaultRows; y++)
                 {
                     candidateLocations.Add(new(x, y));
                 }
@@ -619,9 +621,9 @@ namespace Assets.Scripts.AlephGenerator
         private PuzzleShape GenerateWholeBoard()
         {
             var candidateLocations = new List<Location>(MaxMoves);
-            for (var x = 0; x < Level.MaxColumns; x++)
+            for (var x = 0; x < Level.DefaultColumns; x++)
             {
-                for (var y = 0; y < Level.MaxRows; y++)
+                for (var y = 0; y < Level.DefaultRows; y++)
                 {
                     candidateLocations.Add(new(x, y));
                 }
@@ -631,6 +633,6 @@ namespace Assets.Scripts.AlephGenerator
         }
 
         private Location NewLocation()
-            => new(_random.Next(Level.MaxColumns), _random.Next(Level.MaxRows));
+            => new(_random.Next(Level.DefaultColumns), _random.Next(Level.DefaultRows));
     }
 }

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using Assets.Scripts.Models;
 
@@ -10,12 +11,12 @@ namespace Assets.Scripts.Game
     /// <para>The rules: a tap removes First (only before any move), Last (only when it is the last
     /// button left), Inside (with four neighbours), NearNothing (with none), Solid, Follow,
     /// Twice_Second and Next; Twice_First turns into Twice_Second; Destroy removes itself and the
-    /// button it faces. Next and Follow hand MustUse to the button they face, and while any button
-    /// is MustUse no other can start a move. A drag takes Half onto Empty (a Half) or onto Half (a
-    /// Solid), Solid onto Empty (a Solid), Key onto Lock (both go), Erase onto any button (both go)
-    /// and Swap onto any button (the types change places and the Swap ends removed). A Disable
-    /// blocks the first button in its line, and a Follow the first in its line until it is tapped.
-    /// Disable, Lock and Empty never start a move.</para>
+    /// button it faces. A tapped Next makes the button it faces MustUse; a Follow waits until the
+    /// first button in its line has made a move, and is then MustUse. While any button is MustUse
+    /// no other can start a move. A drag takes Half onto Empty (a Half) or onto Half (a Solid),
+    /// Solid onto Empty (a Solid), Key onto Lock (both go), Erase onto any button (both go) and
+    /// Swap onto any button (the types change places and the Swap ends removed). A Disable blocks
+    /// the first button in its line. Disable, Lock and Empty never start a move.</para>
     /// </summary>
     public sealed class Button
     {
@@ -43,19 +44,18 @@ namespace Assets.Scripts.Game
 
         public bool PreventedByDisable => 0 < DisableCount;
 
-        /// <summary>A Follow's line stops at this button; the Follow has to go first.</summary>
-        public bool PreventedByFollow => GameBoard.RemainingButtonsEnumerable()
-            .Any(button => button.Type == ButtonType.Follow && Faces(button));
+        /// <summary>A Follow whose button has not made its move yet.</summary>
+        public bool PreventedByFollow => Type == ButtonType.Follow && !MustUse && TryGetRelevantNeighbor(out _);
 
         /// <summary>Another button is MustUse, so the next move has to start there.</summary>
         public bool PreventedByNext => GameBoard.RemainingButtonsEnumerable()
             .Any(button => button.MustUse && !ReferenceEquals(button, this));
 
         /// <summary>Can be the target of a drag, or be destroyed.</summary>
-        public bool Interactable => !Removed && !PreventedByDisable && !PreventedByFollow;
+        public bool Interactable => !Removed && !PreventedByDisable;
 
         /// <summary>Can start a move now.</summary>
-        public bool Useable => Interactable && !PreventedByNext && GameBoard.CanMakeMove;
+        public bool Useable => Interactable && !PreventedByFollow && !PreventedByNext && GameBoard.CanMakeMove;
 
         public bool CanDrag
         {
@@ -164,6 +164,7 @@ namespace Assets.Scripts.Game
         {
             var source = State;
             var before = GameBoard.BoardState;
+            var followers = Followers();
             GameBoard.TryGetLocation(this, out var location);
             GameBoard.TryGetLocation(target, out var targetLocation);
             var targetState = target.State;
@@ -189,6 +190,7 @@ namespace Assets.Scripts.Game
                     break;
             }
 
+            Follow(followers);
             return Move.FromStateDiff(source, before, GameBoard.BoardState, location, targetLocation);
         }
 
@@ -199,6 +201,7 @@ namespace Assets.Scripts.Game
         {
             var source = State;
             var before = GameBoard.BoardState;
+            var followers = Followers();
             GameBoard.TryGetLocation(this, out var location);
             TryGetRelevantNeighbor(out var neighbor);
 
@@ -211,18 +214,32 @@ namespace Assets.Scripts.Game
                     neighbor.State = Changed(neighbor.State, neighbor.Type, neighbor.Direction, true, targeted: true);
                     break;
                 case ButtonType.Next:
-                case ButtonType.Follow:
                     State = Changed(source, source.Type, source.Direction, true, tapped: true);
-                    if (neighbor != null) {
-                        neighbor.State = Changed(neighbor.State, neighbor.Type, neighbor.Direction, false, true);
-                    }
+                    neighbor.State = Changed(neighbor.State, neighbor.Type, neighbor.Direction, false, true);
                     break;
                 default:
                     State = Changed(source, source.Type, source.Direction, true, tapped: true);
                     break;
             }
 
+            Follow(followers);
             return Move.FromStateDiff(source, before, GameBoard.BoardState, location);
+        }
+
+        /// <summary>The Follows waiting for this button's move.</summary>
+        private List<Button> Followers()
+        {
+            return GameBoard.RemainingButtonsEnumerable()
+                .Where(button => button.Type == ButtonType.Follow && Faces(button))
+                .ToList();
+        }
+
+        /// <summary>Once this button has moved, the Follows that waited for it are MustUse.</summary>
+        private static void Follow(List<Button> followers)
+        {
+            foreach (var follower in followers.Where(button => !button.Removed)) {
+                follower.State = Changed(follower.State, follower.Type, follower.Direction, false, true);
+            }
         }
 
         private static ButtonState Changed(ButtonState state, ButtonType type, Direction direction, bool removed,

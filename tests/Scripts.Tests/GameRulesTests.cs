@@ -73,17 +73,17 @@ namespace Scripts.Tests
                 (4, 0, ButtonType.Follow, Direction.Up), (4, 5, ButtonType.Solid, Direction.None),
                 (2, 7, ButtonType.Solid, Direction.None));
 
-            Assert.True(At(board, 4, 5).PreventedByFollow);
-            Assert.False(At(board, 4, 5).CanTap);
             Tap(board, 0, 0);
             Assert.True(At(board, 0, 1).MustUse);
             Assert.True(At(board, 2, 7).PreventedByNext);
             Assert.False(At(board, 2, 7).CanTap);
             Tap(board, 0, 1);
-            Tap(board, 4, 0);
-            Assert.False(At(board, 4, 5).PreventedByFollow);
-            Assert.False(At(board, 2, 7).CanTap);
+            Assert.True(At(board, 4, 0).PreventedByFollow);
+            Assert.False(At(board, 4, 0).CanTap);
             Tap(board, 4, 5);
+            Assert.True(At(board, 4, 0).MustUse);
+            Assert.False(At(board, 2, 7).CanTap);
+            Tap(board, 4, 0);
             Tap(board, 2, 7);
             Assert.True(board.Solved);
         }

@@ -43,7 +43,7 @@ namespace Assets.Scripts.AlephGenerator.Models
         /// <param name="location">The location this move should map.</param>
         /// <param name="button">The button this move can be executed.</param>
         /// <param name="actor">Flag which indicates if the move had been selected by an actor.</param>
-        public MoveElement(Location location, Button button, bool actor)
+        public MoveElement(Location location, Button button, bool actor = false)
         {
             Location = location;
             Button = button ?? throw new ArgumentNullException(nameof(button));
