@@ -3,6 +3,7 @@ using Assets.Scripts.Core.Serialization;
 using Assets.Scripts.Extensions;
 using Assets.Scripts.Game;
 using Assets.Scripts.Models;
+using Button = Assets.Scripts.Models.Button;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;

@@ -5,7 +5,6 @@ using System.Linq;
 using Assets.Scripts.Core.Serialization;
 using Assets.Scripts.Extensions;
 using Assets.Scripts.Models;
-using Assets.Scripts.Utils;
 
 namespace Assets.Scripts.Persistence
 {
