@@ -1,6 +1,5 @@
 using Assets.Scripts.Models;
 using Assets.Scripts.Persistence;
-using Assets.Scripts.Views;
 using JetBrains.Annotations;
 using UnityEngine;
 

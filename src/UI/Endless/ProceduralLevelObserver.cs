@@ -14,8 +14,8 @@ using Assets.Scripts.Core.Extension;
 using Assets.Scripts.Core.Random;
 using Assets.Scripts.Extensions;
 using Assets.Scripts.Game;
-using Assets.Scripts.GameLogic;
 using Assets.Scripts.Models;
+using Button = Assets.Scripts.Game.Button;
 using Assets.Scripts.UI.Game;
 using Assets.Scripts.UI.LevelSelect;
 using Assets.Scripts.Utility;
@@ -365,7 +365,7 @@ namespace Assets.Scripts.UI.Endless
 			yield return null;
 			GameBoard.ClearInProgressOverlays();
 			yield return null;
-			var fadeGameIn = GameBoard.FadeGameIn(unloadedAction: () => GameBoard.LoadLevel(level, moves));
+			var fadeGameIn = GameBoard.FadeGameIn(loadLevel: () => GameBoard.LoadLevel(level, moves));
 			while (fadeGameIn.MoveNext()) {
 				yield return null;
 			}
@@ -408,7 +408,7 @@ namespace Assets.Scripts.UI.Endless
 				var solverWalker = solver.EnumeratorSolve(_comparerBundle.ComparersBySortType[SortType.NumberAsc],_comparerBundle.ComparersBySortType[SortType.NumberDesc],
 					new Dictionary<ButtonType, IComparer<Button>>(2) {
 						[ButtonType.Twice_First] = _comparerBundle.ComparersBySortType[SortType.ButtonFirst],
-						[ButtonType.Random] = _comparerBundle.ComparersBySortType[SortType.ButtonRandom]
+						[ButtonType.Swap] = _comparerBundle.ComparersBySortType[SortType.ButtonRandom]
 					},
 					permutationsPerFrame);
 

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Assets.Scripts.Models.Building;
 
 namespace Assets.Scripts.UI.Game
 {
@@ -10,9 +9,9 @@ namespace Assets.Scripts.UI.Game
     {
         public static readonly HashSet<LevelCompletionMode> EndlessCompletionModes = new HashSet<LevelCompletionMode>
         {
-            LevelCompletionMode.PlayButton,
-            LevelCompletionMode.TapItem,
-            LevelCompletionMode.Triggers,
+            LevelCompletionMode.EndlessFuture,
+            LevelCompletionMode.EndlessRegret,
+            LevelCompletionMode.EndlessFrustration,
         };
     }
 }

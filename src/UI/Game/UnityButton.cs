@@ -369,7 +369,7 @@ namespace Assets.Scripts.UI.Game
             StopAllCoroutines();
             ResetAnimatorState();
 
-            if (buttonType != ButtonType.Invalid)
+            if (buttonType != ButtonType.None)
             {
                 this.Log("Triggering {0}, direction {1}, location {2}.", buttonType, direction, Location);
             }

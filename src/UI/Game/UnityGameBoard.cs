@@ -7,6 +7,7 @@ using Assets.Scripts.Core.Validate;
 using Assets.Scripts.Extensions;
 using Assets.Scripts.Game;
 using Assets.Scripts.Models;
+using Button = Assets.Scripts.Game.Button;
 using Assets.Scripts.UI.Buttons;
 using Assets.Scripts.Utility;
 using JetBrains.Annotations;
@@ -55,7 +56,7 @@ namespace Assets.Scripts.UI.Game
             _interactable = true;
             // The initial capacity of 40 matches the 5 by 8 grid that Start spawns.
             _unityButtons = new Dictionary<Location, UnityButton>(40);
-            _gameBoard = new GameBoard(null);
+            _gameBoard = new GameBoard((Level) null);
             _delayedMoves = new Queue<Action>();
             _initialized = false;
         }
@@ -459,7 +460,7 @@ namespace Assets.Scripts.UI.Game
             // player never sees them reset.
             foreach (var buttonInstance in _unityButtons.Values)
             {
-                buttonInstance?.UpdateTo(ButtonType.Empty, Direction.North);
+                buttonInstance?.UpdateTo(ButtonType.Empty, Direction.Up);
             }
             
             LoggingExtensions.Log(this, "Enabling menu overlay.");
@@ -844,7 +845,7 @@ namespace Assets.Scripts.UI.Game
 
         /// <summary>
         /// This returns false if any button fails to update. Locations that hold no model button
-        /// are reset to Empty facing North. Unload relies on that and calls this directly, even
+        /// are reset to Empty facing Up. Unload relies on that and calls this directly, even
         /// though no level is loaded.
         /// </summary>
         private bool ForceInitializeBoard()
@@ -871,7 +872,7 @@ namespace Assets.Scripts.UI.Game
                 else
                 {
                     button.ResetLocation();
-                    var nextSuccess = button.UpdateTo(ButtonType.Empty, Direction.North);
+                    var nextSuccess = button.UpdateTo(ButtonType.Empty, Direction.Up);
                     success &= nextSuccess;
                 }
             }

@@ -67,7 +67,7 @@ namespace Assets.Scripts.UI.LevelEditor
             [ButtonType.Swap] = SwapProabability,
             [ButtonType.Inside] = InsideProbability,
             [ButtonType.NearNothing] = NearNothingProbability,
-            [ButtonType.Twice] = TwiceProbability,
+            [ButtonType.Twice_First] = TwiceProbability,
             [ButtonType.Next] = NextProbability,
             [ButtonType.Follow] = FollowProbability,
             [ButtonType.Erase] = EraseProbability,

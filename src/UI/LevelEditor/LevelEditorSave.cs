@@ -144,11 +144,11 @@ namespace Assets.Scripts.UI.LevelEditor
                 return false;
             }
 
-            level = new Level(levelName: levelName,
-                gameBoardHeight: GameBoard.Height,
-                gameBoardWidth: GameBoard.Width,
+            level = new Level(id: null, name: levelName,
+                rowCount: GameBoard.Height,
+                columnCount: GameBoard.Width,
                 maxMovesToWin: maxMoves,
-                buttons: GameBoard.GameBoard);
+                board: GameBoard.GameBoard);
             return true;
         }
     }

@@ -533,7 +533,7 @@ namespace Assets.Scripts.UI.LevelSelect {
                 }
                 switch (a.Value.Progression.Availability) {
                     case LevelAvailability.Locked:
-                    case LevelAvailability.NotYetCreated:
+                    case LevelAvailability.None:
                         return false;
                 }
                 return true;

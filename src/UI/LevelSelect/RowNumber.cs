@@ -4,7 +4,6 @@ using JetBrains.Annotations;
 using Assets.Scripts.Extensions;
 using Assets.Scripts.Models;
 using Assets.Scripts.UI.Game;
-using Assets.Scripts.UI.Level;
 using UnityEngine;
 
 namespace Assets.Scripts.UI.LevelSelect

@@ -14,7 +14,7 @@ namespace Assets.Scripts.UI.MainMenu
         [UsedImplicitly]
         private void Start()
         {
-            if (Direction == Direction.Unknown) this.LogWarn("No direction set.");
+            if (Direction == Direction.None) this.LogWarn("No direction set.");
             else this.Log("Set up with direction {0}.", Direction);
 
             if (!SwipeControl) this.LogWarn("No SwipeControl set.");
