@@ -39,7 +39,10 @@ namespace UnityEngine
 
     public static class Time
     {
+        /// <summary>A fixed step: the example's frames stand for sixtieths of a second.</summary>
         public static float deltaTime { get; internal set; } = 1f / 60f;
+
+        public static float time { get; internal set; }
     }
 
     public static class Debug {}
@@ -168,7 +171,10 @@ namespace UnityEngine
             new Sprite { texture = texture, rect = rect };
     }
 
-    public sealed class AudioClip : Object {}
+    public sealed class AudioClip : Object
+    {
+        public float length { get; set; } = 0.25f;
+    }
 
     public sealed class AudioSource : Behaviour
     {
@@ -176,15 +182,21 @@ namespace UnityEngine
         public float volume { get; set; } = 1;
         public bool loop { get; set; }
         public bool playOnAwake { get; set; }
-        public bool isPlaying { get; private set; }
+
+        [NonSerialized] private bool _playing;
+        [NonSerialized] private float _endTime;
+
+        /// <summary>A clip plays for its length, a looping one until it is stopped.</summary>
+        public bool isPlaying => _playing && (loop || Time.time < _endTime);
 
         public void Play()
         {
-            isPlaying = true;
+            _playing = true;
+            _endTime = Time.time + (clip?.length ?? 0);
             Console.WriteLine($"[sound] {clip?.name}");
         }
 
-        public void Stop() => isPlaying = false;
+        public void Stop() => _playing = false;
     }
 
     public sealed class ParticleSystem : Component
@@ -199,7 +211,7 @@ namespace UnityEngine
 
     public sealed class CanvasRenderer : Component {}
 
-    public sealed class SpriteRenderer : Component
+    public sealed class SpriteRenderer : Behaviour
     {
         public Sprite sprite { get; set; }
         public Color color { get; set; } = Color.white;

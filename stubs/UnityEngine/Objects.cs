@@ -16,7 +16,18 @@ namespace UnityEngine
         [NonSerialized] private int _instanceId = _nextInstanceId++;
         [NonSerialized] internal bool IsDestroyed;
 
-        public string name { get; set; }
+        private string _name;
+
+        /// <summary>A component's name is its game object's.</summary>
+        public string name
+        {
+            get => this is Component component && component.gameObject != null ? component.gameObject.name : _name;
+            set
+            {
+                if (this is Component component && component.gameObject != null) component.gameObject.name = value;
+                else _name = value;
+            }
+        }
 
         public int GetInstanceID() => _instanceId;
 
@@ -285,14 +296,19 @@ namespace UnityEngine
             foreach (var child in transform.Children.ToList()) child.gameObject.SetActiveRecursively(value);
         }
 
+        /// <summary>Types whose requirements are being added; two types may require each other.</summary>
+        private readonly HashSet<Type> _adding = new HashSet<Type>();
+
         public Component AddComponent(Type type)
         {
+            _adding.Add(type);
             foreach (RequireComponent require in type.GetCustomAttributes(typeof(RequireComponent), true)) {
                 foreach (var required in require.Types) {
-                    if (_components.Any(required.IsInstanceOfType)) continue;
+                    if (_components.Any(required.IsInstanceOfType) || _adding.Contains(required)) continue;
                     AddComponent(required == typeof(Collider2D) ? typeof(BoxCollider2D) : required);
                 }
             }
+            _adding.Remove(type);
 
             var component = AddComponentCore(type);
             if (component is Behaviour behaviour && Live && activeInHierarchy) Player.Awaken(behaviour);
@@ -314,7 +330,6 @@ namespace UnityEngine
 
             var component = (Component) Activator.CreateInstance(type, true);
             component.gameObject = this;
-            component.name = name;
             if (component is BoxCollider2D box && _components[0] is RectTransform rectTransform) {
                 box.size = rectTransform.sizeDelta;
             }
@@ -566,7 +581,7 @@ namespace UnityEngine
             for (var type = source.GetType(); type != typeof(Component) && type != null; type = type.BaseType) {
                 var engine = type.Assembly == typeof(Object).Assembly;
                 foreach (var field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)) {
-                    if (field.IsNotSerialized) continue;
+                    if (field.IsDefined(typeof(NonSerializedAttribute), false)) continue;
                     if (!engine && (field.IsInitOnly || !(field.IsPublic || field.IsDefined(typeof(SerializeField), false)))) continue;
                     field.SetValue(target, Remap(field.GetValue(source), map));
                 }

@@ -22,12 +22,21 @@ namespace UnityEngine
 
         public static int FrameCount { get; private set; }
 
+        /// <summary>Real time that each frame takes at least, so that work on other threads
+        /// (file copies, database tables, puzzle generation) moves on between frames.</summary>
+        public static int FrameMilliseconds = 1;
+
         public static string ActiveScene { get; private set; }
 
         /// <summary>Exceptions that scripts threw, as the engine would log them.</summary>
         public static readonly List<Exception> Exceptions = new List<Exception>();
 
         internal static bool EscapeThisFrame;
+
+        /// <summary>The part of the world that the screen shows; renderers inside it are visible.</summary>
+        public static Rect ScreenRect = new Rect(0, 0, 600, 1000);
+
+        private static readonly HashSet<GameObject> Visible = new HashSet<GameObject>();
 
         internal static void Register(GameObject gameObject) => Objects.Add(gameObject);
 
@@ -165,13 +174,51 @@ namespace UnityEngine
                 }
             }
 
+            UpdateVisibility();
             Send(behaviours, "LateUpdate");
             Send(behaviours, "FixedUpdate");
 
             foreach (var obj in PendingDestroy.ToList()) DestroyNow(obj);
             PendingDestroy.Clear();
             EscapeThisFrame = false;
+            if (FrameMilliseconds > 0) System.Threading.Thread.Sleep(FrameMilliseconds);
             FrameCount++;
+            Time.time += Time.deltaTime;
+        }
+
+        /// <summary>Sends OnBecameVisible / OnBecameInvisible when a renderer enters or leaves the screen.</summary>
+        private static void UpdateVisibility()
+        {
+            foreach (var gameObject in SceneObjects().ToList()) {
+                var renderer = gameObject.GetComponent<SpriteRenderer>();
+                var visible = renderer && renderer.enabled && gameObject.activeInHierarchy && ScreenRect.Contains(gameObject.transform.position);
+                if (visible == Visible.Contains(gameObject)) continue;
+                if (visible) Visible.Add(gameObject);
+                else Visible.Remove(gameObject);
+                foreach (var behaviour in gameObject.GetComponents<MonoBehaviour>()) {
+                    if (behaviour.Awoken) behaviour.Send(visible ? "OnBecameVisible" : "OnBecameInvisible");
+                }
+            }
+            Visible.RemoveWhere(go => !go);
+        }
+
+        /// <summary>Sends OnApplicationQuit, as the engine does when the program ends.</summary>
+        public static void Shutdown()
+        {
+            foreach (var behaviour in Running().ToList()) behaviour.Send("OnApplicationQuit");
+        }
+
+        /// <summary>Destroys every object, so that a new start begins from nothing.</summary>
+        public static void Reset()
+        {
+            foreach (var root in Objects.Where(go => go.transform.parent == null).ToList()) DestroyNow(root);
+            Objects.Clear();
+            Loads.Clear();
+            PendingDestroy.Clear();
+            Visible.Clear();
+            Exceptions.Clear();
+            ActiveScene = null;
+            _pressed = null;
         }
 
         public static void Frames(int count)
@@ -220,7 +267,8 @@ namespace UnityEngine
         #region Input
 
         /// <summary>The object that a pointer at this screen point hits: the last drawn one whose
-        /// collider contains it, or, without a collider, whose rect does.</summary>
+        /// collider contains it, or, without a collider, whose rect does if it takes pointer
+        /// events (a plain sprite, such as an overlay, lets them through).</summary>
         public static GameObject Hit(Vector2 point)
         {
             GameObject hit = null;
@@ -228,7 +276,7 @@ namespace UnityEngine
                 var colliders = gameObject.GetComponents<Collider2D>();
                 var inside = colliders.Length > 0
                     ? colliders.Any(c => c.enabled && c.OverlapPoint(point))
-                    : gameObject.transform is RectTransform rect && rect.ContainsWorldPoint(point);
+                    : gameObject.transform is RectTransform rect && rect.ContainsWorldPoint(point) && Handler<IEventSystemHandler>(gameObject) != null;
                 if (inside) hit = gameObject;
             }
             return hit;

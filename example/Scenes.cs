@@ -1,0 +1,372 @@
+using System;
+using System.Linq;
+using Assets.Scripts.AlephGenerator;
+using Assets.Scripts.Models;
+using Assets.Scripts.Persistence;
+using Assets.Scripts.UI;
+using Assets.Scripts.UI.Buttons;
+using Assets.Scripts.UI.Buttons.Settings;
+using Assets.Scripts.UI.EndGame;
+using Assets.Scripts.UI.Endless;
+using Assets.Scripts.UI.Game;
+using Assets.Scripts.UI.LevelSelect;
+using Assets.Scripts.UI.MainMenu;
+using Assets.Scripts.Utility;
+using UnityEngine;
+using UnityEngine.EventSystems;
+
+namespace Example
+{
+    /// <summary>
+    /// Builds the scenes that the missing scene and prefab assets would hold: the objects, their
+    /// components, tags and inspector values, and the animator tables. World units are screen
+    /// pixels on a 600 × 1000 screen; a smaller z is nearer the player.
+    /// </summary>
+    public static class Scenes
+    {
+        /// <summary>The campaign's size: the crown and the endless lock are set to fit it.</summary>
+        public const int CampaignLevels = 10;
+
+        public static void Register()
+        {
+            Player.RegisterScene("Splash", Splash);
+            Player.RegisterScene("Main", MainScene);
+        }
+
+        #region Helpers
+
+        public static GameObject Make(string name, Transform parent, Vector3 localPosition, params Type[] components)
+        {
+            var gameObject = new GameObject(name, components);
+            gameObject.transform.SetParent(parent, false);
+            gameObject.transform.localPosition = localPosition;
+            return gameObject;
+        }
+
+        /// <summary>An object with a RectTransform of the given size.</summary>
+        public static GameObject Rect(string name, Transform parent, Vector3 localPosition, float width, float height, params Type[] components)
+        {
+            var gameObject = Make(name, parent, localPosition, new[] { typeof(RectTransform) }.Concat(components).ToArray());
+            ((RectTransform) gameObject.transform).sizeDelta = new Vector2(width, height);
+            return gameObject;
+        }
+
+        public static T Get<T>(GameObject gameObject) => gameObject.GetComponent<T>();
+
+        public static void Animate(GameObject gameObject, AnimatorController controller) =>
+            gameObject.GetComponent<Animator>().Controller = controller;
+
+        /// <summary>A state machine with one Bool per enum member and a state for each.</summary>
+        public static AnimatorController EnumStates<T>(string defaultState) where T : struct, Enum
+        {
+            var controller = new AnimatorController { DefaultState = defaultState };
+            foreach (var name in Enum.GetNames<T>()) {
+                controller.Bool(name).State(name).Transition(null, name, name);
+            }
+            return controller;
+        }
+
+        /// <summary>The sound effects prefab: every clip a blank placeholder with its name.</summary>
+        private static GameObject SfxPrefab()
+        {
+            var sfx = Make("Sfx", null, Vector3.zero, typeof(SpriteRenderer), typeof(DoxSoundEffects));
+            var effects = Get<DoxSoundEffects>(sfx);
+            foreach (var field in typeof(DoxSoundEffects).GetFields().Where(f => f.FieldType == typeof(AudioClip))) {
+                field.SetValue(effects, new AudioClip { name = field.Name.Replace("Clip", "") });
+            }
+            return Player.Prefab(sfx);
+        }
+
+        /// <summary>A menu button's animator: taps, and the confirmation of buttons that ask for it.</summary>
+        private static AnimatorController MenuButtonStates() =>
+            new AnimatorController { DefaultState = "Idle" }
+                .Trigger("TapBegin").Trigger("TapOrDragEnd").Trigger("TapOrDragCancel").Bool("Confirming")
+                .State("EnterConfirm", 0.5f)
+                .Transition(null, "Confirming", "EnterConfirm", true)
+                .Transition("EnterConfirm", null, "Confirm")
+                .Transition("Confirm", "Confirming", "Idle", false)
+                .Transition("EnterConfirm", "Confirming", "Idle", false);
+
+        /// <summary>A child tagged Underlay or Overlay, with an animator.</summary>
+        private static GameObject Layer(string tag, Transform parent)
+        {
+            var layer = Rect(tag, parent, Vector3.zero, 1, 1, typeof(Animator), typeof(SpriteRenderer));
+            layer.tag = tag;
+            return layer;
+        }
+
+        #endregion
+
+        #region Splash
+
+        private static void Splash()
+        {
+            var persistence = Make("Persistence", null, Vector3.zero, typeof(Persistence));
+            persistence.tag = "Persistence";
+            Player.Prefab(persistence);
+            var genome = Make("Genome", null, Vector3.zero, typeof(Genome));
+            genome.tag = Genome.GenomeTag;
+            Get<Genome>(genome).GenomePath = "Genome.json";
+            Player.Prefab(genome);
+
+            var splash = Rect("Splash", null, new Vector3(300, 500), 600, 1000,
+                typeof(TransitionAfterAnimation), typeof(FindOrCreateSingletons), typeof(DefaultFrameRate),
+                typeof(DisableMultiTouch), typeof(VerticalScreenLock), typeof(SpriteRenderer));
+            Animate(splash, new AnimatorController { DefaultState = "Logo" }.State("Logo").Transition("Logo", null, "Done"));
+            var transition = Get<TransitionAfterAnimation>(splash);
+            transition.TargetAnimation = "Done";
+            transition.Scene = "Main";
+            var singletons = Get<FindOrCreateSingletons>(splash);
+            singletons.Persistence = persistence;
+            singletons.Genome = genome;
+        }
+
+        #endregion
+
+        #region Main
+
+        private static void MainScene()
+        {
+            var sfx = SfxPrefab();
+            var observer = Make("GameObserver", null, Vector3.zero, typeof(GameObserver));
+            observer.tag = GameObserver.Tag;
+            var gameObserver = Get<GameObserver>(observer);
+
+            // The menu strip: endless, main menu and level select side by side, moved by swipes.
+            var config = new SwipeConfig { NumScreens = 3, InitialScreen = 1, ScreenIndex = 1, BlacklistedDirections = new[] { Direction.Right } };
+            var screen = Rect("MainGui", null, new Vector3(300, 500, -1), 600, 1000,
+                typeof(MainGuiSwipe), typeof(ScreenAdjustor), typeof(Canvas));
+            var strip = Rect("Strip", screen.transform, new Vector3(0, 0, 1), 1800, 1000);
+            SwipeControl(screen, config, strip, screen, null);
+
+            var endlessPage = Rect("EndlessPage", strip.transform, new Vector3(-600, 0), 600, 1000);
+            var mainMenu = Rect("MainMenu", strip.transform, Vector3.zero, 600, 1000);
+            var levelSelectPage = Rect("LevelSelectPage", strip.transform, new Vector3(600, 0), 600, 1000);
+            var endlessInView = Make("EndlessInView", endlessPage.transform, Vector3.zero, typeof(InView));
+            var mainMenuInView = Make("MainMenuInView", mainMenu.transform, Vector3.zero, typeof(InView));
+            var levelSelectInView = Make("LevelSelectInView", levelSelectPage.transform, Vector3.zero, typeof(InView));
+            Make("Title", mainMenu.transform, new Vector3(0, 250), typeof(SpriteRenderer));
+
+            var play = Arrow("Play", mainMenu.transform, new Vector3(0, -100), Direction.Left, screen);
+            var fromLevelSelect = Arrow("BackToMenu", levelSelectPage.transform, new Vector3(-220, 430), Direction.Right, screen);
+            var fromEndless = Arrow("EndlessBackToMenu", endlessPage.transform, new Vector3(220, 430), Direction.Left, screen);
+
+            var toEndless = Rect("ToEndless", mainMenu.transform, new Vector3(0, -300), 300, 100,
+                typeof(BoxCollider2D), typeof(LockedOnLevelCompletion), typeof(Vibration));
+            Animate(toEndless, EnumStates<LockedOnLevelCompletion.LockState>("None")
+                .Trigger("Invalid").State("EndlessUnlocked", 1f)
+                .Transition("Unlocked", null, "EndlessUnlocked").Transition("EndlessUnlocked", null, "TrueIdle"));
+            var locked = Get<LockedOnLevelCompletion>(toEndless);
+            locked.LevelsRequiredToUnlock = CampaignLevels;
+            locked.SwipeControl = Get<SwipeControl>(screen);
+            locked.Sfx = sfx;
+            locked.ToEndless = Get<SpriteRenderer>(Make("ToEndlessSign", toEndless.transform, Vector3.zero, typeof(SpriteRenderer)));
+            var toEndlessSwipe = Get<AutoSwipe>(toEndless);
+            toEndlessSwipe.Direction = Direction.Right;
+            toEndlessSwipe.SwipeControl = Get<SwipeControl>(screen);
+            toEndlessSwipe.enabled = false;
+            Get<SwipeControl>(screen).LockedOnLevelCompletion = locked;
+
+            var levelSelector = LevelSelector(levelSelectPage, config, strip, screen, sfx);
+
+            // The campaign's board, shown in place of the menu strip while a level is played.
+            var board = GameBoard("GameBoard", UnityGameBoard.Tag, sfx, gameObserver);
+            board.SetActive(false);
+
+            gameObserver.GameBoardObject = board;
+            gameObserver.GameBoard = Get<UnityGameBoard>(board);
+            gameObserver.MainGuiObject = screen;
+            gameObserver.LevelSelector = levelSelector;
+            gameObserver.FromEndless = fromEndless;
+            gameObserver.FromLevelSelect = fromLevelSelect;
+            gameObserver.EndlessInView = Get<InView>(endlessInView);
+            gameObserver.MainMenuInView = Get<InView>(mainMenuInView);
+            gameObserver.LevelSelectInView = Get<InView>(levelSelectInView);
+            gameObserver.LockedOnLevelCompletion = locked;
+            gameObserver.ButtonOverlay = Get<UnityGameBoard>(board).ButtonOverlay;
+            gameObserver.MenuOverlay = Get<UnityGameBoard>(board).MenuOverlay;
+            gameObserver.UiButtonsToTrack = Get<UnityGameBoard>(board).Menus
+                .SelectMany(menu => menu.GetComponentsInChildren(typeof(AbstractUIButton)).Cast<AbstractUIButton>()).ToList();
+
+            var procedural = Get<ProceduralLevelObserver>(observer);
+            procedural.AvailableLayouts = Enum.GetValues<PuzzleLayout>().Where(layout => layout > PuzzleLayout.Nonstandard).ToArray();
+            procedural.GameBoard = Get<UnityGameBoard>(board);
+        }
+
+        private static SwipeControl SwipeControl(GameObject on, SwipeConfig config, GameObject controlArea, GameObject screenSpace, LockedOnLevelCompletion locked)
+        {
+            var swipe = Get<SwipeControl>(on);
+            swipe.Config = config;
+            swipe.ControlArea = (RectTransform) controlArea.transform;
+            swipe.ScreenSpace = (RectTransform) screenSpace.transform;
+            swipe.LockedOnLevelCompletion = locked;
+            return swipe;
+        }
+
+        private static AutoSwipe Arrow(string name, Transform parent, Vector3 position, Direction direction, GameObject screen)
+        {
+            var arrow = Rect(name, parent, position, 120, 100, typeof(BoxCollider2D), typeof(AutoSwipe), typeof(SpriteRenderer));
+            var autoSwipe = Get<AutoSwipe>(arrow);
+            autoSwipe.Direction = direction;
+            autoSwipe.SwipeControl = Get<SwipeControl>(screen);
+            return autoSwipe;
+        }
+
+        /// <summary>
+        /// The level select: a grid of level tiles in cells of 100 pixels, five to a row, the rows
+        /// running downwards from the top of the page. Its collider is the visible window.
+        /// </summary>
+        private static LevelSelector LevelSelector(GameObject page, SwipeConfig config, GameObject strip, GameObject screen, GameObject sfx)
+        {
+            const float rows = 7;
+            var selectorObject = Rect("LevelSelector", page.transform, new Vector3(-250, -rows * 100 + 350), 5, rows,
+                typeof(LevelSelector), typeof(EventTrigger));
+            selectorObject.transform.localScale = new Vector3(100, 100, 1);
+            var collider = Get<BoxCollider2D>(selectorObject);
+            collider.size = new Vector2(5, rows);
+            collider.offset = new Vector2(2.5f, rows);
+            SwipeControl(selectorObject, config, strip, screen, null);
+
+            var grid = Rect("LevelGrid", selectorObject.transform, Vector3.zero, 5, 20);
+            grid.tag = "LevelGrid";
+            grid.transform.localScale = new Vector3(1, -1, 1);
+
+            var progress = Rect("LevelProgress", null, Vector3.zero, 1, 1, typeof(LevelProgress), typeof(Vibration));
+            Get<CircleCollider2D>(progress).radius = 0.45f;
+            Animate(progress, EnumStates<LevelAvailability>("None"));
+            Player.Prefab(progress);
+
+            var rowNumber = Rect("RowNumber", null, Vector3.zero, 1, 1, typeof(RowNumber));
+            Make("Number", rowNumber.transform, Vector3.zero, typeof(SpriteRenderer));
+            Get<RowNumber>(rowNumber).Sfx = sfx;
+            Player.Prefab(rowNumber);
+
+            var crown = Rect("KingMe", null, Vector3.zero, 5, 1, typeof(KingMe), typeof(BoxCollider2D), typeof(SpriteRenderer));
+            Get<BoxCollider2D>(crown).size = new Vector2(5, 1);
+            Get<KingMe>(crown).LevelsToKing = CampaignLevels;
+            Animate(crown, EnumStates<KingMe.KingState>("Hidden"));
+            Player.Prefab(crown);
+
+            var selector = Get<LevelSelector>(selectorObject);
+            selector.Progress = progress;
+            selector.RowNumber = rowNumber;
+            selector.KingMe = crown;
+            return selector;
+        }
+
+        /// <summary>
+        /// A game board: 5 × 8 cells of 100 pixels, its tiles, the trophy that follows a solved
+        /// level, the menu bar above it and the two overlays that fade over them.
+        /// </summary>
+        public static GameObject GameBoard(string name, string tag, GameObject sfx, GameObserver observer, params Type[] extra)
+        {
+            // The overlays come first, so that the board and its menus, drawn after them, take the touches.
+            var buttonOverlay = Overlay(name + "ButtonOverlay", new Vector3(300, 500, 1), 600, 800);
+            var menuOverlay = Overlay(name + "MenuOverlay", new Vector3(300, 950, 1), 600, 100);
+            var board = Rect(name, null, new Vector3(50, 100), 5, 8,
+                new[] { typeof(UnityGameBoard), typeof(GameBoardButtonSelection) }.Concat(extra).ToArray());
+            board.tag = tag;
+            board.transform.localScale = new Vector3(100, 100, 1);
+            var collider = Get<BoxCollider2D>(board);
+            collider.size = new Vector2(5, 8);
+            collider.offset = new Vector2(2.5f, 4);
+
+            var trophy = Rect("LevelComplete", board.transform, new Vector3(2.5f, 4), 3, 3,
+                typeof(NextLevel), typeof(SimpleSpriteColor));
+            Get<BoxCollider2D>(trophy).size = new Vector2(3, 3);
+            var trophyStates = EnumStates<Assets.Scripts.UI.Game.LevelCompletionMode>("None")
+                .Trigger("TapBegin").Trigger("TapEnd").Trigger("TapCancel")
+                .State("Trophy", 1f).State("TrophySpinning");
+            foreach (var mode in Enum.GetNames<Assets.Scripts.UI.Game.LevelCompletionMode>().Where(m => m != "None")) {
+                trophyStates.Transition(mode, null, "Trophy");
+            }
+            trophyStates.Transition("Trophy", null, "TrophySpinning");
+            Animate(trophy, trophyStates);
+            Get<NextLevel>(trophy).Sfx = sfx;
+            Get<NextLevel>(trophy).Observer = observer;
+            Get<Fade>(trophy).Color = new Color(1, 1, 1, 1);
+            trophy.SetActive(false);
+
+            var unityBoard = Get<UnityGameBoard>(board);
+            unityBoard.ButtonPrefab = TilePrefab(sfx);
+            unityBoard.Sfx = sfx;
+            unityBoard.LevelComplete = Get<NextLevel>(trophy);
+
+            unityBoard.ButtonOverlay = buttonOverlay;
+            unityBoard.MenuOverlay = menuOverlay;
+
+            var menus = Rect(name + "Menus", null, new Vector3(300, 950), 600, 100);
+            var counter = MenuButton<Counter>("Counter", menus.transform, new Vector3(-200, 0), sfx, tag);
+            Layer("Underlay", counter.transform);
+            Layer("Overlay", counter.transform);
+            Make("Digits", counter.transform, Vector3.zero, typeof(SpriteRenderer));
+            var counterStates = MenuButtonStates().Trigger("0_Dark");
+            for (var i = 1; i <= 60; i++) counterStates.Trigger(i.ToString());
+            Animate(counter, counterStates);
+            MenuButton<Undo>("Undo", menus.transform, new Vector3(-80, 0), sfx, tag);
+            MenuButton<Restart>("Restart", menus.transform, new Vector3(40, 0), sfx, tag);
+            MenuButton<Assets.Scripts.UI.Buttons.LevelSelect>("LevelSelect", menus.transform, new Vector3(160, 0), sfx, tag);
+            menus.SetActive(false);
+            unityBoard.Menus = new[] { menus };
+            unityBoard.Counter = Get<Counter>(counter);
+            return board;
+        }
+
+        private static GameObject MenuButton<T>(string name, Transform parent, Vector3 position, GameObject sfx, string boardTag) where T : AbstractUIButton
+        {
+            var button = Rect(name, parent, position, 100, 100, typeof(T), typeof(Vibration), typeof(SpriteRenderer));
+            Animate(button, MenuButtonStates());
+            var uiButton = Get<T>(button);
+            uiButton.Sfx = sfx;
+            uiButton.GameBoardTag = boardTag;
+            return button;
+        }
+
+        private static GameObject Overlay(string name, Vector3 position, float width, float height)
+        {
+            var overlay = Rect(name, null, position, width, height, typeof(Fade));
+            Get<Fade>(overlay).Color = new Color(0, 0, 0, 1);
+            Get<Fade>(overlay).FadeInDurationSeconds = 0.25f;
+            Get<Fade>(overlay).FadeOutDurationSeconds = 0.25f;
+            return overlay;
+        }
+
+        /// <summary>
+        /// A tile: UnityButton with its collider, renderer and animator, the Underlay and Overlay
+        /// children and the sprite, and the dragged copy that follows the pointer.
+        /// </summary>
+        private static GameObject TilePrefab(GameObject sfx)
+        {
+            var tile = Rect("Button", null, Vector3.zero, 1, 1, typeof(UnityButton));
+            Layer("Underlay", tile.transform);
+            Layer("Overlay", tile.transform);
+            Make("Sprite", tile.transform, Vector3.zero, typeof(SpriteRenderer));
+            var states = new AnimatorController { DefaultState = "Idle" }
+                .Bool("BeingDestroyed").State("Destroying", 0.3f).State("Erased", 0.3f).State("PostSolved", 0.5f);
+            foreach (var trigger in new[] { "TapBegin", "TapOrDragEnd", "TapOrDragCancel", "DragBegin", "PreErase", "TwiceToTurned", "EmptyToHalf", "EmptyToSolid", "HalfToSolid", "RotateUp", "RotateDown", "RotateLeft", "RotateRight" }) {
+                states.Trigger(trigger);
+            }
+            foreach (var solved in new[] { "SolvedByTap", "SolvedByDrag", "PostSwap", "Unlocked", "SolvedByOtherButton", "PostSolved" }) {
+                states.Trigger(solved).Transition(null, solved, "PostSolved");
+            }
+            states.Trigger("Destroying").Transition(null, "Destroying", "Destroying").Transition("Destroying", null, "PostSolved")
+                .Trigger("Erased").Transition(null, "Erased", "Erased").Transition("Erased", null, "PostSolved")
+                .Transition(null, "BeingDestroyed", "BeingDestroyed", true).Transition("BeingDestroyed", "BeingDestroyed", "PostSolved", false)
+                .Trigger("Undo").Transition(null, "Undo", "Idle")
+                .Trigger("Reset").Transition(null, "Reset", "Idle");
+            foreach (var type in Enum.GetNames<ButtonType>()) states.Trigger(type);
+            Animate(tile, states);
+
+            var dragged = Rect("DraggedButton", null, Vector3.zero, 1, 1, typeof(SpriteRenderer), typeof(CircleCollider2D));
+            Get<CircleCollider2D>(dragged).radius = 0.1f;
+            Player.Prefab(dragged);
+
+            var unityButton = Get<UnityButton>(tile);
+            unityButton.DraggableButton = dragged;
+            unityButton.Sfx = sfx;
+            return Player.Prefab(tile);
+        }
+
+        #endregion
+    }
+}

@@ -1,0 +1,127 @@
+using System;
+using System.Linq;
+using System.Text;
+using Assets.Scripts.Models;
+using Assets.Scripts.UI.EndGame;
+using Assets.Scripts.UI.Game;
+using Assets.Scripts.UI.LevelSelect;
+using Assets.Scripts.Utility;
+using OxOD;
+using UnityEngine;
+using Object = UnityEngine.Object;
+
+namespace Example
+{
+    /// <summary>
+    /// What a player would see: the objects on screen, found by name or by board cell, and the
+    /// `show` text.
+    /// </summary>
+    public static class View
+    {
+        private static bool OnScreen(GameObject gameObject) =>
+            gameObject && gameObject.activeInHierarchy && Player.ScreenRect.Contains(gameObject.transform.position);
+
+        /// <summary>The object of that name on screen.</summary>
+        public static GameObject Find(string name)
+        {
+            var found = Object.FindObjectsOfType<Transform>().Select(t => t.gameObject)
+                .Where(go => go.name == name && OnScreen(go)).ToList();
+            if (found.Count == 0) throw new ArgumentException($"no {name} on screen");
+            return found.Last();
+        }
+
+        /// <summary>Where a tap on the object lands: its collider's centre, or its own position.</summary>
+        public static Vector2 Center(GameObject gameObject)
+        {
+            var collider = gameObject.GetComponent<Collider2D>();
+            return collider ? collider.bounds.center : gameObject.transform.position;
+        }
+
+        /// <summary>The tile at a cell of the board in play.</summary>
+        public static GameObject Tile(int column, int row)
+        {
+            var board = Board();
+            if (!board) throw new ArgumentException("no board on screen");
+            var tile = board.GetComponentsInChildren(typeof(UnityButton)).Cast<UnityButton>()
+                .FirstOrDefault(button => button.Location == new Location(column, row));
+            if (!tile) throw new ArgumentException($"no tile at {column} {row}");
+            return tile.gameObject;
+        }
+
+        public static UnityGameBoard Board() =>
+            Object.FindObjectsOfType<UnityGameBoard>().FirstOrDefault(board => board.GameBoard.Level != null && OnScreen(board.gameObject))
+            ?? Object.FindObjectsOfType<UnityGameBoard>().FirstOrDefault(board => OnScreen(board.gameObject));
+
+        public static FileDialog Dialog() =>
+            Object.FindObjectsOfType<FileDialog>().FirstOrDefault(dialog => dialog.IsOpen)
+            ?? throw new ArgumentException("no file dialog is open");
+
+        public static string Show()
+        {
+            var text = new StringBuilder();
+            text.AppendLine($"== {Player.ActiveScene} ==");
+            var board = Board();
+            if (board && board.GameBoard.Level != null) {
+                ShowBoard(text, board);
+            }
+            else if (Player.ActiveScene == "Main") {
+                ShowPage(text);
+            }
+            var open = Object.FindObjectsOfType<Transform>().Select(t => t.gameObject)
+                .Where(go => go.CompareTag("InLevelSettings") && go.activeInHierarchy && OnScreen(go)).ToList();
+            foreach (var panel in open) text.AppendLine($"panel: {panel.name}");
+            var buttons = Object.FindObjectsOfType<Collider2D>().Select(c => c.gameObject)
+                .Where(go => OnScreen(go) && go.GetComponent<Assets.Scripts.UI.Buttons.AbstractUIButton>() == null && go.GetComponent<UnityButton>() == null && go.GetComponent<LevelProgress>() == null)
+                .Select(go => go.name).Distinct();
+            text.AppendLine("on screen: " + string.Join(", ", buttons));
+            return text.ToString();
+        }
+
+        private static void ShowBoard(StringBuilder text, UnityGameBoard board)
+        {
+            var model = board.GameBoard;
+            text.AppendLine($"level {model.Level.Name}: {board.MovesLeft} moves left{(model.Solved ? ", solved" : "")}");
+            for (var row = model.Level.RowCount - 1; 0 <= row; row--) {
+                text.Append($"{row} ");
+                for (var column = 0; column < model.Level.ColumnCount; column++) {
+                    text.Append(model.TryGetButton(new Location(column, row), out var button)
+                        ? Cell(button).PadRight(10)
+                        : ".".PadRight(10));
+                }
+                text.AppendLine();
+            }
+            text.Append("  ");
+            for (var column = 0; column < model.Level.ColumnCount; column++) text.Append(column.ToString().PadRight(10));
+            text.AppendLine();
+            var menus = Object.FindObjectsOfType<Assets.Scripts.UI.Buttons.AbstractUIButton>()
+                .Where(b => OnScreen(b.gameObject) && !(b is Assets.Scripts.UI.Buttons.Counter)).Select(b => b.name);
+            text.AppendLine("menu: " + string.Join(", ", menus));
+            if (board.LevelComplete && board.LevelComplete.isActiveAndEnabled) {
+                text.AppendLine($"trophy: {board.LevelComplete.CompletionMode}");
+            }
+        }
+
+        private static string Cell(Assets.Scripts.Game.Button button)
+        {
+            if (button.Removed) return "-";
+            var arrow = button.Direction switch {
+                Direction.Up => "^", Direction.Down => "v", Direction.Left => "<", Direction.Right => ">", _ => ""
+            };
+            return button.Type + arrow + (button.MustUse ? "*" : "");
+        }
+
+        private static void ShowPage(StringBuilder text)
+        {
+            var pages = Object.FindObjectsOfType<InView>().Where(view => view.Visible).Select(view => view.name.Replace("InView", ""));
+            text.AppendLine("page: " + string.Join(", ", pages));
+            var tiles = Object.FindObjectsOfType<LevelProgress>().Where(tile => OnScreen(tile.gameObject) && tile.LevelId.HasValue)
+                .OrderBy(tile => tile.LevelId).ToList();
+            foreach (var row in tiles.GroupBy(tile => tiles.IndexOf(tile) / 5)) {
+                text.AppendLine($"row {row.Key + 1}: " + string.Join(", ", row.Select(tile => $"{tile.LevelId:000} {tile.Progression?.Availability}")));
+            }
+            foreach (var crown in Object.FindObjectsOfType<KingMe>().Where(k => OnScreen(k.gameObject))) {
+                text.AppendLine($"crown: {crown.State}");
+            }
+        }
+    }
+}
