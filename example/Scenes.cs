@@ -190,7 +190,6 @@ namespace Example
 
             var procedural = Get<ProceduralLevelObserver>(observer);
             procedural.AvailableLayouts = Enum.GetValues<PuzzleLayout>().Where(layout => layout > PuzzleLayout.Nonstandard).ToArray();
-            procedural.GameBoard = Get<UnityGameBoard>(board);
         }
 
         private static SwipeControl SwipeControl(GameObject on, SwipeConfig config, GameObject controlArea, GameObject screenSpace, LockedOnLevelCompletion locked)
@@ -214,20 +213,22 @@ namespace Example
 
         /// <summary>
         /// The level select: a grid of level tiles in cells of 100 pixels, five to a row, the rows
-        /// running downwards from the top of the page. Its collider is the visible window.
+        /// running downwards. Its window (the collider, from its origin up) is two rows tall, so
+        /// that the ten bundled levels and the crown's row scroll; the grid starts with its first
+        /// row at the window's top.
         /// </summary>
         private static LevelSelector LevelSelector(GameObject page, SwipeConfig config, GameObject strip, GameObject screen, GameObject sfx)
         {
-            const float rows = 7;
-            var selectorObject = Rect("LevelSelector", page.transform, new Vector3(-250, -rows * 100 + 350), 5, rows,
+            const float rows = 2;
+            var selectorObject = Rect("LevelSelector", page.transform, new Vector3(-250, 100), 5, rows,
                 typeof(LevelSelector), typeof(EventTrigger));
             selectorObject.transform.localScale = new Vector3(100, 100, 1);
             var collider = Get<BoxCollider2D>(selectorObject);
             collider.size = new Vector2(5, rows);
-            collider.offset = new Vector2(2.5f, rows);
+            collider.offset = new Vector2(2.5f, rows / 2);
             SwipeControl(selectorObject, config, strip, screen, null);
 
-            var grid = Rect("LevelGrid", selectorObject.transform, Vector3.zero, 5, 20);
+            var grid = Rect("LevelGrid", selectorObject.transform, new Vector3(0, rows - 1), 5, 20);
             grid.tag = "LevelGrid";
             grid.transform.localScale = new Vector3(1, -1, 1);
 
@@ -271,16 +272,17 @@ namespace Example
             collider.size = new Vector2(5, 8);
             collider.offset = new Vector2(2.5f, 4);
 
-            var trophy = Rect("LevelComplete", board.transform, new Vector3(2.5f, 4), 3, 3,
+            var trophy = Rect("LevelComplete", board.transform, new Vector3(2.5f, 4, -1), 3, 3,
                 typeof(NextLevel), typeof(SimpleSpriteColor));
             Get<BoxCollider2D>(trophy).size = new Vector2(3, 3);
-            var trophyStates = EnumStates<Assets.Scripts.UI.Game.LevelCompletionMode>("None")
-                .Trigger("TapBegin").Trigger("TapEnd").Trigger("TapCancel")
-                .State("Trophy", 1f).State("TrophySpinning");
+            // A completion mode's bool shows the trophy, which then spins until the mode is reset.
+            var trophyStates = new AnimatorController { DefaultState = "Hidden" }
+                .Trigger("TapBegin").Trigger("TapEnd").Trigger("TapCancel").Bool("None", true)
+                .State("Trophy", 1f).Transition("Trophy", null, "TrophySpinning")
+                .Transition(null, "None", "Hidden", true);
             foreach (var mode in Enum.GetNames<Assets.Scripts.UI.Game.LevelCompletionMode>().Where(m => m != "None")) {
-                trophyStates.Transition(mode, null, "Trophy");
+                trophyStates.Bool(mode).Transition("Hidden", mode, "Trophy", true);
             }
-            trophyStates.Transition("Trophy", null, "TrophySpinning");
             Animate(trophy, trophyStates);
             Get<NextLevel>(trophy).Sfx = sfx;
             Get<NextLevel>(trophy).Observer = observer;

@@ -18,8 +18,13 @@ namespace Example
     /// </summary>
     public static class View
     {
-        private static bool OnScreen(GameObject gameObject) =>
-            gameObject && gameObject.activeInHierarchy && Player.ScreenRect.Contains(gameObject.transform.position);
+        /// <summary>On the screen, and for a level tile, inside the level select's window.</summary>
+        private static bool OnScreen(GameObject gameObject)
+        {
+            if (!gameObject || !gameObject.activeInHierarchy || !Player.ScreenRect.Contains(gameObject.transform.position)) return false;
+            var window = gameObject.transform.parent ? gameObject.transform.parent.GetComponentInParent<LevelSelector>() : null;
+            return !window || window.GetComponent<Collider2D>().OverlapPoint(gameObject.transform.position);
+        }
 
         /// <summary>The object of that name on screen.</summary>
         public static GameObject Find(string name)
@@ -85,13 +90,13 @@ namespace Example
                 text.Append($"{row} ");
                 for (var column = 0; column < model.Level.ColumnCount; column++) {
                     text.Append(model.TryGetButton(new Location(column, row), out var button)
-                        ? Cell(button).PadRight(10)
-                        : ".".PadRight(10));
+                        ? Cell(button).PadRight(14)
+                        : ".".PadRight(14));
                 }
                 text.AppendLine();
             }
             text.Append("  ");
-            for (var column = 0; column < model.Level.ColumnCount; column++) text.Append(column.ToString().PadRight(10));
+            for (var column = 0; column < model.Level.ColumnCount; column++) text.Append(column.ToString().PadRight(14));
             text.AppendLine();
             var menus = Object.FindObjectsOfType<Assets.Scripts.UI.Buttons.AbstractUIButton>()
                 .Where(b => OnScreen(b.gameObject) && !(b is Assets.Scripts.UI.Buttons.Counter)).Select(b => b.name);
@@ -116,7 +121,7 @@ namespace Example
             text.AppendLine("page: " + string.Join(", ", pages));
             var tiles = Object.FindObjectsOfType<LevelProgress>().Where(tile => OnScreen(tile.gameObject) && tile.LevelId.HasValue)
                 .OrderBy(tile => tile.LevelId).ToList();
-            foreach (var row in tiles.GroupBy(tile => tiles.IndexOf(tile) / 5)) {
+            foreach (var row in tiles.GroupBy(tile => (tile.LevelId.Value - 1) / 5)) {
                 text.AppendLine($"row {row.Key + 1}: " + string.Join(", ", row.Select(tile => $"{tile.LevelId:000} {tile.Progression?.Availability}")));
             }
             foreach (var crown in Object.FindObjectsOfType<KingMe>().Where(k => OnScreen(k.gameObject))) {

@@ -284,12 +284,14 @@ namespace UnityEngine
             if (Controller == null) return;
 
             foreach (var (from, parameter, value, to) in Controller.Transitions) {
-                if (from == null ? to == State : from != State) continue;
+                var trigger = Declared.FirstOrDefault(p => p.name == parameter)?.type == AnimatorControllerParameterType.Trigger;
+                // From any state, a trigger may also restart the current state; a bool may not.
+                if (from == null ? to == State && !trigger : from != State) continue;
                 bool fires;
                 if (parameter == null) {
                     fires = 1f <= _normalizedTime;
                 }
-                else if (Declared.FirstOrDefault(p => p.name == parameter)?.type == AnimatorControllerParameterType.Trigger) {
+                else if (trigger) {
                     fires = GetBool(parameter);
                     if (fires) _values[parameter] = false;
                 }

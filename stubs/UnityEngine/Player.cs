@@ -266,9 +266,10 @@ namespace UnityEngine
 
         #region Input
 
-        /// <summary>The object that a pointer at this screen point hits: the last drawn one whose
-        /// collider contains it, or, without a collider, whose rect does if it takes pointer
-        /// events (a plain sprite, such as an overlay, lets them through).</summary>
+        /// <summary>The object that a pointer at this screen point hits: of those whose collider
+        /// contains it (or, for an object without a collider that takes pointer events itself,
+        /// whose rect does), the one drawn last: the nearest (smallest z), then the latest in the
+        /// hierarchy.</summary>
         public static GameObject Hit(Vector2 point)
         {
             GameObject hit = null;
@@ -276,8 +277,8 @@ namespace UnityEngine
                 var colliders = gameObject.GetComponents<Collider2D>();
                 var inside = colliders.Length > 0
                     ? colliders.Any(c => c.enabled && c.OverlapPoint(point))
-                    : gameObject.transform is RectTransform rect && rect.ContainsWorldPoint(point) && Handler<IEventSystemHandler>(gameObject) != null;
-                if (inside) hit = gameObject;
+                    : gameObject.transform is RectTransform rect && rect.ContainsWorldPoint(point) && gameObject.GetComponent<IEventSystemHandler>() != null;
+                if (inside && (hit == null || gameObject.transform.position.z <= hit.transform.position.z)) hit = gameObject;
             }
             return hit;
         }
@@ -350,8 +351,9 @@ namespace UnityEngine
             return this;
         }
 
-        /// <summary>From a state (null: any other) to another when the parameter is set (a trigger is
-        /// used up), or a bool equals value; with no parameter, once the state has played.</summary>
+        /// <summary>From a state (null: any state; a trigger may restart the current one) to another
+        /// when the parameter is set (a trigger is used up), or a bool equals value; with no
+        /// parameter, once the state has played.</summary>
         public AnimatorController Transition(string from, string parameter, string to, bool value = true)
         {
             Transitions.Add((from, parameter, value, to));

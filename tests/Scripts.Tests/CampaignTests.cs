@@ -1,0 +1,66 @@
+using System.Linq;
+using Assets.Scripts.Models;
+using Xunit;
+
+namespace Scripts.Tests
+{
+    public class CampaignTests : GameFixture
+    {
+        private LevelAvailability Stored(int level)
+        {
+            Assets.Scripts.Persistence.AbstractDao.DrainTaskQueue();
+            return Persistence.ProgressionDao.GetAll()[level].Availability;
+        }
+
+        [Fact]
+        public void SolvingLevelOneByTapsAndTwoByADragOpensTheNextLevel()
+        {
+            Start();
+            Run("tap Play", "tap 1 Progression", "wait 60");
+            Assert.Contains("level 001: 3 moves left", Run("show"));
+
+            Run("tile 4 7", "tile 3 7", "tile 4 6", "wait 200");
+            var shown = Run("show");
+            Assert.Contains("trophy: Ordinary", shown);
+            Assert.Equal(LevelAvailability.Solved, Stored(1));
+
+            Run("tap LevelComplete", "wait 200");
+            Assert.Contains("level 002: 2 moves left", Run("show"));
+            Run("drag 300 850 200 850");
+            Assert.Contains("level 002: 1 moves left", Run("show"));
+            Run("tile 1 7", "wait 200");
+            Assert.Contains("trophy: Ordinary", Run("show"));
+            Assert.Equal(LevelAvailability.Solved, Stored(2));
+        }
+
+        [Fact]
+        public void ARefusedMoveLeavesTheBoardAndLockedLevelsStayShut()
+        {
+            Start();
+            Run("tap Play");
+            var levelSelect = Run("show");
+            Run("tap 6 Progression");
+            Assert.Equal(levelSelect, Run("show"));
+
+            Run("tap 1 Progression", "wait 60");
+            var before = Run("show");
+            Run("tile 4 6");
+            Assert.Equal(before, Run("show"));
+        }
+
+        [Fact]
+        public void MovesLeftInALevelAreStoredAndReplayed()
+        {
+            Start();
+            Run("tap Play", "tap 3 Progression", "wait 60", "tile 2 5", "wait 100");
+            var played = Run("show");
+            Assert.Contains("3 moves left", played);
+            Run("tap LevelSelect", "wait 200");
+            Assert.Single(Persistence.ProgressionDao.GetAll()[3].Moves);
+
+            Start();
+            Run("tap Play", "tap 3 Progression", "wait 200");
+            Assert.Equal(played, Run("show"));
+        }
+    }
+}
