@@ -48,6 +48,7 @@ namespace Example
         {
             var gameObject = Make(name, parent, localPosition, new[] { typeof(RectTransform) }.Concat(components).ToArray());
             ((RectTransform) gameObject.transform).sizeDelta = new Vector2(width, height);
+            foreach (var box in gameObject.GetComponents<BoxCollider2D>()) box.size = new Vector2(width, height);
             return gameObject;
         }
 
@@ -171,6 +172,7 @@ namespace Example
 
             // The campaign's board, shown in place of the menu strip while a level is played.
             var board = GameBoard("GameBoard", UnityGameBoard.Tag, sfx, gameObserver);
+            InLevelSettings(board, sfx);
             board.SetActive(false);
 
             gameObserver.GameBoardObject = board;
@@ -185,8 +187,7 @@ namespace Example
             gameObserver.LockedOnLevelCompletion = locked;
             gameObserver.ButtonOverlay = Get<UnityGameBoard>(board).ButtonOverlay;
             gameObserver.MenuOverlay = Get<UnityGameBoard>(board).MenuOverlay;
-            gameObserver.UiButtonsToTrack = Get<UnityGameBoard>(board).Menus
-                .SelectMany(menu => menu.GetComponentsInChildren(typeof(AbstractUIButton)).Cast<AbstractUIButton>()).ToList();
+            gameObserver.UiButtonsToTrack = Get<UnityGameBoard>(board).Menus.Select(Get<AbstractUIButton>).ToList();
 
             var procedural = Get<ProceduralLevelObserver>(observer);
             procedural.AvailableLayouts = Enum.GetValues<PuzzleLayout>().Where(layout => layout > PuzzleLayout.Nonstandard).ToArray();
@@ -305,14 +306,59 @@ namespace Example
             var counterStates = MenuButtonStates().Trigger("0_Dark");
             for (var i = 1; i <= 60; i++) counterStates.Trigger(i.ToString());
             Animate(counter, counterStates);
-            MenuButton<Undo>("Undo", menus.transform, new Vector3(-80, 0), sfx, tag);
-            MenuButton<Restart>("Restart", menus.transform, new Vector3(40, 0), sfx, tag);
-            MenuButton<Assets.Scripts.UI.Buttons.LevelSelect>("LevelSelect", menus.transform, new Vector3(160, 0), sfx, tag);
-            menus.SetActive(false);
-            unityBoard.Menus = new[] { menus };
+            // The board's Menus are the buttons themselves, hidden until a level fades in.
+            unityBoard.Menus = new[] {
+                counter,
+                MenuButton<Undo>("Undo", menus.transform, new Vector3(-80, 0), sfx, tag),
+                MenuButton<Restart>("Restart", menus.transform, new Vector3(40, 0), sfx, tag),
+                MenuButton<Assets.Scripts.UI.Buttons.LevelSelect>("LevelSelect", menus.transform, new Vector3(160, 0), sfx, tag),
+            };
+            foreach (var menu in unityBoard.Menus) menu.SetActive(false);
             unityBoard.Counter = Get<Counter>(counter);
             return board;
         }
+
+        /// <summary>
+        /// The in-level settings: the gear in the menu bar, and the panel (tagged InLevelSettings)
+        /// that it slides in from the right, with the sound and vibration switches; and the
+        /// tutorial's gesture hint.
+        /// </summary>
+        public static void InLevelSettings(GameObject board, GameObject sfx)
+        {
+            var unityBoard = Get<UnityGameBoard>(board);
+            var menus = unityBoard.Menus[0].transform.parent.gameObject;
+            var gear = MenuButton<InLevelSettings>("Settings", menus.transform, new Vector3(270, 0), sfx, board.tag);
+            gear.SetActive(false);
+            unityBoard.Menus = unityBoard.Menus.Append(gear).ToArray();
+            Animate(gear, MenuButtonStates().Trigger("SettingsIconReset").Trigger("SettingSpinBegin").Trigger("SettingSpinDone"));
+
+            // Panel units are 50 pixels, so the gear's slide of 10.5 units brings it from off the
+            // screen's right edge onto the board.
+            var holder = Make("SettingsHolder", menus.transform, new Vector3(-300, -450, -1));
+            holder.transform.localScale = new Vector3(50, 50, 1);
+            var panel = Rect("InLevelSettings", holder.transform, new Vector3(18, 0), 8, 4, typeof(SpriteRenderer));
+            panel.tag = "InLevelSettings";
+            foreach (var (name, type, x) in new[] { ("Sound", typeof(SfxSetting), -2f), ("Vibration", typeof(VibrationSetting), 2f) }) {
+                var setting = Rect(name, panel.transform, new Vector3(x, 0), 2, 2, type, typeof(Vibration), typeof(SpriteRenderer));
+                Animate(setting, MenuButtonStates().Bool("Enabled", true));
+                var button = Get<AbstractUIButton>(setting);
+                button.Sfx = sfx;
+                button.GameBoardTag = board.tag;
+            }
+
+            var gesture = Make("Gesture", board.transform, new Vector3(2.5f, 4, -1), typeof(Gesture));
+            Animate(gesture, EnumStates<GestureType>("Idle"));
+            Get<Gesture>(gesture).GameBoard = Get<UnityGameBoard>(board);
+        }
+
+        /// <summary>The gesture hint's states, named as Gesture's animator bools.</summary>
+        private enum GestureType
+        {
+            Idle,
+            Drag,
+            Tap
+        }
+
 
         private static GameObject MenuButton<T>(string name, Transform parent, Vector3 position, GameObject sfx, string boardTag) where T : AbstractUIButton
         {

@@ -74,7 +74,11 @@ namespace Example
             }
             var open = Object.FindObjectsOfType<Transform>().Select(t => t.gameObject)
                 .Where(go => go.CompareTag("InLevelSettings") && go.activeInHierarchy && OnScreen(go)).ToList();
-            foreach (var panel in open) text.AppendLine($"panel: {panel.name}");
+            foreach (var panel in open) {
+                var settings = panel.GetComponentsInChildren(typeof(Assets.Scripts.UI.Buttons.Settings.AbstractBooleanSetting))
+                    .Cast<Assets.Scripts.UI.Buttons.Settings.AbstractBooleanSetting>().Select(setting => $"{setting.name} {(setting.Enabled ? "on" : "off")}");
+                text.AppendLine($"panel: {panel.name} ({string.Join(", ", settings)})");
+            }
             var buttons = Object.FindObjectsOfType<Collider2D>().Select(c => c.gameObject)
                 .Where(go => OnScreen(go) && go.GetComponent<Assets.Scripts.UI.Buttons.AbstractUIButton>() == null && go.GetComponent<UnityButton>() == null && go.GetComponent<LevelProgress>() == null)
                 .Select(go => go.name).Distinct();
@@ -99,8 +103,13 @@ namespace Example
             for (var column = 0; column < model.Level.ColumnCount; column++) text.Append(column.ToString().PadRight(14));
             text.AppendLine();
             var menus = Object.FindObjectsOfType<Assets.Scripts.UI.Buttons.AbstractUIButton>()
-                .Where(b => OnScreen(b.gameObject) && !(b is Assets.Scripts.UI.Buttons.Counter)).Select(b => b.name);
+                .Where(b => OnScreen(b.gameObject) && !(b is Assets.Scripts.UI.Buttons.Counter))
+                .Select(b => b.name + (b.ConfirmationTime != null ? " (asks to confirm)" : ""));
             text.AppendLine("menu: " + string.Join(", ", menus));
+            foreach (var gesture in Object.FindObjectsOfType<Assets.Scripts.UI.Gesture>().Where(g => OnScreen(g.gameObject))) {
+                var animator = gesture.GetComponent<Animator>();
+                foreach (var hint in new[] { "Tap", "Drag" }.Where(animator.GetBool)) text.AppendLine($"hint: {hint}");
+            }
             if (board.LevelComplete && board.LevelComplete.isActiveAndEnabled) {
                 text.AppendLine($"trophy: {board.LevelComplete.CompletionMode}");
             }

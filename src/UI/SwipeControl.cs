@@ -422,6 +422,12 @@ namespace Assets.Scripts.UI
             // Snaps to the exact target after the loop, so frame rounding leaves no gap.
             ControlArea.localPosition = targetPosition;
             _initialPosition = null;
+
+            // The page changed, so ScreenIndex follows it: CanSwipe and Bounds read it.
+            if (direction != null)
+            {
+                Config.ScreenIndex = System.Math.Clamp(Config.ScreenIndex + (direction == Direction.Left ? 1 : -1), 0, Config.NumScreens - 1);
+            }
         }
 
         private Vector2 SwipeOffset(Direction? direction)
