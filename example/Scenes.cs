@@ -24,8 +24,11 @@ namespace Example
     /// </summary>
     public static class Scenes
     {
-        /// <summary>The campaign's size: the crown and the endless lock are set to fit it.</summary>
+        /// <summary>The campaign's size: the crown follows its last level.</summary>
         public const int CampaignLevels = 10;
+
+        /// <summary>Endless mode opens with the campaign's first row.</summary>
+        public const int UnlockEndlessAfter = 5;
 
         public static void Register()
         {
@@ -57,12 +60,15 @@ namespace Example
         public static void Animate(GameObject gameObject, AnimatorController controller) =>
             gameObject.GetComponent<Animator>().Controller = controller;
 
-        /// <summary>A state machine with one Bool per enum member and a state for each.</summary>
+        /// <summary>A state machine with one Bool per enum member and a state for each, which its
+        /// Bool leads to from the other members' states.</summary>
         public static AnimatorController EnumStates<T>(string defaultState) where T : struct, Enum
         {
             var controller = new AnimatorController { DefaultState = defaultState };
-            foreach (var name in Enum.GetNames<T>()) {
-                controller.Bool(name).State(name).Transition(null, name, name);
+            var names = Enum.GetNames<T>();
+            foreach (var name in names) {
+                controller.Bool(name).State(name);
+                foreach (var from in names.Where(from => from != name)) controller.Transition(from, name, name);
             }
             return controller;
         }
@@ -158,7 +164,7 @@ namespace Example
                 .Trigger("Invalid").State("EndlessUnlocked", 1f)
                 .Transition("Unlocked", null, "EndlessUnlocked").Transition("EndlessUnlocked", null, "TrueIdle"));
             var locked = Get<LockedOnLevelCompletion>(toEndless);
-            locked.LevelsRequiredToUnlock = CampaignLevels;
+            locked.LevelsRequiredToUnlock = UnlockEndlessAfter;
             locked.SwipeControl = Get<SwipeControl>(screen);
             locked.Sfx = sfx;
             locked.ToEndless = Get<SpriteRenderer>(Make("ToEndlessSign", toEndless.transform, Vector3.zero, typeof(SpriteRenderer)));
@@ -243,8 +249,10 @@ namespace Example
             Get<RowNumber>(rowNumber).Sfx = sfx;
             Player.Prefab(rowNumber);
 
+            // LevelSelector places the crown five rows above its own row (and turns it over), so the
+            // crown's shape sits that far off its origin, in the row after the last level's.
             var crown = Rect("KingMe", null, Vector3.zero, 5, 1, typeof(KingMe), typeof(BoxCollider2D), typeof(SpriteRenderer));
-            Get<BoxCollider2D>(crown).size = new Vector2(5, 1);
+            Get<BoxCollider2D>(crown).offset = new Vector2(0, -5.5f);
             Get<KingMe>(crown).LevelsToKing = CampaignLevels;
             Animate(crown, EnumStates<KingMe.KingState>("Hidden"));
             Player.Prefab(crown);
@@ -389,7 +397,9 @@ namespace Example
             Layer("Underlay", tile.transform);
             Layer("Overlay", tile.transform);
             Make("Sprite", tile.transform, Vector3.zero, typeof(SpriteRenderer));
+            // Reset comes first: UpdateTo resets a tile just before a swap's PostSwap.
             var states = new AnimatorController { DefaultState = "Idle" }
+                .Trigger("Reset").Transition(null, "Reset", "Idle")
                 .Bool("BeingDestroyed").State("Destroying", 0.3f).State("Erased", 0.3f).State("PostSolved", 0.5f);
             foreach (var trigger in new[] { "TapBegin", "TapOrDragEnd", "TapOrDragCancel", "DragBegin", "PreErase", "TwiceToTurned", "EmptyToHalf", "EmptyToSolid", "HalfToSolid", "RotateUp", "RotateDown", "RotateLeft", "RotateRight" }) {
                 states.Trigger(trigger);
@@ -400,8 +410,7 @@ namespace Example
             states.Trigger("Destroying").Transition(null, "Destroying", "Destroying").Transition("Destroying", null, "PostSolved")
                 .Trigger("Erased").Transition(null, "Erased", "Erased").Transition("Erased", null, "PostSolved")
                 .Transition(null, "BeingDestroyed", "BeingDestroyed", true).Transition("BeingDestroyed", "BeingDestroyed", "PostSolved", false)
-                .Trigger("Undo").Transition(null, "Undo", "Idle")
-                .Trigger("Reset").Transition(null, "Reset", "Idle");
+                .Trigger("Undo").Transition(null, "Undo", "Idle");
             foreach (var type in Enum.GetNames<ButtonType>()) states.Trigger(type);
             Animate(tile, states);
 

@@ -21,9 +21,9 @@ namespace Example
         /// <summary>On the screen, and for a level tile, inside the level select's window.</summary>
         private static bool OnScreen(GameObject gameObject)
         {
-            if (!gameObject || !gameObject.activeInHierarchy || !Player.ScreenRect.Contains(gameObject.transform.position)) return false;
+            if (!gameObject || !gameObject.activeInHierarchy || !Player.ScreenRect.Contains(Center(gameObject))) return false;
             var window = gameObject.transform.parent ? gameObject.transform.parent.GetComponentInParent<LevelSelector>() : null;
-            return !window || window.GetComponent<Collider2D>().OverlapPoint(gameObject.transform.position);
+            return !window || window.GetComponent<Collider2D>().OverlapPoint(Center(gameObject));
         }
 
         /// <summary>The object of that name on screen.</summary>
@@ -128,10 +128,13 @@ namespace Example
         {
             var pages = Object.FindObjectsOfType<InView>().Where(view => view.Visible).Select(view => view.name.Replace("InView", ""));
             text.AppendLine("page: " + string.Join(", ", pages));
-            var tiles = Object.FindObjectsOfType<LevelProgress>().Where(tile => OnScreen(tile.gameObject) && tile.LevelId.HasValue)
-                .OrderBy(tile => tile.LevelId).ToList();
-            foreach (var row in tiles.GroupBy(tile => (tile.LevelId.Value - 1) / 5)) {
-                text.AppendLine($"row {row.Key + 1}: " + string.Join(", ", row.Select(tile => $"{tile.LevelId:000} {tile.Progression?.Availability}")));
+            var tiles = Object.FindObjectsOfType<LevelProgress>().Where(tile => OnScreen(tile.gameObject) && tile.LevelId.HasValue).ToList();
+            var numbers = Object.FindObjectsOfType<RowNumber>().ToList();
+            foreach (var row in tiles.GroupBy(tile => Math.Round(tile.transform.position.y)).OrderByDescending(row => row.Key)) {
+                // A row's number stands half a row above its tiles.
+                var number = numbers.FirstOrDefault(n => Math.Round(n.transform.position.y) == row.Key + 50);
+                var label = number ? $"row {number.Row} ({number.Availability})" : "row";
+                text.AppendLine($"{label}: " + string.Join(", ", row.OrderBy(tile => tile.LevelId).Select(tile => $"{tile.LevelId:000} {tile.Progression?.Availability}")));
             }
             foreach (var crown in Object.FindObjectsOfType<KingMe>().Where(k => OnScreen(k.gameObject))) {
                 text.AppendLine($"crown: {crown.State}");

@@ -18,6 +18,7 @@ namespace UnityEngine
         internal static int Building;
 
         private static GameObject _pressed;
+        private static GameObject _dragged;
         private static bool _dragging;
 
         public static int FrameCount { get; private set; }
@@ -219,6 +220,7 @@ namespace UnityEngine
             Exceptions.Clear();
             ActiveScene = null;
             _pressed = null;
+            _dragged = null;
         }
 
         public static void Frames(int count)
@@ -294,28 +296,34 @@ namespace UnityEngine
 
         private static PointerEventData Event(Vector2 point) => new PointerEventData { position = point };
 
+        /// <summary>The press goes to the first handler up from the object hit; the drag to the first
+        /// drag handler up from it; the release to the object that took the press.</summary>
         public static GameObject PointerDown(Vector2 point)
         {
-            _pressed = Hit(point);
+            var hit = Hit(point);
+            var down = Handler<IPointerDownHandler>(hit);
+            down?.OnPointerDown(Event(point));
+            _pressed = (down as Component)?.gameObject;
+            _dragged = (Handler<IDragHandler>(hit) as Component)?.gameObject;
             _dragging = false;
-            Handler<IPointerDownHandler>(_pressed)?.OnPointerDown(Event(point));
-            return _pressed;
+            return hit;
         }
 
         public static void PointerDrag(Vector2 point)
         {
-            if (!_pressed) return;
+            if (!_dragged) return;
             if (!_dragging) {
                 _dragging = true;
-                Handler<IBeginDragHandler>(_pressed)?.OnBeginDrag(Event(point));
+                Handler<IBeginDragHandler>(_dragged)?.OnBeginDrag(Event(point));
             }
-            Handler<IDragHandler>(_pressed)?.OnDrag(Event(point));
+            Handler<IDragHandler>(_dragged)?.OnDrag(Event(point));
         }
 
         public static void PointerUp(Vector2 point)
         {
-            if (_pressed) Handler<IPointerUpHandler>(_pressed)?.OnPointerUp(Event(point));
+            if (_pressed) _pressed.GetComponents<IPointerUpHandler>().FirstOrDefault()?.OnPointerUp(Event(point));
             _pressed = null;
+            _dragged = null;
         }
 
         /// <summary>Escape is down (and up) during the next frame.</summary>

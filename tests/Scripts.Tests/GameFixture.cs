@@ -23,6 +23,31 @@ namespace Scripts.Tests
         protected static string Run(params string[] commands) =>
             string.Concat(commands.Select(Example.Program.Run));
 
+        /// <summary>Plays the shown level's solution, as the solver finds it, with taps and drags.</summary>
+        protected static void SolveShownLevel()
+        {
+            var solution = SolverTests.Solve(Example.View.Board().GameBoard.Level);
+            foreach (var move in solution.Solutions) {
+                var from = Example.View.Center(Example.View.Tile(move.SourceLocation.X, move.SourceLocation.Y));
+                if (move.InteractedLocation is Assets.Scripts.Models.Location target) {
+                    var to = Example.View.Center(Example.View.Tile(target.X, target.Y));
+                    Run($"drag {from.x} {from.y} {to.x} {to.y}");
+                }
+                else {
+                    Run($"tile {move.SourceLocation.X} {move.SourceLocation.Y}");
+                }
+            }
+        }
+
+        /// <summary>Stores the levels as solved, and starts the game again to show it.</summary>
+        protected void RestartWithSolved(params int[] levels)
+        {
+            foreach (var level in levels) {
+                Persistence.ProgressionDao.CreateOrUpdate(level, Assets.Scripts.Models.LevelProgression.Empty(Assets.Scripts.Models.LevelAvailability.Solved));
+            }
+            Start();
+        }
+
         protected static Persistence Persistence => UnityEngine.Object.FindObjectsOfType<Persistence>().Single();
 
         public void Dispose()

@@ -297,8 +297,8 @@ namespace Assets.Scripts.UI.LevelSelect {
                             break;
                         }
                         // A tap on a non-interactable tile is ignored before persistence is
-                        // queried.
-                        if (!_levelProgress.Interactable) {
+                        // queried, but for a Foreshadowed one, which gets its feedback below.
+                        if (!_levelProgress.Interactable && _levelProgress.Progression?.Availability != LevelAvailability.Foreshadowed) {
                             this.Log("Ignoring attempted press on Level {0}, current progress is {1}.", levelId, _levelProgress);
                             break;
                         }
