@@ -45,8 +45,9 @@ namespace Example
         }
 
         /// <summary>Sets the paths, registers the scenes, loads the first scene and, for the
-        /// splash, runs frames until the main scene has loaded.</summary>
-        public static void Start(string scene, string dataFolder)
+        /// splash, runs frames until the main scene has loaded; then calls loaded, and lets the
+        /// scene settle.</summary>
+        public static void Start(string scene, string dataFolder, Action loaded = null)
         {
             Directory.CreateDirectory(dataFolder);
             Application.persistentDataPath = dataFolder;
@@ -56,6 +57,7 @@ namespace Example
             Scenes.Register();
             Player.LoadScene(scene);
             for (var i = 0; i < 3000 && Player.ActiveScene == "Splash"; i++) Player.Frame();
+            loaded?.Invoke();
             Player.Frames(SettleFrames * 2);
         }
 

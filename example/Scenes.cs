@@ -177,7 +177,7 @@ namespace Example
             var levelSelector = LevelSelector(levelSelectPage, config, strip, screen, sfx);
 
             // The campaign's board, shown in place of the menu strip while a level is played.
-            var board = GameBoard("GameBoard", UnityGameBoard.Tag, sfx, gameObserver);
+            var board = CampaignBoard(sfx, gameObserver);
             InLevelSettings(board, sfx);
             board.SetActive(false);
 
@@ -197,6 +197,7 @@ namespace Example
 
             var procedural = Get<ProceduralLevelObserver>(observer);
             procedural.AvailableLayouts = Enum.GetValues<PuzzleLayout>().Where(layout => layout > PuzzleLayout.Nonstandard).ToArray();
+            EndlessBoard(endlessPage, config, strip, screen, sfx, procedural);
         }
 
         private static SwipeControl SwipeControl(GameObject on, SwipeConfig config, GameObject controlArea, GameObject screenSpace, LockedOnLevelCompletion locked)
@@ -265,25 +266,53 @@ namespace Example
         }
 
         /// <summary>
-        /// A game board: 5 × 8 cells of 100 pixels, its tiles, the trophy that follows a solved
-        /// level, the menu bar above it and the two overlays that fade over them.
+        /// A game board: 5 × 8 cells of 100 pixels with its tiles, the two overlays that fade over
+        /// it and its menu bar, and the menu bar above it, all placed as on a screen whose bottom
+        /// left is at origin.
         /// </summary>
-        public static GameObject GameBoard(string name, string tag, GameObject sfx, GameObserver observer, params Type[] extra)
+        private static GameObject Board(string name, string tag, Transform parent, Vector3 origin, GameObject sfx, out GameObject bar, params Type[] components)
         {
             // The overlays come first, so that the board and its menus, drawn after them, take the touches.
-            var buttonOverlay = Overlay(name + "ButtonOverlay", new Vector3(300, 500, 1), 600, 800);
-            var menuOverlay = Overlay(name + "MenuOverlay", new Vector3(300, 950, 1), 600, 100);
-            var board = Rect(name, null, new Vector3(50, 100), 5, 8,
-                new[] { typeof(UnityGameBoard), typeof(GameBoardButtonSelection) }.Concat(extra).ToArray());
+            var buttonOverlay = Overlay(name + "ButtonOverlay", parent, origin + new Vector3(300, 500, 1), 600, 800);
+            var menuOverlay = Overlay(name + "MenuOverlay", parent, origin + new Vector3(300, 950, 1), 600, 100);
+            var board = Rect(name, parent, origin + new Vector3(50, 100), 5, 8, new[] { typeof(UnityGameBoard) }.Concat(components).ToArray());
             board.tag = tag;
             board.transform.localScale = new Vector3(100, 100, 1);
             var collider = Get<BoxCollider2D>(board);
             collider.size = new Vector2(5, 8);
             collider.offset = new Vector2(2.5f, 4);
+            var unityBoard = Get<UnityGameBoard>(board);
+            unityBoard.ButtonPrefab = TilePrefab(sfx);
+            unityBoard.Sfx = sfx;
+            unityBoard.ButtonOverlay = buttonOverlay;
+            unityBoard.MenuOverlay = menuOverlay;
+            bar = Rect(name + "Menus", parent, origin + new Vector3(300, 950), 600, 100);
+            return board;
+        }
 
+        /// <summary>The menu bar's buttons, from the left; the board's Menus, with its Counter first.</summary>
+        private static void Menus(GameObject board, GameObject bar, GameObject sfx, params Type[] buttons)
+        {
+            var unityBoard = Get<UnityGameBoard>(board);
+            var counter = MenuButton(typeof(Counter), "Counter", bar.transform, new Vector3(-200, 0), sfx, board.tag);
+            Layer("Underlay", counter.transform);
+            Layer("Overlay", counter.transform);
+            Make("Digits", counter.transform, Vector3.zero, typeof(SpriteRenderer));
+            var counterStates = MenuButtonStates().Trigger("0_Dark");
+            for (var i = 1; i <= 60; i++) counterStates.Trigger(i.ToString());
+            Animate(counter, counterStates);
+            unityBoard.Counter = Get<Counter>(counter);
+            unityBoard.Menus = new[] { counter }
+                .Concat(buttons.Select((type, i) => MenuButton(type, type.Name, bar.transform, new Vector3(-80 + 120 * i, 0), sfx, board.tag)))
+                .ToArray();
+        }
+
+        /// <summary>The campaign's board, with the trophy that follows a solved level.</summary>
+        private static GameObject CampaignBoard(GameObject sfx, GameObserver observer)
+        {
+            var board = Board("GameBoard", UnityGameBoard.Tag, null, Vector3.zero, sfx, out var bar, typeof(GameBoardButtonSelection));
             var trophy = Rect("LevelComplete", board.transform, new Vector3(2.5f, 4, -1), 3, 3,
                 typeof(NextLevel), typeof(SimpleSpriteColor));
-            Get<BoxCollider2D>(trophy).size = new Vector2(3, 3);
             // A completion mode's bool shows the trophy, which then spins until the mode is reset.
             var trophyStates = new AnimatorController { DefaultState = "Hidden" }
                 .Trigger("TapBegin").Trigger("TapEnd").Trigger("TapCancel").Bool("None", true)
@@ -297,33 +326,52 @@ namespace Example
             Get<NextLevel>(trophy).Observer = observer;
             Get<Fade>(trophy).Color = new Color(1, 1, 1, 1);
             trophy.SetActive(false);
+            Get<UnityGameBoard>(board).LevelComplete = Get<NextLevel>(trophy);
 
-            var unityBoard = Get<UnityGameBoard>(board);
-            unityBoard.ButtonPrefab = TilePrefab(sfx);
-            unityBoard.Sfx = sfx;
-            unityBoard.LevelComplete = Get<NextLevel>(trophy);
-
-            unityBoard.ButtonOverlay = buttonOverlay;
-            unityBoard.MenuOverlay = menuOverlay;
-
-            var menus = Rect(name + "Menus", null, new Vector3(300, 950), 600, 100);
-            var counter = MenuButton<Counter>("Counter", menus.transform, new Vector3(-200, 0), sfx, tag);
-            Layer("Underlay", counter.transform);
-            Layer("Overlay", counter.transform);
-            Make("Digits", counter.transform, Vector3.zero, typeof(SpriteRenderer));
-            var counterStates = MenuButtonStates().Trigger("0_Dark");
-            for (var i = 1; i <= 60; i++) counterStates.Trigger(i.ToString());
-            Animate(counter, counterStates);
-            // The board's Menus are the buttons themselves, hidden until a level fades in.
-            unityBoard.Menus = new[] {
-                counter,
-                MenuButton<Undo>("Undo", menus.transform, new Vector3(-80, 0), sfx, tag),
-                MenuButton<Restart>("Restart", menus.transform, new Vector3(40, 0), sfx, tag),
-                MenuButton<Assets.Scripts.UI.Buttons.LevelSelect>("LevelSelect", menus.transform, new Vector3(160, 0), sfx, tag),
-            };
-            foreach (var menu in unityBoard.Menus) menu.SetActive(false);
-            unityBoard.Counter = Get<Counter>(counter);
+            // The menu buttons are hidden until a level fades in.
+            Menus(board, bar, sfx, typeof(Undo), typeof(Restart), typeof(Assets.Scripts.UI.Buttons.LevelSelect));
+            foreach (var menu in Get<UnityGameBoard>(board).Menus) menu.SetActive(false);
             return board;
+        }
+
+        /// <summary>
+        /// The endless page's board (tagged EndlessGameBoard, its touches routed by
+        /// EndlessSwipeControl), its completion with Next and Previous, its menu bar with the
+        /// button that gives up on a puzzle, and the horde shown while a puzzle is made.
+        /// </summary>
+        private static void EndlessBoard(GameObject page, SwipeConfig config, GameObject strip, GameObject screen, GameObject sfx, ProceduralLevelObserver procedural)
+        {
+            var board = Board("EndlessBoard", "EndlessGameBoard", page.transform, new Vector3(-300, -500), sfx, out var bar, typeof(EndlessSwipeControl));
+            SwipeControl(board, config, strip, screen, null);
+            var unityBoard = Get<UnityGameBoard>(board);
+
+            var complete = Rect("EndlessLevelComplete", board.transform, new Vector3(2.5f, 4, -1), 5, 3, typeof(EndlessLevelComplete));
+            var levelComplete = Get<EndlessLevelComplete>(complete);
+            levelComplete.Next = Get<Animator>(EndlessButton(typeof(NextEndless), "Next", complete.transform, new Vector3(1.2f, 0), sfx, procedural));
+            levelComplete.Previous = Get<Animator>(EndlessButton(typeof(PreviousEndless), "Previous", complete.transform, new Vector3(-1.2f, 0), sfx, procedural));
+            complete.SetActive(false);
+            unityBoard.LevelComplete = levelComplete;
+            Menus(board, bar, sfx, typeof(Undo), typeof(GenerateEndlessLevel));
+
+            var horde = Make("HordeIsComing", page.transform, new Vector3(0, 0, -2), typeof(ParticleSystem), typeof(Animator), typeof(SpriteRenderer));
+            Animate(horde, new AnimatorController().Trigger("ForceCreate").Trigger("LevelComplete"));
+            horde.SetActive(false);
+
+            procedural.GameBoard = unityBoard;
+            procedural.HordeIsComing = horde;
+            procedural.EndlessSwipeControl = Get<EndlessSwipeControl>(board);
+            procedural.ButtonOverlayFade = Get<Fade>(unityBoard.ButtonOverlay);
+            procedural.MenuOverlayFade = Get<Fade>(unityBoard.MenuOverlay);
+        }
+
+        private static GameObject EndlessButton(Type type, string name, Transform parent, Vector3 position, GameObject sfx, ProceduralLevelObserver observer)
+        {
+            var button = MenuButton(type, name, parent, position, sfx, "EndlessGameBoard");
+            ((RectTransform) button.transform).sizeDelta = new Vector2(2, 1);
+            Get<BoxCollider2D>(button).size = new Vector2(2, 1);
+            Get<Fade>(button).Color = new Color(1, 1, 1, 1);
+            ((AbstractEndlessNextlevel) Get<AbstractUIButton>(button)).Observer = observer;
+            return button;
         }
 
         /// <summary>
@@ -335,7 +383,7 @@ namespace Example
         {
             var unityBoard = Get<UnityGameBoard>(board);
             var menus = unityBoard.Menus[0].transform.parent.gameObject;
-            var gear = MenuButton<InLevelSettings>("Settings", menus.transform, new Vector3(270, 0), sfx, board.tag);
+            var gear = MenuButton(typeof(InLevelSettings), "Settings", menus.transform, new Vector3(280, 0), sfx, board.tag);
             gear.SetActive(false);
             unityBoard.Menus = unityBoard.Menus.Append(gear).ToArray();
             Animate(gear, MenuButtonStates().Trigger("SettingsIconReset").Trigger("SettingSpinBegin").Trigger("SettingSpinDone"));
@@ -368,19 +416,19 @@ namespace Example
         }
 
 
-        private static GameObject MenuButton<T>(string name, Transform parent, Vector3 position, GameObject sfx, string boardTag) where T : AbstractUIButton
+        private static GameObject MenuButton(Type type, string name, Transform parent, Vector3 position, GameObject sfx, string boardTag)
         {
-            var button = Rect(name, parent, position, 100, 100, typeof(T), typeof(Vibration), typeof(SpriteRenderer));
+            var button = Rect(name, parent, position, 100, 100, type, typeof(Vibration), typeof(SpriteRenderer));
             Animate(button, MenuButtonStates());
-            var uiButton = Get<T>(button);
+            var uiButton = Get<AbstractUIButton>(button);
             uiButton.Sfx = sfx;
             uiButton.GameBoardTag = boardTag;
             return button;
         }
 
-        private static GameObject Overlay(string name, Vector3 position, float width, float height)
+        private static GameObject Overlay(string name, Transform parent, Vector3 position, float width, float height)
         {
-            var overlay = Rect(name, null, position, width, height, typeof(Fade));
+            var overlay = Rect(name, parent, position, width, height, typeof(Fade));
             Get<Fade>(overlay).Color = new Color(0, 0, 0, 1);
             Get<Fade>(overlay).FadeInDurationSeconds = 0.25f;
             Get<Fade>(overlay).FadeOutDurationSeconds = 0.25f;

@@ -14,10 +14,10 @@ namespace Scripts.Tests
     {
         protected readonly string Data = Path.Combine(Path.GetTempPath(), $"dox-game-{Guid.NewGuid():N}");
 
-        protected void Start(string scene = "Splash")
+        protected void Start(string scene = "Splash", Action loaded = null)
         {
             Player.Reset();
-            Example.Program.Start(scene, Data);
+            Example.Program.Start(scene, Data, loaded);
         }
 
         protected static string Run(params string[] commands) =>

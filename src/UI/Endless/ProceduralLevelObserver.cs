@@ -291,7 +291,7 @@ namespace Assets.Scripts.UI.Endless
 		public IEnumerator GenerateLevelPure() {
 			var timer = Stopwatch.StartNew();
 
-			var internalSolver = new InternalSolver(ComparerBundle, HardLevels, GeneratorPermutationsPerFrame, MaxPermutations, SolvePermutationThreshold);
+			var internalSolver = new InternalSolver(ComparerBundle, HardLevels, SolverPermutationsPerFrame, MaxPermutations, SolvePermutationThreshold);
 			while (true) {
 				var distributionDictionary = new Dictionary<ButtonType, double>();
 				// Twice_Second is left out, presumably paired with Twice_First rather than drawn
