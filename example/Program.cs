@@ -56,7 +56,8 @@ namespace Example
             Application.QuitRequested = false;
             Scenes.Register();
             Player.LoadScene(scene);
-            for (var i = 0; i < 3000 && Player.ActiveScene == "Splash"; i++) Player.Frame();
+            var deadline = DateTime.UtcNow.AddMinutes(1);
+            while (Player.ActiveScene == "Splash" && DateTime.UtcNow < deadline) Player.Frame();
             loaded?.Invoke();
             Player.Frames(SettleFrames * 2);
         }

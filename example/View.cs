@@ -65,12 +65,12 @@ namespace Example
         {
             var text = new StringBuilder();
             text.AppendLine($"== {Player.ActiveScene} ==");
+            if (Player.ActiveScene == "Main") {
+                ShowPage(text);
+            }
             var board = Board();
             if (board && board.GameBoard.Level != null) {
                 ShowBoard(text, board);
-            }
-            else if (Player.ActiveScene == "Main") {
-                ShowPage(text);
             }
             var open = Object.FindObjectsOfType<Transform>().Select(t => t.gameObject)
                 .Where(go => go.CompareTag("InLevelSettings") && go.activeInHierarchy && OnScreen(go)).ToList();
@@ -126,8 +126,8 @@ namespace Example
 
         private static void ShowPage(StringBuilder text)
         {
-            var pages = Object.FindObjectsOfType<InView>().Where(view => view.Visible).Select(view => view.name.Replace("InView", ""));
-            text.AppendLine("page: " + string.Join(", ", pages));
+            var pages = Object.FindObjectsOfType<InView>().Where(view => view.Visible).Select(view => view.name.Replace("InView", "")).ToList();
+            if (pages.Count > 0) text.AppendLine("page: " + string.Join(", ", pages));
             var tiles = Object.FindObjectsOfType<LevelProgress>().Where(tile => OnScreen(tile.gameObject) && tile.LevelId.HasValue).ToList();
             var numbers = Object.FindObjectsOfType<RowNumber>().ToList();
             foreach (var row in tiles.GroupBy(tile => Math.Round(tile.transform.position.y)).OrderByDescending(row => row.Key)) {

@@ -1,23 +1,16 @@
 using System;
 using System.Linq;
-using Assets.Scripts.UI.Endless;
 using Xunit;
 
 namespace Scripts.Tests
 {
     public class EndlessTests : GameFixture
     {
-        /// <summary>Starts with endless unlocked, making short puzzles that the rating accepts soon.</summary>
+        /// <summary>Starts with endless unlocked.</summary>
         private void StartEndless()
         {
             Start();
             RestartWithSolved(1, 2, 3, 4, 5);
-            Start(loaded: () => {
-                var observer = UnityEngine.Object.FindObjectsOfType<ProceduralLevelObserver>().Single();
-                observer.MinMoves = observer.MaxMoves = 5;
-                observer.FullPuzzleChance = 0;
-                observer.MaxPermutations = 50;
-            });
         }
 
         private string WaitForPuzzle()

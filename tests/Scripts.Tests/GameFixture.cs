@@ -14,10 +14,20 @@ namespace Scripts.Tests
     {
         protected readonly string Data = Path.Combine(Path.GetTempPath(), $"dox-game-{Guid.NewGuid():N}");
 
-        protected void Start(string scene = "Splash", Action loaded = null)
+        /// <summary>
+        /// Starts the game. Endless mode, which starts making a puzzle as soon as the main scene
+        /// loads, makes short ones that its rating accepts soon, so that no test waits on it.
+        /// </summary>
+        protected void Start(string scene = "Splash")
         {
             Player.Reset();
-            Example.Program.Start(scene, Data, loaded);
+            Example.Program.Start(scene, Data, () => {
+                foreach (var observer in UnityEngine.Object.FindObjectsOfType<Assets.Scripts.UI.Endless.ProceduralLevelObserver>()) {
+                    observer.MinMoves = observer.MaxMoves = 5;
+                    observer.FullPuzzleChance = 0;
+                    observer.MaxPermutations = 50;
+                }
+            });
         }
 
         protected static string Run(params string[] commands) =>

@@ -13,9 +13,9 @@ namespace Scripts.Tests
             Run("wait 200", "drag 100 500 550 500");
             Assert.Contains("page: Endless", Run("show"));
 
-            Run("drag 550 500 100 500", "drag 550 500 100 500");
+            Run("drag 550 50 100 50", "drag 550 50 100 50");
             Assert.Contains("page: LevelSelect", Run("show"));
-            Run("drag 550 500 100 500");
+            Run("drag 550 50 100 50");
             Assert.Contains("page: LevelSelect", Run("show"));
         }
 
