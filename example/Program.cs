@@ -30,7 +30,7 @@ namespace Example
             }
 
             Start(scene, data);
-            Console.WriteLine($"Scene {Player.ActiveScene} started, data in {data}. Commands: tap NAME | tap X Y | drag X1 Y1 X2 Y2 | tile C R | escape | wait N | choose PATH | cancel | show | quit");
+            Console.WriteLine($"Scene {Player.ActiveScene} started, data in {data}. Commands: tap NAME | tap X Y | drag X1 Y1 X2 Y2 | tile C R | type TEXT | escape | wait N | choose PATH | cancel | show | quit");
             string line;
             while (!Application.QuitRequested && (line = Console.ReadLine()) != null) {
                 try {
@@ -81,6 +81,10 @@ namespace Example
                 case "drag" when words.Length == 5:
                     Drag(new Vector2(Number(words[1]), Number(words[2])), new Vector2(Number(words[3]), Number(words[4])));
                     return "";
+                case "type" when rest.Length > 0:
+                    View.Field().text = rest;
+                    Player.Frames(SettleFrames);
+                    return "";
                 case "escape":
                     Player.PressEscape();
                     Player.Frames(SettleFrames);
@@ -124,13 +128,15 @@ namespace Example
             Player.Frames(SettleFrames);
         }
 
-        /// <summary>Presses at from, moves to to in steps, one frame each, and lets go.</summary>
+        /// <summary>Presses at from, moves to to in steps, one frame each, starting slowly as a
+        /// finger does, and lets go.</summary>
         public static void Drag(Vector2 from, Vector2 to, int steps = 10)
         {
             Player.PointerDown(from);
             Player.Frame();
             for (var i = 1; i <= steps; i++) {
-                Player.PointerDrag(from + (to - from) * ((float) i / steps));
+                var t = (float) i / steps;
+                Player.PointerDrag(from + (to - from) * (t * t));
                 Player.Frame();
             }
             Player.PointerUp(to);

@@ -9,11 +9,14 @@ using Assets.Scripts.UI.Buttons.Settings;
 using Assets.Scripts.UI.EndGame;
 using Assets.Scripts.UI.Endless;
 using Assets.Scripts.UI.Game;
+using Assets.Scripts.UI.LevelEditor;
 using Assets.Scripts.UI.LevelSelect;
 using Assets.Scripts.UI.MainMenu;
 using Assets.Scripts.Utility;
 using UnityEngine;
+using OxOD;
 using UnityEngine.EventSystems;
+using UnityEngine.UI;
 
 namespace Example
 {
@@ -34,6 +37,7 @@ namespace Example
         {
             Player.RegisterScene("Splash", Splash);
             Player.RegisterScene("Main", MainScene);
+            Player.RegisterScene("LevelEditor", LevelEditorScene);
         }
 
         #region Helpers
@@ -470,6 +474,75 @@ namespace Example
             unityButton.DraggableButton = dragged;
             unityButton.Sfx = sfx;
             return Player.Prefab(tile);
+        }
+
+        #endregion
+
+        #region LevelEditor
+
+        /// <summary>
+        /// The level editor: its grid (cells of 80 pixels), the toolbar with one tile source for
+        /// each kind and direction, the move limit's field, the Generate, Save, Load and Play
+        /// buttons, the file dialog, and the play-test board with its Back button.
+        /// </summary>
+        private static void LevelEditorScene()
+        {
+            var sfx = SfxPrefab();
+            var dialog = Get<FileDialog>(Make("FileDialog", null, Vector3.zero, typeof(FileDialog)));
+            var editor = Rect("LevelEditor", null, new Vector3(300, 500), 600, 1000, typeof(QuitOnEscape));
+
+            var grid = Rect("LevelEditorGameBoard", editor.transform, new Vector3(-280, -260), 5, 8, typeof(LevelEditorGameBoard));
+            grid.tag = LevelEditorGameBoard.Tag;
+            grid.transform.localScale = new Vector3(80, 80, 1);
+            var gameBoard = Get<LevelEditorGameBoard>(grid);
+
+            // The toolbar's first child is the list of sources, 80 pixels apart, that scrolls.
+            var kinds = Enum.GetValues<ButtonType>().Where(type => type != ButtonType.None)
+                .SelectMany(type => type is ButtonType.Destroy or ButtonType.Disable or ButtonType.Next or ButtonType.Follow
+                    ? new[] { Direction.Up, Direction.Right, Direction.Down, Direction.Left }.Select(direction => (type, direction))
+                    : new[] { (type, Direction.None) }).ToList();
+            var toolbar = Rect("Toolbar", editor.transform, new Vector3(220, 60), 150, 640, typeof(ButtonSelector));
+            var list = Rect("ButtonList", toolbar.transform, new Vector3(0, 320 - 40 * kinds.Count), 150, 80 * kinds.Count);
+            for (var i = 0; i < kinds.Count; i++) {
+                var (type, direction) = kinds[i];
+                var name = direction == Direction.None ? type.ToString() : $"{type} {direction}";
+                var source = Rect(name, list.transform, new Vector3(0, 40 * kinds.Count - 40 - 80 * i), 70, 70, typeof(ButtonSource));
+                Get<CircleCollider2D>(source).radius = 35;
+                Get<Image>(source).sprite = new Sprite { name = name };
+                Get<ButtonData>(source).ButtonType = type;
+                Get<ButtonData>(source).Direction = direction;
+            }
+
+            var moves = Rect("MovesToWin", editor.transform, new Vector3(-180, 420), 120, 80, typeof(InputField), typeof(BoxCollider2D));
+            var movesText = Rect("MovesText", moves.transform, Vector3.zero, 120, 80, typeof(Text));
+            Get<InputField>(moves).textComponent = Get<Text>(movesText);
+            Get<InputField>(moves).text = Level.DefaultMaxMovesToWin.ToString();
+
+            var load = Rect("Load", editor.transform, new Vector3(-40, 420), 120, 80, typeof(LevelEditorLoad));
+            var save = Rect("Save", editor.transform, new Vector3(80, 420), 120, 80, typeof(LevelEditorSave));
+            var generate = Rect("Generate", editor.transform, new Vector3(200, 420), 120, 80, typeof(LevelEditorGenerate));
+            var play = Rect("Play", editor.transform, new Vector3(-180, 320), 120, 80, typeof(LevelEditorPlay));
+            Get<LevelEditorLoad>(load).Dialog = dialog;
+            Get<LevelEditorSave>(save).Dialog = dialog;
+            Get<LevelEditorLoad>(load).GameBoard = gameBoard;
+            Get<LevelEditorLoad>(load).MovesToWin = Get<InputField>(moves);
+            Get<LevelEditorSave>(save).GameBoard = gameBoard;
+            Get<LevelEditorSave>(save).MovesToWin = Get<Text>(movesText);
+            Get<LevelEditorGenerate>(generate).LevelEditorLoad = Get<LevelEditorLoad>(load);
+            Get<LevelEditorGenerate>(generate).ButtonProbabilities = new ButtonProbabilities();
+            Get<LevelEditorPlay>(play).Save = Get<LevelEditorSave>(save);
+
+            // The play-test: a board of its own with a menu bar and the way back.
+            var playTest = Make("PlayTest", null, Vector3.zero);
+            var board = Board("GameBoard", UnityGameBoard.Tag, playTest.transform, Vector3.zero, sfx, out var bar, typeof(GameBoardButtonSelection));
+            Menus(board, bar, sfx, typeof(Undo), typeof(Restart));
+            var back = Rect("Back", bar.transform, new Vector3(160, 0), 120, 100, typeof(InLevelBack));
+            foreach (var switcher in new[] { Get<FocusSwitcher>(play), Get<FocusSwitcher>(back) }) {
+                switcher.LevelEditor = editor;
+                switcher.GameBoardObject = playTest;
+                switcher.GameBoard = Get<UnityGameBoard>(board);
+            }
+            playTest.SetActive(false);
         }
 
         #endregion

@@ -57,6 +57,11 @@ namespace Example
             Object.FindObjectsOfType<UnityGameBoard>().FirstOrDefault(board => board.GameBoard.Level != null && OnScreen(board.gameObject))
             ?? Object.FindObjectsOfType<UnityGameBoard>().FirstOrDefault(board => OnScreen(board.gameObject));
 
+        /// <summary>The text field on screen, which typing fills.</summary>
+        public static UnityEngine.UI.InputField Field() =>
+            Object.FindObjectsOfType<UnityEngine.UI.InputField>().FirstOrDefault(field => OnScreen(field.gameObject))
+            ?? throw new ArgumentException("no text field on screen");
+
         public static FileDialog Dialog() =>
             Object.FindObjectsOfType<FileDialog>().FirstOrDefault(dialog => dialog.IsOpen)
             ?? throw new ArgumentException("no file dialog is open");
@@ -67,6 +72,9 @@ namespace Example
             text.AppendLine($"== {Player.ActiveScene} ==");
             if (Player.ActiveScene == "Main") {
                 ShowPage(text);
+            }
+            foreach (var editor in Object.FindObjectsOfType<Assets.Scripts.UI.LevelEditor.LevelEditorGameBoard>().Where(e => OnScreen(e.gameObject))) {
+                ShowEditor(text, editor);
             }
             var board = Board();
             if (board && board.GameBoard.Level != null) {
@@ -80,7 +88,8 @@ namespace Example
                 text.AppendLine($"panel: {panel.name} ({string.Join(", ", settings)})");
             }
             var buttons = Object.FindObjectsOfType<Collider2D>().Select(c => c.gameObject)
-                .Where(go => OnScreen(go) && go.GetComponent<Assets.Scripts.UI.Buttons.AbstractUIButton>() == null && go.GetComponent<UnityButton>() == null && go.GetComponent<LevelProgress>() == null)
+                .Where(go => OnScreen(go) && go.GetComponent<Assets.Scripts.UI.Buttons.AbstractUIButton>() == null && go.GetComponent<UnityButton>() == null && go.GetComponent<LevelProgress>() == null
+                             && go.GetComponent<Assets.Scripts.UI.LevelEditor.ButtonData>() == null)
                 .Select(go => go.name).Distinct();
             text.AppendLine("on screen: " + string.Join(", ", buttons));
             return text.ToString();
@@ -122,6 +131,29 @@ namespace Example
                 Direction.Up => "^", Direction.Down => "v", Direction.Left => "<", Direction.Right => ">", _ => ""
             };
             return button.Type + arrow + (button.MustUse ? "*" : "");
+        }
+
+        /// <summary>The editor's grid, its move limit, the toolbar's sources on screen and where to
+        /// drag them (each cell C R is at (60 + 80 C, 280 + 80 R)), and the file dialog.</summary>
+        private static void ShowEditor(StringBuilder text, Assets.Scripts.UI.LevelEditor.LevelEditorGameBoard editor)
+        {
+            var grid = editor.GameBoard;
+            text.AppendLine($"editor: move limit {Field().text}; cell C R is at (60 + 80 C, 280 + 80 R)");
+            for (var row = editor.Height - 1; 0 <= row; row--) {
+                text.Append($"{row} ");
+                for (var column = 0; column < editor.Width; column++) {
+                    text.Append((grid.TryGetValue(new Location(column, row), out var button)
+                        ? button.Type + (button.Direction is Direction d ? " " + d : "")
+                        : ".").PadRight(14));
+                }
+                text.AppendLine();
+            }
+            var toolbar = Object.FindObjectsOfType<Assets.Scripts.UI.LevelEditor.ButtonSelector>().First().GetComponent<Collider2D>();
+            var sources = Object.FindObjectsOfType<Assets.Scripts.UI.LevelEditor.ButtonSource>()
+                .Where(source => toolbar.OverlapPoint(Center(source.gameObject)))
+                .Select(source => $"{source.name} ({Center(source.gameObject).x:0} {Center(source.gameObject).y:0})");
+            text.AppendLine("toolbar: " + string.Join(", ", sources));
+            if (Object.FindObjectsOfType<FileDialog>().Any(dialog => dialog.IsOpen)) text.AppendLine("file dialog open: choose PATH or cancel");
         }
 
         private static void ShowPage(StringBuilder text)

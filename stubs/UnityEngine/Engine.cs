@@ -407,9 +407,22 @@ namespace UnityEngine.UI
         public string text { get; set; } = "";
     }
 
+    /// <summary>Its text shows in its text component, as typed.</summary>
     public sealed class InputField : Behaviour
     {
-        public string text { get; set; } = "";
+        private string _text = "";
+
+        public Text textComponent;
+
+        public string text
+        {
+            get => _text;
+            set
+            {
+                _text = value ?? "";
+                if (textComponent) textComponent.text = _text;
+            }
+        }
     }
 
     public sealed class CanvasScaler : Behaviour
@@ -448,8 +461,15 @@ namespace UnityEngine.EventSystems
         void OnBeginDrag(PointerEventData eventData);
     }
 
-    /// <summary>Only a marker here: input reaches the handler interfaces directly.</summary>
-    public sealed class EventTrigger : Behaviour {}
+    /// <summary>Takes every pointer event on its object (and does nothing with it), so that the
+    /// object's own handlers, such as one for the release alone, get the events too.</summary>
+    public sealed class EventTrigger : Behaviour, IPointerDownHandler, IPointerUpHandler, IDragHandler, IBeginDragHandler
+    {
+        public void OnPointerDown(PointerEventData eventData) {}
+        public void OnPointerUp(PointerEventData eventData) {}
+        public void OnDrag(PointerEventData eventData) {}
+        public void OnBeginDrag(PointerEventData eventData) {}
+    }
 }
 
 namespace UnityEngine.SceneManagement

@@ -285,27 +285,31 @@ namespace UnityEngine
             return hit;
         }
 
-        private static T Handler<T>(GameObject gameObject) where T : class
+        /// <summary>The handlers of a kind on one object, enabled ones only.</summary>
+        private static List<T> Handlers<T>(GameObject gameObject) where T : class =>
+            gameObject ? gameObject.GetComponents<T>().Where(h => !(h is Behaviour b) || b.isActiveAndEnabled).ToList() : new List<T>();
+
+        /// <summary>The first object up from this one with a handler of the kind.</summary>
+        private static GameObject HandlerObject<T>(GameObject gameObject) where T : class
         {
             for (var t = gameObject ? gameObject.transform : null; t != null; t = t.parent) {
-                var handler = t.gameObject.GetComponents<T>().FirstOrDefault(h => !(h is Behaviour b) || b.isActiveAndEnabled);
-                if (handler != null) return handler;
+                if (Handlers<T>(t.gameObject).Count > 0) return t.gameObject;
             }
             return null;
         }
 
         private static PointerEventData Event(Vector2 point) => new PointerEventData { position = point };
 
-        /// <summary>The press goes to the first handler up from the object hit; the drag to the first
-        /// drag handler up from it; the release to the object that took the press.</summary>
+        /// <summary>The press goes to every handler on the first object up from the one hit that
+        /// has one; the drag likewise to the first with a drag handler; the release to the object
+        /// that took the press.</summary>
         public static GameObject PointerDown(Vector2 point)
         {
             var hit = Hit(point);
-            var down = Handler<IPointerDownHandler>(hit);
-            down?.OnPointerDown(Event(point));
-            _pressed = (down as Component)?.gameObject;
-            _dragged = (Handler<IDragHandler>(hit) as Component)?.gameObject;
+            _pressed = HandlerObject<IPointerDownHandler>(hit);
+            _dragged = HandlerObject<IDragHandler>(hit);
             _dragging = false;
+            foreach (var handler in Handlers<IPointerDownHandler>(_pressed)) handler.OnPointerDown(Event(point));
             return hit;
         }
 
@@ -314,14 +318,14 @@ namespace UnityEngine
             if (!_dragged) return;
             if (!_dragging) {
                 _dragging = true;
-                Handler<IBeginDragHandler>(_dragged)?.OnBeginDrag(Event(point));
+                foreach (var handler in Handlers<IBeginDragHandler>(_dragged)) handler.OnBeginDrag(Event(point));
             }
-            Handler<IDragHandler>(_dragged)?.OnDrag(Event(point));
+            foreach (var handler in Handlers<IDragHandler>(_dragged)) handler.OnDrag(Event(point));
         }
 
         public static void PointerUp(Vector2 point)
         {
-            if (_pressed) _pressed.GetComponents<IPointerUpHandler>().FirstOrDefault()?.OnPointerUp(Event(point));
+            foreach (var handler in Handlers<IPointerUpHandler>(_pressed)) handler.OnPointerUp(Event(point));
             _pressed = null;
             _dragged = null;
         }

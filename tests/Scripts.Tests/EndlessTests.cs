@@ -13,13 +13,23 @@ namespace Scripts.Tests
             RestartWithSolved(1, 2, 3, 4, 5);
         }
 
-        private string WaitForPuzzle()
+        /// <summary>Waits, a second at a time, until a line of `show` matches.</summary>
+        private static bool Shows(Func<string, bool> line)
         {
             for (var i = 0; i < 100; i++) {
-                var shown = Run("wait 60", "show");
-                if (shown.Contains("moves left") && !shown.Contains("trophy:")) return shown;
+                if (Run("wait 60", "show").Split('\n').Any(line)) return true;
             }
-            throw new TimeoutException("No endless puzzle was shown.");
+            return false;
+        }
+
+        /// <summary>Waits for an unsolved puzzle on the board, other than the one named.</summary>
+        private string WaitForPuzzle(string other = null)
+        {
+            if (!Shows(line => line.StartsWith("level ") && line.Contains("moves left") && !line.Contains("solved")
+                               && (other == null || !line.StartsWith(other.Split(':')[0])))) {
+                throw new TimeoutException("No endless puzzle was shown.");
+            }
+            return Run("show");
         }
 
         private static string Name(string shown) => shown.Split('\n').First(line => line.StartsWith("level "));
@@ -48,12 +58,11 @@ namespace Scripts.Tests
             Run("drag 100 500 550 500");
             var name = Name(WaitForPuzzle());
             SolveShownLevel();
-            Run("wait 200");
+            Assert.True(Shows(line => line.StartsWith("menu:") && line.Contains("Next")), "Next is not shown.");
             Assert.Equal(1, Persistence.ProceduralLevelDao.GetSolvedCount());
-            Assert.Contains("menu: Next", Run("show"));
 
             Run("tap Next");
-            var next = WaitForPuzzle();
+            var next = WaitForPuzzle(name);
             Assert.NotEqual(name, Name(next));
             Assert.Equal(1, Persistence.ProceduralLevelDao.GetUnsolvedCount());
         }
@@ -66,7 +75,7 @@ namespace Scripts.Tests
             var name = Name(WaitForPuzzle());
 
             Run("tap GenerateEndlessLevel", "wait 30", "tap GenerateEndlessLevel");
-            var next = WaitForPuzzle();
+            var next = WaitForPuzzle(name);
             Assert.NotEqual(name, Name(next));
             Assert.Equal(2, Persistence.ProceduralLevelDao.GetUnsolvedCount());
         }

@@ -70,7 +70,7 @@ namespace Assets.Scripts.UI.LevelEditor
             continue;
           }
 
-          destination.Accept(Button.Empty());
+          destination.Accept(new Button(ButtonType.None));
         }
 
         // The images are refreshed after all cells are updated, and they are keyed by button
