@@ -156,7 +156,10 @@ namespace Example
             var endlessInView = Make("EndlessInView", endlessPage.transform, Vector3.zero, typeof(InView));
             var mainMenuInView = Make("MainMenuInView", mainMenu.transform, Vector3.zero, typeof(InView));
             var levelSelectInView = Make("LevelSelectInView", levelSelectPage.transform, Vector3.zero, typeof(InView));
-            Make("Title", mainMenu.transform, new Vector3(0, 250), typeof(SpriteRenderer));
+            var title = Rect("Title", mainMenu.transform, new Vector3(0, 250), 400, 150, typeof(TapToEmitParticles), typeof(SpriteRenderer));
+            Animate(title, MenuButtonStates());
+            Get<TapToEmitParticles>(title).RequiresGameBoard = false;
+            Get<TapToEmitParticles>(title).RequiresSfx = false;
 
             var play = Arrow("Play", mainMenu.transform, new Vector3(0, -100), Direction.Left, screen);
             var fromLevelSelect = Arrow("BackToMenu", levelSelectPage.transform, new Vector3(-220, 430), Direction.Right, screen);
