@@ -202,8 +202,7 @@ namespace UnityEngine
     public sealed class ParticleSystem : Component
     {
         public bool isPlaying { get; private set; }
-        public int EmittedCount { get; private set; }
-        public void Emit(int count) => EmittedCount += count;
+        public void Emit(int count) {}
         public void Play() => isPlaying = true;
     }
 

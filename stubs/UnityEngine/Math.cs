@@ -50,7 +50,6 @@ namespace UnityEngine
         public Vector3(float x, float y) : this(x, y, 0) {}
 
         public static Vector3 zero => new Vector3(0, 0, 0);
-        public static Vector3 one => new Vector3(1, 1, 1);
         public static Vector3 forward => new Vector3(0, 0, 1);
         public float sqrMagnitude => x * x + y * y + z * z;
         public float magnitude => (float) Math.Sqrt(sqrMagnitude);
@@ -79,7 +78,6 @@ namespace UnityEngine
 
         public static Quaternion identity => new Quaternion();
         public static Quaternion Euler(Vector3 euler) => new Quaternion { zDegrees = euler.z % 360f };
-        public Vector3 eulerAngles => new Vector3(0, 0, zDegrees);
         public static Quaternion operator *(Quaternion a, Quaternion b) => Euler(new Vector3(0, 0, a.zDegrees + b.zDegrees));
 
         /// <summary>Rotates a point about Z.</summary>
@@ -113,11 +111,8 @@ namespace UnityEngine
         public float yMin => y;
         public float xMax => x + width;
         public float yMax => y + height;
-        public Vector2 position => new Vector2(x, y);
         public Vector2 size => new Vector2(width, height);
         public Vector2 center => new Vector2(x + width / 2f, y + height / 2f);
-        public Vector2 min => new Vector2(xMin, yMin);
-        public Vector2 max => new Vector2(xMax, yMax);
 
         public bool Contains(Vector2 point) =>
             point.x >= xMin && point.x < xMax && point.y >= yMin && point.y < yMax;
@@ -137,8 +132,6 @@ namespace UnityEngine
         }
 
         public Vector3 extents => size * 0.5f;
-        public Vector3 min => center - extents;
-        public Vector3 max => center + extents;
     }
 
     public struct Color
