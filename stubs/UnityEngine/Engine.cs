@@ -325,20 +325,31 @@ namespace UnityEngine
 
         internal abstract bool Contains(Vector2 localPoint);
 
-        /// <summary>The enabled colliders in the scene whose bounds overlap this one's.</summary>
+        /// <summary>The enabled colliders in the scene whose shapes overlap this one's; shapes
+        /// that only touch do not overlap.</summary>
         public int OverlapCollider(ContactFilter2D filter, Collider2D[] results)
         {
             var count = 0;
-            var mine = bounds;
             foreach (var other in FindObjectsOfType<Collider2D>()) {
                 if (other == this || !other.enabled || count >= results.Length) continue;
-                var theirs = other.bounds;
-                if (System.Math.Abs(mine.center.x - theirs.center.x) <= mine.extents.x + theirs.extents.x &&
-                    System.Math.Abs(mine.center.y - theirs.center.y) <= mine.extents.y + theirs.extents.y) {
-                    results[count++] = other;
-                }
+                if (Overlaps(other)) results[count++] = other;
             }
             return count;
+        }
+
+        /// <summary>Circles by their centres' distance, boxes by their bounds, a box and a circle
+        /// by the box's point nearest the circle's centre.</summary>
+        private bool Overlaps(Collider2D other)
+        {
+            if (this is CircleCollider2D && !(other is CircleCollider2D)) return other.Overlaps(this);
+            Bounds mine = bounds, theirs = other.bounds;
+            var dx = System.Math.Abs(mine.center.x - theirs.center.x);
+            var dy = System.Math.Abs(mine.center.y - theirs.center.y);
+            if (this is CircleCollider2D) return dx * dx + dy * dy < (mine.extents.x + theirs.extents.x) * (mine.extents.x + theirs.extents.x);
+            if (!(other is CircleCollider2D)) return dx < mine.extents.x + theirs.extents.x && dy < mine.extents.y + theirs.extents.y;
+            var outX = System.Math.Max(0, dx - mine.extents.x);
+            var outY = System.Math.Max(0, dy - mine.extents.y);
+            return outX * outX + outY * outY < theirs.extents.x * theirs.extents.x;
         }
     }
 

@@ -151,7 +151,8 @@ namespace UnityEngine
 
         #region Frames
 
-        /// <summary>One frame: Start, Update, animators, coroutines, LateUpdate, FixedUpdate, then destruction.</summary>
+        /// <summary>One frame: Start, Update, animators, coroutines, Start of what the frame created,
+        /// LateUpdate, FixedUpdate, then destruction.</summary>
         public static void Frame()
         {
             foreach (var load in Loads.ToList()) {
@@ -159,10 +160,7 @@ namespace UnityEngine
             }
 
             var behaviours = Running().ToList();
-            foreach (var behaviour in behaviours.Where(b => !b.Started && b.isActiveAndEnabled)) {
-                behaviour.Started = true;
-                behaviour.Send("Start");
-            }
+            StartNew();
             Send(behaviours, "Update");
 
             foreach (var animator in SceneObjects().Where(go => go.activeInHierarchy).SelectMany(go => go.GetComponents<Animator>())) {
@@ -176,6 +174,7 @@ namespace UnityEngine
             }
 
             UpdateVisibility();
+            StartNew();
             Send(behaviours, "LateUpdate");
             Send(behaviours, "FixedUpdate");
 
@@ -185,6 +184,16 @@ namespace UnityEngine
             if (FrameMilliseconds > 0) System.Threading.Thread.Sleep(FrameMilliseconds);
             FrameCount++;
             Time.time += Time.deltaTime;
+        }
+
+        /// <summary>Starts the running behaviours that have not started, those created during the
+        /// frame too.</summary>
+        private static void StartNew()
+        {
+            foreach (var behaviour in Running().Where(b => !b.Started && b.isActiveAndEnabled).ToList()) {
+                behaviour.Started = true;
+                behaviour.Send("Start");
+            }
         }
 
         /// <summary>Sends OnBecameVisible / OnBecameInvisible when a renderer enters or leaves the screen.</summary>
@@ -298,6 +307,19 @@ namespace UnityEngine
             return null;
         }
 
+        /// <summary>Hands the event to each handler; what one throws is logged, as the event system does.</summary>
+        private static void Deliver<T>(GameObject gameObject, Action<T> send, string message) where T : class
+        {
+            foreach (var handler in Handlers<T>(gameObject)) {
+                try {
+                    send(handler);
+                }
+                catch (Exception e) {
+                    Report(handler as Component, message, e);
+                }
+            }
+        }
+
         private static PointerEventData Event(Vector2 point) => new PointerEventData { position = point };
 
         /// <summary>The press goes to every handler on the first object up from the one hit that
@@ -309,7 +331,7 @@ namespace UnityEngine
             _pressed = HandlerObject<IPointerDownHandler>(hit);
             _dragged = HandlerObject<IDragHandler>(hit);
             _dragging = false;
-            foreach (var handler in Handlers<IPointerDownHandler>(_pressed)) handler.OnPointerDown(Event(point));
+            Deliver<IPointerDownHandler>(_pressed, handler => handler.OnPointerDown(Event(point)), "OnPointerDown");
             return hit;
         }
 
@@ -318,14 +340,14 @@ namespace UnityEngine
             if (!_dragged) return;
             if (!_dragging) {
                 _dragging = true;
-                foreach (var handler in Handlers<IBeginDragHandler>(_dragged)) handler.OnBeginDrag(Event(point));
+                Deliver<IBeginDragHandler>(_dragged, handler => handler.OnBeginDrag(Event(point)), "OnBeginDrag");
             }
-            foreach (var handler in Handlers<IDragHandler>(_dragged)) handler.OnDrag(Event(point));
+            Deliver<IDragHandler>(_dragged, handler => handler.OnDrag(Event(point)), "OnDrag");
         }
 
         public static void PointerUp(Vector2 point)
         {
-            foreach (var handler in Handlers<IPointerUpHandler>(_pressed)) handler.OnPointerUp(Event(point));
+            Deliver<IPointerUpHandler>(_pressed, handler => handler.OnPointerUp(Event(point)), "OnPointerUp");
             _pressed = null;
             _dragged = null;
         }

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using Assets.Scripts.Models;
 using Xunit;
@@ -19,7 +20,7 @@ namespace Scripts.Tests
             Run("tap Play", "tap 1 Progression", "wait 60");
             Assert.Contains("level 001: 3 moves left", Run("show"));
 
-            Run("tile 4 7", "tile 3 7", "tile 4 6", "wait 200");
+            Assert.Contains("[sound] LevelComplete", Printed("tile 4 7", "tile 3 7", "tile 4 6", "wait 200"));
             var shown = Run("show");
             Assert.Contains("trophy: Ordinary", shown);
             Assert.Equal(LevelAvailability.Solved, Stored(1));
@@ -31,6 +32,21 @@ namespace Scripts.Tests
             Run("tile 1 7", "wait 200");
             Assert.Contains("trophy: Ordinary", Run("show"));
             Assert.Equal(LevelAvailability.Solved, Stored(2));
+        }
+
+        [Fact]
+        public void ADestroyFacingRightAmongOtherTilesFindsItsTargetAndTheLevelCompletes()
+        {
+            Start();
+            var board = new Dictionary<Location, Button> { [new Location(1, 5)] = new Button(ButtonType.Destroy, Direction.Right) };
+            foreach (var (x, y) in new[] { (2, 5), (0, 5), (1, 4), (1, 6), (2, 4), (2, 6) }) board[new Location(x, y)] = new Button(ButtonType.Solid);
+            Persistence.LevelDao.CreateOrUpdate(new Level(1, "001", Level.DefaultRows, Level.DefaultColumns, 6, board));
+
+            Start();
+            Run("tap Play", "tap 1 Progression", "wait 60", "tile 1 5", "wait 60");
+            foreach (var (x, y) in new[] { (0, 5), (1, 4), (1, 6), (2, 4), (2, 6) }) Run($"tile {x} {y}");
+            Run("wait 200");
+            Assert.Contains("trophy: Ordinary", Run("show"));
         }
 
         [Fact]

@@ -33,6 +33,21 @@ namespace Scripts.Tests
         protected static string Run(params string[] commands) =>
             string.Concat(commands.Select(Example.Program.Run));
 
+        /// <summary>Runs the commands and returns what the game printed meanwhile (sounds, vibrations).</summary>
+        protected static string Printed(params string[] commands)
+        {
+            var output = new StringWriter();
+            var console = Console.Out;
+            Console.SetOut(output);
+            try {
+                Run(commands);
+            }
+            finally {
+                Console.SetOut(console);
+            }
+            return output.ToString();
+        }
+
         /// <summary>Plays the shown level's solution, as the solver finds it, with taps and drags.</summary>
         protected static void SolveShownLevel()
         {

@@ -11,7 +11,7 @@ namespace Scripts.Tests
         public void APlacedLevelIsSavedAndLoadedBack()
         {
             Start("LevelEditor");
-            Run("drag 520 520 60 280", "drag 520 840 140 360", "drag 520 840 220 440", "drag 220 440 590 990", "type 7");
+            Run("drag 520 520 60 280", "drag 520 840 140 360", "drag 520 840 220 440", "drag 220 440 590 990", "drag 140 360 300 520", "type 7");
             var placed = Run("show");
             Assert.Contains("Destroy Up", placed);
             Assert.Contains("move limit 7", placed);
@@ -22,6 +22,7 @@ namespace Scripts.Tests
             Assert.Equal(7, saved.MaxMovesToWin);
             Assert.Equal(2, saved.Board.Count);
             Assert.Equal(new Button(ButtonType.Disable, Direction.Up), saved.Board[new Location(0, 0)]);
+            Assert.Equal(new Button(ButtonType.Destroy, Direction.Up), saved.Board[new Location(3, 3)]);
 
             Start("LevelEditor");
             Run("tap Load", "choose " + path);

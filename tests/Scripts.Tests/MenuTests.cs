@@ -1,5 +1,3 @@
-using System;
-using System.IO;
 using Xunit;
 
 namespace Scripts.Tests
@@ -46,17 +44,9 @@ namespace Scripts.Tests
             Assert.Contains("Sound off", Run("show"));
             Run("tap Settings", "wait 60");
 
-            var output = new StringWriter();
-            var console = Console.Out;
-            Console.SetOut(output);
-            try {
-                Run("tile 4 7", "wait 60");
-            }
-            finally {
-                Console.SetOut(console);
-            }
+            var printed = Printed("tile 4 7", "wait 60");
             Assert.Contains("2 moves left", Run("show"));
-            Assert.DoesNotContain("[sound]", output.ToString());
+            Assert.DoesNotContain("[sound]", printed);
 
             Start();
             Assert.False(Persistence.GameSettingsDao.Get().SfxEnabled);
