@@ -27,6 +27,7 @@ namespace Scripts.Tests
             Assert.Contains("page: MainMenu", Run("show"));
 
             RestartWithSolved(1, 2, 3, 4);
+            Assert.Contains("[vibration] Failure", Printed("tap ToEndless"));
             Run("tap Play", "tap 5 Progression", "wait 60");
             SolveShownLevel();
             Run("wait 200");

@@ -63,7 +63,7 @@ namespace Assets.Scripts.UI.MainMenu
             // target that got pointer down.
             if (_chosenCollider != null)
             {
-                var routeTo = _chosenCollider.GetComponent<IPointerDownHandler>();
+                var routeTo = _chosenCollider.GetComponents<IPointerDownHandler>().FirstOrDefault(handler => handler is Behaviour { isActiveAndEnabled: true });
                 if (routeTo != null) routeTo.OnPointerDown(eventData);
                 else this.LogWarn("Routed pointer down to {0}, but no PointerDownHandler detected.", _chosenCollider.transform);
             } else
@@ -79,13 +79,13 @@ namespace Assets.Scripts.UI.MainMenu
         {
             // IMPORTANT: Dragging onto a child collider after an initial pointer down *outside* of the area of any child caused the swipe control
             //            to become unresponsive, since the initial pointer down was routed to the swipe control, but no target handler.
-            if (_chosenCollider != null) _chosenCollider.GetComponent<IDragHandler>()?.OnDrag(eventData);
+            if (_chosenCollider != null) _chosenCollider.GetComponents<IDragHandler>().FirstOrDefault(handler => handler is Behaviour { isActiveAndEnabled: true })?.OnDrag(eventData);
             else _swipeControl.OnDrag(eventData);
         }
 
         public void OnPointerUp(PointerEventData eventData)
         {
-            if (_chosenCollider != null) _chosenCollider.GetComponent<IPointerUpHandler>()?.OnPointerUp(eventData);
+            if (_chosenCollider != null) _chosenCollider.GetComponents<IPointerUpHandler>().FirstOrDefault(handler => handler is Behaviour { isActiveAndEnabled: true })?.OnPointerUp(eventData);
             else _swipeControl.OnPointerUp(eventData);
 
             // Cleared after every release so the next press is hit-tested from scratch.
