@@ -183,12 +183,15 @@ namespace Example
 
             var levelSelector = LevelSelector(levelSelectPage, config, strip, screen, sfx);
 
-            // The campaign's board, shown in place of the menu strip while a level is played.
-            var board = CampaignBoard(sfx, gameObserver);
+            // The campaign's game, shown in place of the menu strip while a level is played: the
+            // board and its menu bar under one root, which the observer switches. The overlays stay
+            // beside it, as the observer fades them while the game is off.
+            var game = Make("Game", null, Vector3.zero);
+            var board = CampaignBoard(sfx, gameObserver, game.transform);
             InLevelSettings(board, sfx);
-            board.SetActive(false);
+            game.SetActive(false);
 
-            gameObserver.GameBoardObject = board;
+            gameObserver.GameBoardObject = game;
             gameObserver.GameBoard = Get<UnityGameBoard>(board);
             gameObserver.MainGuiObject = screen;
             gameObserver.LevelSelector = levelSelector;
@@ -315,9 +318,11 @@ namespace Example
         }
 
         /// <summary>The campaign's board, with the trophy that follows a solved level.</summary>
-        private static GameObject CampaignBoard(GameObject sfx, GameObserver observer)
+        private static GameObject CampaignBoard(GameObject sfx, GameObserver observer, Transform game)
         {
             var board = Board("GameBoard", UnityGameBoard.Tag, null, Vector3.zero, sfx, out var bar, typeof(GameBoardButtonSelection));
+            board.transform.SetParent(game);
+            bar.transform.SetParent(game);
             var trophy = Rect("LevelComplete", board.transform, new Vector3(2.5f, 4, -1), 3, 3,
                 typeof(NextLevel), typeof(SimpleSpriteColor));
             // A completion mode's bool shows the trophy, which then spins until the mode is reset.

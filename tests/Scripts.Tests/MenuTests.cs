@@ -53,12 +53,17 @@ namespace Scripts.Tests
         }
 
         [Fact]
-        public void EscapeLeavesTheBoardThenTheLevelSelect()
+        public void EscapeLeavesTheBoardWithTheSettingsClosedThenTheLevelSelect()
         {
             StartLevelOne();
-            Run("escape", "wait 60");
+            Run("tap Settings", "wait 60", "escape", "wait 60");
             Assert.Contains("page: LevelSelect", Run("show"));
-            Run("escape", "wait 60");
+            Run("tap 1 Progression", "wait 60", "tile 4 7");
+            var shown = Run("show");
+            Assert.DoesNotContain("panel:", shown);
+            Assert.Contains("2 moves left", shown);
+
+            Run("escape", "wait 60", "escape", "wait 60");
             Assert.Contains("page: MainMenu", Run("show"));
         }
     }
