@@ -45,7 +45,41 @@ namespace UnityEngine
         public static float time { get; internal set; }
     }
 
-    public static class Debug {}
+    /// <summary>
+    /// The player's log: each entry one line (severity, the context object's name, the message)
+    /// appended to Player.log in the persistent data folder, which stays open until the player
+    /// shuts down or is reset, and is readable meanwhile. Nothing goes to standard output, the
+    /// example's screen.
+    /// </summary>
+    public static class Debug
+    {
+        private static readonly object Lock = new object();
+        private static System.IO.StreamWriter _log;
+
+        public static void Log(object message, Object context) => Write("Message", message, context);
+        public static void LogWarning(object message, Object context) => Write("Warning", message, context);
+        public static void LogError(object message, Object context) => Write("Error", message, context);
+
+        private static void Write(string severity, object message, Object context)
+        {
+            lock (Lock) {
+                if (_log == null) {
+                    // Without a data folder (or with one gone) there is no log to write to.
+                    if (!System.IO.Directory.Exists(Application.persistentDataPath)) return;
+                    _log = new System.IO.StreamWriter(System.IO.Path.Combine(Application.persistentDataPath, "Player.log"), true) { AutoFlush = true };
+                }
+                _log.WriteLine($"{severity} {context?.name}: {message?.ToString().Replace(Environment.NewLine, " ")}");
+            }
+        }
+
+        internal static void Close()
+        {
+            lock (Lock) {
+                _log?.Dispose();
+                _log = null;
+            }
+        }
+    }
 
     public static class Application
     {

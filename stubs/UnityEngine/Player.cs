@@ -212,13 +212,14 @@ namespace UnityEngine
             Visible.RemoveWhere(go => !go);
         }
 
-        /// <summary>Sends OnApplicationQuit, as the engine does when the program ends.</summary>
+        /// <summary>Sends OnApplicationQuit, as the engine does when the program ends, and closes the log.</summary>
         public static void Shutdown()
         {
             foreach (var behaviour in Running().ToList()) behaviour.Send("OnApplicationQuit");
+            Debug.Close();
         }
 
-        /// <summary>Destroys every object, so that a new start begins from nothing.</summary>
+        /// <summary>Destroys every object and closes the log, so that a new start begins from nothing.</summary>
         public static void Reset()
         {
             foreach (var root in Objects.Where(go => go.transform.parent == null).ToList()) DestroyNow(root);
@@ -230,6 +231,7 @@ namespace UnityEngine
             ActiveScene = null;
             _pressed = null;
             _dragged = null;
+            Debug.Close();
         }
 
         public static void Frames(int count)

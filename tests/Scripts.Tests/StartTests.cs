@@ -25,6 +25,15 @@ namespace Scripts.Tests
         }
 
         [Fact]
+        public void TheScriptsLogToPlayerLogInTheDataFolder()
+        {
+            Start();
+            Run("tap Play", "tap 1 Progression");
+
+            Assert.Contains("Message LevelSelector: Loading level 1.", File.ReadAllLines(Path.Combine(Data, "Player.log")));
+        }
+
+        [Fact]
         public void AnOlderDatabaseGetsTheBundledLevelsItLacks()
         {
             Directory.CreateDirectory(Data);
