@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using Assets.Scripts.Core.Helper;
 using Assets.Scripts.Game;
 using Assets.Scripts.Models;
 
@@ -21,10 +20,11 @@ namespace Assets.Scripts.AlphaGo.Solver
         {
             _states = gameBoard.BoardState;
             _movesLeft = gameBoard.MovesLeft;
-            // Summed, so the hash does not depend on the dictionary's order.
+            // Each pair's hash is mixed, so that it depends on where each state sits, then summed,
+            // so that the hash does not depend on the dictionary's order.
             unchecked {
                 foreach (var pair in _states) {
-                    _hash += Objects.HashCode(pair.Key, pair.Value);
+                    _hash += System.HashCode.Combine(pair.Key, pair.Value);
                 }
                 _hash = _hash * 31 + _movesLeft;
             }
