@@ -160,7 +160,7 @@ namespace UnityEngine
             }
 
             var behaviours = Running().ToList();
-            StartNew();
+            StartNew(behaviours);
             Send(behaviours, "Update");
 
             foreach (var animator in SceneObjects().Where(go => go.activeInHierarchy).SelectMany(go => go.GetComponents<Animator>())) {
@@ -174,7 +174,7 @@ namespace UnityEngine
             }
 
             UpdateVisibility();
-            StartNew();
+            StartNew(Running().ToList());
             Send(behaviours, "LateUpdate");
             Send(behaviours, "FixedUpdate");
 
@@ -186,11 +186,10 @@ namespace UnityEngine
             Time.time += Time.deltaTime;
         }
 
-        /// <summary>Starts the running behaviours that have not started, those created during the
-        /// frame too.</summary>
-        private static void StartNew()
+        /// <summary>Starts those of the running behaviours that have not started.</summary>
+        private static void StartNew(List<MonoBehaviour> running)
         {
-            foreach (var behaviour in Running().Where(b => !b.Started && b.isActiveAndEnabled).ToList()) {
+            foreach (var behaviour in running.Where(b => !b.Started && b.isActiveAndEnabled)) {
                 behaviour.Started = true;
                 behaviour.Send("Start");
             }
