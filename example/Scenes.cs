@@ -449,14 +449,13 @@ namespace Example
 
         /// <summary>
         /// A tile: UnityButton with its collider, renderer and animator, the Underlay and Overlay
-        /// children and the sprite, and the dragged copy that follows the pointer.
+        /// children, and the dragged copy that follows the pointer.
         /// </summary>
         private static GameObject TilePrefab(GameObject sfx)
         {
             var tile = Rect("Button", null, Vector3.zero, 1, 1, typeof(UnityButton));
             Layer("Underlay", tile.transform);
             Layer("Overlay", tile.transform);
-            Make("Sprite", tile.transform, Vector3.zero, typeof(SpriteRenderer));
             // Reset comes first: UpdateTo resets a tile just before a swap's PostSwap.
             var states = new AnimatorController { DefaultState = "Idle" }
                 .Trigger("Reset").Transition(null, "Reset", "Idle")

@@ -30,7 +30,9 @@ namespace Scripts.Tests
             Start();
             Run("tap Play", "tap 1 Progression");
 
-            Assert.Contains("Message LevelSelector: Loading level 1.", File.ReadAllLines(Path.Combine(Data, "Player.log")));
+            var log = File.ReadAllLines(Path.Combine(Data, "Player.log"));
+            Assert.Contains("Message LevelSelector: Loading level 1.", log);
+            Assert.DoesNotContain(log, line => line.Contains("Expected 3 children"));
         }
 
         [Fact]
