@@ -63,7 +63,7 @@ namespace Assets.Scripts.UI.MainMenu
             // target that got pointer down.
             if (_chosenCollider != null)
             {
-                var routeTo = _chosenCollider.GetComponents<IPointerDownHandler>().FirstOrDefault(handler => handler is Behaviour { isActiveAndEnabled: true });
+                var routeTo = EnabledHandler<IPointerDownHandler>();
                 if (routeTo != null) routeTo.OnPointerDown(eventData);
                 else this.LogWarn("Routed pointer down to {0}, but no PointerDownHandler detected.", _chosenCollider.transform);
             } else
@@ -79,18 +79,22 @@ namespace Assets.Scripts.UI.MainMenu
         {
             // IMPORTANT: Dragging onto a child collider after an initial pointer down *outside* of the area of any child caused the swipe control
             //            to become unresponsive, since the initial pointer down was routed to the swipe control, but no target handler.
-            if (_chosenCollider != null) _chosenCollider.GetComponents<IDragHandler>().FirstOrDefault(handler => handler is Behaviour { isActiveAndEnabled: true })?.OnDrag(eventData);
+            if (_chosenCollider != null) EnabledHandler<IDragHandler>()?.OnDrag(eventData);
             else _swipeControl.OnDrag(eventData);
         }
 
         public void OnPointerUp(PointerEventData eventData)
         {
-            if (_chosenCollider != null) _chosenCollider.GetComponents<IPointerUpHandler>().FirstOrDefault(handler => handler is Behaviour { isActiveAndEnabled: true })?.OnPointerUp(eventData);
+            if (_chosenCollider != null) EnabledHandler<IPointerUpHandler>()?.OnPointerUp(eventData);
             else _swipeControl.OnPointerUp(eventData);
 
             // Cleared after every release so the next press is hit-tested from scratch.
             _chosenCollider = null;
         }
+
+        /// <summary>The chosen collider's first handler of the kind that is active and enabled.</summary>
+        private T EnabledHandler<T>() where T : class =>
+            _chosenCollider.GetComponents<T>().FirstOrDefault(handler => handler is Behaviour { isActiveAndEnabled: true });
 
         /// <summary>
         /// Breadth-first walk over all descendants, yielding lazily; level one children first, then
