@@ -58,9 +58,10 @@ namespace Assets.Scripts.Persistence
 
         public Models.GameSettings Update(Func<Models.GameSettings, Models.GameSettings> updater)
         {
-            // Dropping the cache makes the next Get reload the row this update writes.
+            // Dropping the cache once the row is written makes the next Get reload it.
+            var updated = InTransaction(command => Update(command, updater));
             InvalidateCache();
-            return InTransaction(command => Update(command, updater));
+            return updated;
         }
 
         public static Models.GameSettings Default()

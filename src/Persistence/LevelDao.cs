@@ -87,10 +87,10 @@ namespace Assets.Scripts.Persistence
 		/// </summary>
 		public void CreateOrUpdate(Level level)
 		{
-			// The cache is cleared before the write, so the next read goes back to the database
+			// The cache is cleared after the write, so the next read goes back to the database
 			// rather than returning the list from before this change.
-			InvalidateCache();
 			InTransaction(command => CreateOrUpdate(command, level), true);
+			InvalidateCache();
 		}
 
 		/// <summary>
@@ -152,13 +152,10 @@ namespace Assets.Scripts.Persistence
 				"ColumnCount INTEGER NOT NULL," +
 				"MaxMovesToWin INTEGER NOT NULL," +
 				"Board TEXT NOT NULL)";
-			// The index is built only when the create statement reports a nonzero result. A run
-			// that reports zero leaves the table without it.
-			if (command.ExecuteNonQuery() != 0)
-			{
-				command.CommandText = "CREATE INDEX Level_Index ON Level (Name)";
-				command.ExecuteNonQuery();
-			}
+			// The index is built when it is missing, whatever the create statement reports.
+			command.ExecuteNonQuery();
+			command.CommandText = "CREATE INDEX IF NOT EXISTS Level_Index ON Level (Name)";
+			command.ExecuteNonQuery();
 		}
 
 		internal static List<Level> GetAll(IDbCommand command)
@@ -179,7 +176,8 @@ namespace Assets.Scripts.Persistence
 						try
 						{
 							var id = reader.GetInt32(0);
-							var name = reader.GetString(1);
+							// Name may be NULL.
+							var name = reader.IsDBNull(1) ? null : reader.GetString(1);
 							var rowCount = reader.GetInt32(2);
 							var columnCount = reader.GetInt32(3);
 							var maxMovesToWin = reader.GetInt32(4);

@@ -397,6 +397,7 @@ namespace Assets.Scripts.Persistence
                     // _internalEnabled was set, and Update will retry later.
                     _tablesCreated = false;
                     this.LogError("Create tables failed.", tablesCreated.Exception);
+                    daos.ForEach(dao => dao?.Dispose());
                     yield break;
                 }
                 _tablesCreated = true;
@@ -421,6 +422,19 @@ namespace Assets.Scripts.Persistence
                                 this.Log("Found backup database path [{0}].", backupDatabasePath);
                             } 
                             
+                            // SQLite cannot open a database inside the application archive, so
+                            // one behind a jar URL is first copied out beside the local one.
+                            if (backupDatabasePath.StartsWith("jar:", StringComparison.Ordinal))
+                            {
+                                using (UnityWebRequest request = UnityWebRequest.Get(backupDatabasePath))
+                                {
+                                    UnityWebRequestAsyncOperation copy = request.SendWebRequest();
+                                    SpinWait.SpinUntil(() => copy.isDone);
+                                    backupDatabasePath = DatabasePath + ".bundled";
+                                    File.WriteAllBytes(backupDatabasePath, request.downloadHandler.data);
+                                }
+                            }
+
                             // Trim off the file prefix if it's there.
                             string file = "file://";
                             {
@@ -576,6 +590,8 @@ namespace Assets.Scripts.Persistence
             IEnumerator enumerator = InitializeAndEnsureTablesExist(false);
             while (enumerator.MoveNext())
             {
+                // A yielded operation, the copy's web request, is waited for as a coroutine would.
+                SpinWait.SpinUntil(() => !(enumerator.Current is AsyncOperation operation) || operation.isDone);
                 Thread.Yield();
             }
         }

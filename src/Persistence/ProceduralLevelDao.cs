@@ -91,10 +91,9 @@ namespace Assets.Scripts.Persistence
                 return null;
             }
 
-            // Dropping the cached unsolved set and solved count before inserting makes the next
-            // read reload them with the new row.
-            InvalidateCache();
-            return InTransaction(
+            // Dropping the cached unsolved set and solved count once the row is inserted makes the
+            // next read reload them with the new row.
+            var created = InTransaction(
                 command =>
                 {
                     if (!Create(command, level))
@@ -113,6 +112,8 @@ namespace Assets.Scripts.Persistence
                     return null;
                 },
                 true);
+            InvalidateCache();
+            return created;
         }
 
         /// <summary>
@@ -136,8 +137,10 @@ namespace Assets.Scripts.Persistence
             if (solved)
             {
                 // A solved level leaves the unsolved set and raises the solved count, so both
-                // cached entries are dropped and the row is written at once rather than queued.
+                // cached entries are dropped and the row is written at once rather than queued,
+                // after the queued writes of earlier moves, which would otherwise undo it.
                 InvalidateCache();
+                DrainTaskQueue();
                 InTransaction(command => Update(command, level, moves, solved), true);
             }
             else
@@ -219,12 +222,9 @@ namespace Assets.Scripts.Persistence
             command.Parameters.Clear();
             //                                                         0   1     2         3            4              5            6         7      
             command.CommandText = "CREATE TABLE IF NOT EXISTS ProceduralLevel (Id INTEGER NOT NULL PRIMARY KEY AUTOINCREMENT,Name TEXT UNIQUE,RowCount INTEGER NOT NULL,ColumnCount INTEGER NOT NULL,MaxMovesToWin INTEGER NOT NULL,Board TEXT NOT NULL,Solved INTEGER NOT NULL,Moves TEXT)";
-            var created = command.ExecuteNonQuery();
-            if (created != 0)
-            {
-                command.CommandText = "CREATE INDEX Level_Index ON Level (Name)";
-                command.ExecuteNonQuery();
-            }
+            command.ExecuteNonQuery();
+            command.CommandText = "CREATE INDEX IF NOT EXISTS ProceduralLevel_Index ON ProceduralLevel (Name)";
+            command.ExecuteNonQuery();
         }
 
         /// <summary>

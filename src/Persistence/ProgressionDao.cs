@@ -66,8 +66,8 @@ namespace Assets.Scripts.Persistence
 
         /// <summary>
         /// Searches forward from the level after currentLevelId, then wraps to the start, and never
-        /// returns currentLevelId itself. Only Available levels match. Example: levels 1..10,
-        /// current 7, Available {3, 9} gives 9; with only {3} it gives 3.
+        /// returns currentLevelId itself. Only levels of the given availability match. Example:
+        /// levels 1..10, current 7, Available {3, 9} gives 9; with only {3} it gives 3.
         /// </summary>
         public bool TryGetNextLevel(int currentLevelId, out int nextLevelId, out LevelProgression nextLevelProgression, LevelAvailability availability = LevelAvailability.Available)
         {
@@ -85,7 +85,7 @@ namespace Assets.Scripts.Persistence
             for (var i = index + 1; i < orderedLevels.Count; i++)
             {
                 var id = orderedLevels[i];
-                if (dict.TryGetValue(id, out var progression) && progression.Availability == LevelAvailability.Available)
+                if (dict.TryGetValue(id, out var progression) && progression.Availability == availability)
                 {
                     nextLevelId = id;
                     nextLevelProgression = progression;
@@ -96,7 +96,7 @@ namespace Assets.Scripts.Persistence
             for (var i = 0; i < index; i++)
             {
                 var id = orderedLevels[i];
-                if (dict.TryGetValue(id, out var progression) && progression.Availability == LevelAvailability.Available)
+                if (dict.TryGetValue(id, out var progression) && progression.Availability == availability)
                 {
                     nextLevelId = id;
                     nextLevelProgression = progression;
@@ -268,10 +268,17 @@ namespace Assets.Scripts.Persistence
                 }
             }
 
-            // Entries for the following row are always produced as Foreshadowed, whatever their
-            // current state.
+            // Entries for the following row are produced as Foreshadowed, unless they are already
+            // `available` or `solved`, so that their progress is kept.
             foreach (var id in foreshadowedLevels)
-                freshProgressions.Add(id, LevelProgression.Empty(LevelAvailability.Foreshadowed));
+            {
+                if (!currentLevelProgressions.TryGetValue(id, out var currentLevelProgression) ||
+                    (currentLevelProgression?.Availability != LevelAvailability.Available &&
+                     currentLevelProgression?.Availability != LevelAvailability.Solved))
+                {
+                    freshProgressions.Add(id, LevelProgression.Empty(LevelAvailability.Foreshadowed));
+                }
+            }
 
             return currentLevelProgressions.Merge(freshProgressions);
         }

@@ -77,6 +77,16 @@ namespace Scripts.Tests
             Assert.True(dao.Delete("b"));
             Assert.Equal(new[] { 2 }, dao.OrderedLevels);
             Assert.Null(dao.Get("b"));
+
+            // The Name column takes NULL, and such a level is read like the others.
+            using (var connection = Producer(_path)())
+            using (var command = connection.CreateCommand()) {
+                command.CommandText = "INSERT INTO Level (Name, RowCount, ColumnCount, MaxMovesToWin, Board) SELECT NULL, RowCount, ColumnCount, MaxMovesToWin, Board FROM Level";
+                command.ExecuteNonQuery();
+            }
+            dao.Delete("b");
+            Assert.Equal(new[] { 2, 3 }, dao.OrderedLevels);
+            Assert.Null(dao.Get(3).Name);
         }
 
         [Fact]
@@ -105,6 +115,15 @@ namespace Scripts.Tests
             Assert.Equal(LevelAvailability.Available, all[6].Availability);
             Assert.Equal(LevelAvailability.Available, all[10].Availability);
             Assert.Equal(LevelAvailability.Foreshadowed, all[11].Availability);
+            Assert.True(stored.TryGetNextLevel(6, out var next, out _, LevelAvailability.Foreshadowed));
+            Assert.Equal(11, next);
+
+            // A level that comes before the others moves the rows back, and those that the next
+            // row now holds keep what they had reached.
+            stored.CreateOrUpdate(0, LevelProgression.Empty(LevelAvailability.Locked));
+            all = stored.GetAll();
+            Assert.Equal(LevelAvailability.Solved, all[5].Availability);
+            Assert.Equal(LevelAvailability.Available, all[6].Availability);
         }
 
         [Fact]
@@ -119,14 +138,18 @@ namespace Scripts.Tests
             board.TryGetButton(new Location(2, 1), out var other);
             var moves = new List<Move> { half.InteractWith(other) };
 
+            // The move's write waits in the queue until after the solve has come.
+            var queueHeld = new System.Threading.ManualResetEventSlim();
+            AbstractDao.DbTaskQueue.Enqueue(queueHeld.Wait);
             dao.Update(created, moves, false);
             Assert.True(dao.TryGetLatestUnsolved(out var latest, out var latestMoves));
             Assert.Equal(created, latest);
             Assert.Equal(moves, latestMoves);
             Assert.Equal(0, dao.GetSolvedCount());
 
-            AbstractDao.DrainTaskQueue();
+            System.Threading.Tasks.Task.Delay(200).ContinueWith(_ => queueHeld.Set());
             dao.Update(created, moves, true);
+            AbstractDao.DrainTaskQueue();
             Assert.False(dao.TryGetLatestUnsolved(out _, out _));
             Assert.Equal(1, dao.GetSolvedCount());
         }
