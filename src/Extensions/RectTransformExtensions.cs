@@ -9,13 +9,10 @@ namespace Assets.Scripts.Extensions
             var corners = new Vector3[4];
             transform.GetWorldCorners(corners);
 
-            // corners[0] is the world bottom-left, but the size stays local, so scale and rotation
-            // are ignored.
+            // corners[0] and corners[2] are opposite world corners, so their middle is the world
+            // centre under any scale and rotation.
             var position = (Vector2) corners[0];
-            var rect = transform.rect;
-            rect = new Rect(position, rect.size);
-            
-            return rect.center;
+            return (position + (Vector2) corners[2]) / 2;
         }
     }
 }

@@ -22,7 +22,7 @@ namespace Assets.Scripts.UI
 
         private void Center()
         {
-            var parentGo = _transform.parent.gameObject;
+            var parentGo = _transform.parent?.gameObject;
             // Unity's overloaded bool test, which is false for a destroyed object as well as null.
             if (!parentGo)
             {

@@ -66,9 +66,8 @@ namespace Assets.Scripts.UI
                 return GestureType.Idle;
             }
 
-            // GameBoard.GameBoard is read here without a null check, even though the lines below
-            // use ?. on it.
-            if (GameBoard.GameBoard.MovesMade != 0)
+            // A board without a level shows no hint.
+            if (GameBoard.GameBoard?.MovesMade != 0)
             {
                 return GestureType.Idle;
             }

@@ -63,11 +63,11 @@ namespace Assets.Scripts.UI
         public bool CanSwipe(Direction direction)
         {
             // The edge pages decide the answer before the blacklist is checked, so page 0 only
-            // allows Left and the last page only allows Right. With NumScreens 1, page 0 wins and
-            // only Left is allowed.
+            // allows Left and the last page only allows Right. With NumScreens 1, there is no page
+            // to swipe to.
             if (ScreenIndex == 0)
             {
-                return direction == Direction.Left;
+                return direction == Direction.Left && 1 < NumScreens;
             }
 
             if (ScreenIndex == (NumScreens - 1))

@@ -61,11 +61,12 @@ namespace Assets.Scripts.UI
                     _controlAreaPositionAtStart.x - (Config.ScreenIndex - Config.InitialScreen) * ControlArea.rect.width / Config.NumScreens, 
                     _controlAreaPositionAtStart.y);
                 var swipeable = Config.SwipeableDirections;
-                // The allowed x range runs from one page to the left of the current page. Its
-                // width is one page at either end, or when only one direction is allowed, and two
-                // pages otherwise.
+                // The allowed x range runs from one page to the left of the current page, or from
+                // the current page on the last page or when only Right is allowed. Its width is one
+                // page at either end, or when only one direction is allowed, and two pages otherwise.
                 return new Rect(
-                    Config.ScreenIndex == (Config.NumScreens - 1) ? initialScreenOffset.x : initialScreenOffset.x - MaxDragDistance,
+                    Config.ScreenIndex == (Config.NumScreens - 1) || (swipeable.Count == 1 && swipeable[0] == Direction.Right)
+                        ? initialScreenOffset.x : initialScreenOffset.x - MaxDragDistance,
                     _controlAreaPositionAtStart.y,
                     Config.ScreenIndex == 0 || Config.ScreenIndex == (Config.NumScreens - 1) ||
                     (swipeable.Count == 1 && (swipeable[0] == Direction.Left || swipeable[0] == Direction.Right))

@@ -21,7 +21,8 @@ namespace Assets.Scripts.Utility
                 float width = Width;
                 float height = Height;
 
-                Texture2D texture2D = Texture2D.whiteTexture;
+                // A texture of its own: the built-in white texture is shared.
+                Texture2D texture2D = new Texture2D(1, 1);
                 // Rounded up so the texture covers a rect with a fractional size.
                 texture2D.Resize((int) Math.Ceiling(width), (int) Math.Ceiling(height));
 

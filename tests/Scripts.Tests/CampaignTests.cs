@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using Assets.Scripts.Models;
 using Xunit;
@@ -27,6 +28,8 @@ namespace Scripts.Tests
 
             Run("tap LevelComplete", "wait 200");
             Assert.Contains("level 002: 2 moves left", Run("show"));
+            // Level 001 completed once, not again while the next level came in.
+            Assert.DoesNotContain(File.ReadAllLines(Path.Combine(Data, "Player.log")), line => line.Contains("Re-solved"));
             Run("drag 300 850 200 850");
             Assert.Contains("level 002: 1 moves left", Run("show"));
             Run("tile 1 7", "wait 200");
@@ -62,6 +65,18 @@ namespace Scripts.Tests
             var before = Run("show");
             Run("tile 4 6");
             Assert.Equal(before, Run("show"));
+        }
+
+        [Fact]
+        public void ALevelRemovedFromTheStoreMovesTheLaterOnesUp()
+        {
+            Start();
+            Run("tap Play");
+            Persistence.LevelDao.Delete(3);
+            var shown = Run("wait 2", "show");
+
+            Assert.Contains(": 001 Available, 002 Available, 004 Available, 005 Available, 006 Foreshadowed", shown);
+            Assert.DoesNotContain(UnityEngine.Object.FindObjectsOfType<UnityEngine.Transform>(), t => t.name == "3 Progression");
         }
 
         [Fact]

@@ -71,9 +71,8 @@ namespace Assets.Scripts.UI.Buttons
                 SetTrigger("TapOrDragCancel");
             }
 
-            // A pending confirmation survives disable and only stale tap triggers are cleared.
-            // Without a confirmation those triggers are left alone.
-            if (ConfirmationTime == null)
+            // A pending confirmation is cleared; without one, the stale tap triggers are.
+            if (ConfirmationTime != null)
             {
                 ConfirmationTime = null;
             }

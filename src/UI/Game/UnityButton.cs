@@ -364,9 +364,10 @@ namespace Assets.Scripts.UI.Game
                 return false;
             }
 
-            // Stopping coroutines runs the finally block of any destroy motion, so the tile snaps
-            // back to its origin before the new type is shown.
+            // Stopping coroutines ends any destroy motion, which need not run its finally block,
+            // so the tile is put back at its origin before the new type is shown.
             StopAllCoroutines();
+            ResetLocation();
             ResetAnimatorState();
 
             if (buttonType != ButtonType.None)

@@ -35,7 +35,7 @@ namespace Assets.Scripts.UI.LevelEditor
         /// </summary>
         private static Sprite GridOutline =>
             GridOutlineInternal ? GridOutlineInternal 
-                : (GridOutlineInternal = Resources.Load<Sprite>(@"LevelEditor\LevelEditorTileBackground"));
+                : (GridOutlineInternal = Resources.Load<Sprite>("LevelEditor/LevelEditorTileBackground"));
 
         /// <summary>
         /// A reference to the data in who's spirit this <seealso cref="UnityEngine.Component"/> lives in.

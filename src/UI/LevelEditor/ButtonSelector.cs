@@ -100,8 +100,8 @@ namespace Assets.Scripts.UI.LevelEditor
 
           var movableTransform = _buttonList.GetComponent<RectTransform>();
           // Half the overflow height bounds the scroll. For example, a 900 tall list in a 500 tall
-          // toolbar may move between -200 and 200.
-          var yBound = (movableTransform.rect.height - _transform.rect.height) / 2;
+          // toolbar may move between -200 and 200; a list shorter than the toolbar stays put.
+          var yBound = Math.Max(0f, (movableTransform.rect.height - _transform.rect.height) / 2);
           if (pointerEventData.TryGetLocalPoint(_transform, out var localPosition))
           {
             var yDelta = localPosition.y - localPointerPositionLastFrame.y;

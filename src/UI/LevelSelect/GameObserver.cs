@@ -475,7 +475,6 @@ namespace Assets.Scripts.UI.LevelSelect
                         InternalSwitchToGame(levelToReplay, existingProgression?.Moves);
                     }
 
-                    ResetState();
                     return;
                 }
                 case LevelCompletionMode.FinalLevel:
@@ -505,7 +504,6 @@ namespace Assets.Scripts.UI.LevelSelect
                 }
 
                 InternalSwitchToGame(levelToSwitchTo, nextProgression?.Moves);
-                ResetState();
                 return;
             }
 

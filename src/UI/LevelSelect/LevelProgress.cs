@@ -40,9 +40,10 @@ namespace Assets.Scripts.UI.LevelSelect
 
 				this.Log("Changing progression for level [{0}] from [{1}] to [{2}].", LevelId, previous?.Availability, value?.Availability);
 
+				// Only open or solved levels accept taps; a missing progression accepts none.
+				Interactable = false;
 				if (value == null) return;
 
-				// Only open or solved levels accept taps.
 				switch (value.Availability)
 				{
 					case LevelAvailability.Available:
@@ -71,7 +72,7 @@ namespace Assets.Scripts.UI.LevelSelect
 			{
 				if (!_animator) return false;
 				var info = _animator.GetCurrentAnimatorStateInfo(0);
-				return 1f <= info.normalizedTime % 1f;
+				return info.normalizedTime < 1f;
 			}
 		}
 

@@ -624,7 +624,7 @@ namespace Assets.Scripts.UI.LevelSelect {
                     // Their progression objects are kept.
                     if (previousLevels.IndexOf(level) != newLevels.IndexOf(level)) {
                         this.Log("Found mismatched order for level {0} during spawn - updating to {1}.", level, location);
-                        selector.GetComponentInParent<RectTransform>().localPosition = location;
+                        selector.transform.parent.localPosition = location;
                     }
                     continue;
                 }
@@ -648,8 +648,8 @@ namespace Assets.Scripts.UI.LevelSelect {
                 selectorTransform.localPosition = new Vector2(0, 0);
                 _selectors[level] = lp;
             }
-            // Levels that no longer exist are destroyed along with the object found via
-            // GetComponentInParent, and then removed from the map.
+            // Levels that no longer exist are destroyed along with their container, and then
+            // removed from the map.
             foreach (var item in previousLevels) {
                 if (newLevels.Contains(item)) {
                     continue;
@@ -659,7 +659,7 @@ namespace Assets.Scripts.UI.LevelSelect {
                     continue;
                 }
                 this.Log("Destroying outdated progression for {0}.", item);
-                Destroy(existing.GetComponentInParent<Transform>().gameObject);
+                Destroy(existing.transform.parent.gameObject);
                 _selectors.Remove(item);
             }
         }
