@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using System.Runtime.CompilerServices;
+using System.Linq;
 using System.Runtime.Serialization;
 using Assets.Scripts.Core.Extension;
 using Assets.Scripts.Core.Helper;
@@ -183,13 +183,14 @@ namespace Assets.Scripts.Game
 
             var ic = Source.CompareTo(other.Source);
             if (ic != 0) return ic;
-            // Moves with the same Source but different Changes are ordered by identity hash. That
-            // order is stable only within one run, and distinct moves whose identity hashes
-            // collide compare as 0. SourceLocation and InteractedLocation are ignored here, so
-            // CompareTo returning 0 does not imply Equals.
+            // Moves with the same Source but different Changes are ordered by a hash of the
+            // Changes' contents, alike for equal Changes, so the order is transitive; distinct
+            // Changes whose hashes collide compare as 0. SourceLocation and InteractedLocation are
+            // ignored here, so CompareTo returning 0 does not imply Equals.
+            int ChangesHash(Move move) => move.Changes.Aggregate(0, (hash, pair) => unchecked(hash + Objects.HashCode(pair.Key, pair.Value)));
             return Changes.ContentEquals(other.Changes)
                 ? 0
-                : RuntimeHelpers.GetHashCode(this).CompareTo(RuntimeHelpers.GetHashCode(other));
+                : ChangesHash(this).CompareTo(ChangesHash(other));
         }
 
         /// <summary>Indicates whether the current object is equal to another object of the same type.</summary>

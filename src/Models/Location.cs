@@ -122,13 +122,13 @@ namespace Assets.Scripts.Models
 
 		public int CompareTo(Location other)
 		{
-			var cmp = X - other.X;
+			var cmp = X.CompareTo(other.X);
 			if (cmp != 0)
 			{
 				return cmp;
 			}
 
-			return Y - other.Y;
+			return Y.CompareTo(other.Y);
 		}
 
 		public override int GetHashCode()

@@ -86,8 +86,8 @@ namespace Assets.Scripts.AlphaGo.Comparers
       AbstractProxyComparer proxy;
       if (ComplexGeneration)
       {
-        // Proxy constructors are collected outermost first, so popping rewraps the new core
-        // innermost first and rebuilds the same nesting order.
+        // Proxy constructors are collected outermost first, so reading them in pop order rewraps
+        // the new core innermost first and rebuilds the same nesting order.
         Stack<Func<IButtonComparer, IButtonComparer>> generators;
         generators = new Stack<Func<IButtonComparer, IButtonComparer>>();
         while (comparer is AbstractProxyComparer)
@@ -115,8 +115,9 @@ namespace Assets.Scripts.AlphaGo.Comparers
               if (0.5 < random.NextDouble())
                 newOrdered.Order[valueType] = oldOrder[valueType];
           }
-          while (0 < generators.Count)
-            gComparer = generators.Pop()(gComparer);
+          // Read without popping, so every call of this factory gets all the layers.
+          foreach (var generator in generators)
+            gComparer = generator(gComparer);
           return gComparer;
         };
       }

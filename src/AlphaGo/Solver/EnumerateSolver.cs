@@ -58,6 +58,9 @@ namespace Assets.Scripts.AlphaGo.Solver
         public IEnumerator EnumeratorSolve(IComparer<Button> baseOuterComparer, IComparer<Button> baseDraggableComparer, Dictionary<ButtonType, IComparer<Button>> draggableComparers, int permutationYield = DefaultPermutationYield)
         {
             Permutations = 0;
+            // A run starts without the result of an earlier one.
+            Solution = null;
+            Terminal = false;
             PermutationYield = System.Math.Max(1, permutationYield);
             return EnumeratorDepthFirstSolve(baseOuterComparer, baseDraggableComparer, draggableComparers);
         }
