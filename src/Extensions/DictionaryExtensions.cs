@@ -148,5 +148,19 @@ namespace Assets.Scripts.Extensions
             // Pairs are compared by both key and value.
             return !dictionary.Except(other).Any();
         }
+
+        /// <summary>
+        /// A hash of the contents, alike for dictionaries that are ContentEquals: each pair's hash is
+        /// mixed, so that it depends on which value sits at which key, then summed, so that it does
+        /// not depend on the dictionary's order.
+        /// </summary>
+        public static int ContentHashCode<K, V>(this Dictionary<K, V> dictionary)
+        {
+            var hash = 0;
+            foreach (var pair in dictionary) {
+                hash = unchecked(hash + HashCode.Combine(pair.Key, pair.Value));
+            }
+            return hash;
+        }
     }
 }

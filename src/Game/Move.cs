@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Runtime.Serialization;
 using Assets.Scripts.Core.Extension;
 using Assets.Scripts.Core.Helper;
@@ -184,13 +183,13 @@ namespace Assets.Scripts.Game
             var ic = Source.CompareTo(other.Source);
             if (ic != 0) return ic;
             // Moves with the same Source but different Changes are ordered by a hash of the
-            // Changes' contents, alike for equal Changes, so the order is transitive; distinct
-            // Changes whose hashes collide compare as 0. SourceLocation and InteractedLocation are
-            // ignored here, so CompareTo returning 0 does not imply Equals.
-            int ChangesHash(Move move) => move.Changes.Aggregate(0, (hash, pair) => unchecked(hash + Objects.HashCode(pair.Key, pair.Value)));
+            // Changes' contents, alike for equal Changes, so the order is transitive. That order
+            // is stable only within one run, and distinct Changes whose hashes collide compare as
+            // 0. SourceLocation and InteractedLocation are ignored here, so CompareTo returning 0
+            // does not imply Equals.
             return Changes.ContentEquals(other.Changes)
                 ? 0
-                : ChangesHash(this).CompareTo(ChangesHash(other));
+                : Changes.ContentHashCode().CompareTo(other.Changes.ContentHashCode());
         }
 
         /// <summary>Indicates whether the current object is equal to another object of the same type.</summary>

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using Assets.Scripts.Extensions;
 using Assets.Scripts.Game;
 using Assets.Scripts.Models;
 
@@ -20,13 +21,8 @@ namespace Assets.Scripts.AlphaGo.Solver
         {
             _states = gameBoard.BoardState;
             _movesLeft = gameBoard.MovesLeft;
-            // Each pair's hash is mixed, so that it depends on where each state sits, then summed,
-            // so that the hash does not depend on the dictionary's order.
             unchecked {
-                foreach (var pair in _states) {
-                    _hash += System.HashCode.Combine(pair.Key, pair.Value);
-                }
-                _hash = _hash * 31 + _movesLeft;
+                _hash = _states.ContentHashCode() * 31 + _movesLeft;
             }
         }
 
