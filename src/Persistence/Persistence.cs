@@ -350,7 +350,7 @@ namespace Assets.Scripts.Persistence
                 };
 
                 // Instantiate the DAOs.
-                GameSettingsDao gameSettingssDao = null;
+                GameSettingsDao gameSettingsDao = null;
                 LevelDao levelDao = null;
                 ProgressionDao progressionDao = null;
                 ProceduralLevelDao proceduralLevelDao = null;
@@ -359,7 +359,7 @@ namespace Assets.Scripts.Persistence
                 // The tables don't exist, so create the dao data objects.
                 Task daosCreated = Task.Run(() =>
                 {
-                    gameSettingssDao = new GameSettingsDao(connectionProducer);
+                    gameSettingsDao = new GameSettingsDao(connectionProducer);
                     levelDao = new LevelDao(connectionProducer);
                     progressionDao = new ProgressionDao(connectionProducer);
                     proceduralLevelDao = new ProceduralLevelDao(connectionProducer);
@@ -378,7 +378,7 @@ namespace Assets.Scripts.Persistence
                 // Try to create the tables.
                 List<AbstractDao> daos = new List<AbstractDao>(5)
                 {
-                    gameSettingssDao,
+                    gameSettingsDao,
                     levelDao,
                     progressionDao,
                     proceduralLevelDao,
@@ -533,7 +533,7 @@ namespace Assets.Scripts.Persistence
                 }
                 
                 // Save the daos and return.
-                GameSettingsDao = gameSettingssDao;
+                GameSettingsDao = gameSettingsDao;
                 LevelDao = levelDao;
                 ProgressionDao = progressionDao;
                 ProceduralLevelDao = proceduralLevelDao;

@@ -294,10 +294,10 @@ namespace Assets.Scripts.Persistence
             command.Parameters.Clear();
             command.CommandText = $@"SELECT Id, Name, RowCount, ColumnCount, MaxMovesToWin, Board, Moves FROM ProceduralLevel WHERE Name=@name AND Solved != 1 LIMIT 1";
 
-            var parameterTag = command.CreateParameter();
-            parameterTag.ParameterName = $@"name";
-            parameterTag.Value = levelName;
-            command.Parameters.Add(parameterTag);
+            var nameParameter = command.CreateParameter();
+            nameParameter.ParameterName = $@"name";
+            nameParameter.Value = levelName;
+            command.Parameters.Add(nameParameter);
 
             using (var reader = command.ExecuteReader())
             {

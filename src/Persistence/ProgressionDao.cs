@@ -125,51 +125,51 @@ namespace Assets.Scripts.Persistence
         {
             // This is the cached dictionary itself, so the edits below are visible to readers
             // straight away; initial is the only snapshot.
-            var levelProgressionsCopy = InternalGetAll();
+            var cachedProgressions = InternalGetAll();
             // We check for differences with a copy rather than the underlying data since the underlying data
             // may have been updated while processing in the async. thread and we wouldn't detect the differences.
-            var initial = levelProgressionsCopy.ToDictionary();
+            var initial = cachedProgressions.ToDictionary();
             if (update != null)
-                foreach (var (id, updatedProgression) in levelProgressions ?? levelProgressionsCopy.ToDictionary())
+                foreach (var (id, updatedProgression) in levelProgressions ?? cachedProgressions.ToDictionary())
                 {
-                    if (levelProgressionsCopy.TryGetValue(id, out var progression))
+                    if (cachedProgressions.TryGetValue(id, out var progression))
                     {
                         if (update(id, progression, out var updated))
-                            levelProgressionsCopy[id] = updated;
+                            cachedProgressions[id] = updated;
                     }
                     else
                     {
-                        levelProgressionsCopy[id] = updatedProgression;
+                        cachedProgressions[id] = updatedProgression;
                     }
                 }
             else if (levelProgressions != null)
                 foreach (var (id, newProgression) in levelProgressions)
                 {
-                    levelProgressionsCopy[id] = newProgression;
+                    cachedProgressions[id] = newProgression;
                 }
             else
                 return;
 
             // With nothing changed, the unlock rules are not re-run and nothing is queued.
-            if (levelProgressionsCopy.ContentEquals(initial))
+            if (cachedProgressions.ContentEquals(initial))
                 return;
 
-            PersistAndEnsureProgress(initial, levelProgressionsCopy);
+            PersistAndEnsureProgress(initial, cachedProgressions);
         }
 
         public void Update(int levelId, Func<LevelProgression, LevelProgression> update)
         {
-            var levelProgressionsCopy = InternalGetAll();
+            var cachedProgressions = InternalGetAll();
             // We check for differences with a copy rather than the underlying data since the underlying data
             // may have been updated while processing in the async. thread and we wouldn't detect the differences.
-            var initial = levelProgressionsCopy.ToDictionary();
+            var initial = cachedProgressions.ToDictionary();
             // Unknown levels are ignored, and update is never called for them.
-            if (!levelProgressionsCopy.TryGetValue(levelId, out var progression))
+            if (!cachedProgressions.TryGetValue(levelId, out var progression))
                 return;
 
             var newProgression = update(progression);
-            levelProgressionsCopy[levelId] = newProgression;
-            PersistAndEnsureProgress(initial, levelProgressionsCopy);
+            cachedProgressions[levelId] = newProgression;
+            PersistAndEnsureProgress(initial, cachedProgressions);
         }
 
         public bool Delete(int levelId)
@@ -224,8 +224,8 @@ namespace Assets.Scripts.Persistence
         {
             var orderedLevels = currentLevelProgressions.Keys.Distinct().OrderBy(a => a).ToList();
 
-            // Find first Solved level index
-            var firstSolved = 0;
+            // Find first unsolved level index
+            var firstUnsolved = 0;
             for (var i = 0; i < orderedLevels.Count; i++)
             {
                 var id = orderedLevels[i];
@@ -233,23 +233,22 @@ namespace Assets.Scripts.Persistence
                 // A null or unsolved level ends the run; solved levels after a gap do not count.
                 if (levelProgression == null || levelProgression.Availability != LevelAvailability.Solved)
                     break;
-                firstSolved++;
+                firstUnsolved++;
             }
 
             // Round index to multiple rows and find first one of the row, but never exceed size of level list.
-            firstSolved = firstSolved / LevelsPerRow * LevelsPerRow;
+            firstUnsolved = firstUnsolved / LevelsPerRow * LevelsPerRow;
 
-            var count = LevelsPerRow;
-            var availableLevels = new List<int>(count);
-            var foreshadowedLevels = new List<int>(count);
-            for (var i = firstSolved; i < firstSolved + count; i++)
+            var availableLevels = new List<int>(LevelsPerRow);
+            var foreshadowedLevels = new List<int>(LevelsPerRow);
+            for (var i = firstUnsolved; i < firstUnsolved + LevelsPerRow; i++)
             {
                 // The last row may be short, and a row past the end yields no ids.
                 if (0 <= i && i < orderedLevels.Count)
                     availableLevels.Add(orderedLevels[i]);
             }
 
-            for (var i = firstSolved + count; i < firstSolved + 2 * count; i++)
+            for (var i = firstUnsolved + LevelsPerRow; i < firstUnsolved + 2 * LevelsPerRow; i++)
             {
                 if (0 <= i && i < orderedLevels.Count)
                     foreshadowedLevels.Add(orderedLevels[i]);
@@ -308,9 +307,9 @@ namespace Assets.Scripts.Persistence
         /// </summary>
         internal static void CreateProgressionsForAllLevels(IDbCommand command)
         {
-            var availableLevels = LevelDao.GetAll(command);
+            var levels = LevelDao.GetAll(command);
             var levelProgressions = GetAll(command);
-            foreach (var level in availableLevels)
+            foreach (var level in levels)
             {
                 if (!level.Id.HasValue)
                     continue;

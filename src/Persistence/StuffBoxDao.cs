@@ -39,11 +39,11 @@ namespace Assets.Scripts.Persistence
             var localVersion = int.MinValue;
             // int.MinValue marks a missing or unparsable value. That marker is cached too and
             // stays until UpdateVersion replaces it.
-            var localVersion2 = (int) DbCache.GetOrAdd(VersionCacheKey, InTransaction(command =>
+            var cachedVersion = (int) DbCache.GetOrAdd(VersionCacheKey, InTransaction(command =>
             {
-                if (TryGet(command, VersionCacheKey, out var osVersion))
+                if (TryGet(command, VersionCacheKey, out var storedVersion))
                 {
-                    if (int.TryParse(osVersion, out int versionInt))
+                    if (int.TryParse(storedVersion, out int versionInt))
                         localVersion = versionInt;
                 }
 
@@ -51,13 +51,13 @@ namespace Assets.Scripts.Persistence
             }));
 
             // A stored value equal to int.MinValue also reads as absent.
-            if (localVersion2 == int.MinValue)
+            if (cachedVersion == int.MinValue)
             {
                 version = 0;
                 return false;
             }
 
-            version = localVersion2;
+            version = cachedVersion;
             return true;
         }
 
