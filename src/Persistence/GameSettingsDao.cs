@@ -97,7 +97,7 @@ namespace Assets.Scripts.Persistence
 
             var key = command.CreateParameter();
             key.ParameterName = "type";
-            key.Value = "GameSettings";
+            key.Value = Models.GameSettings.SettingsType;
 
             command.Parameters.Add(key);
 
@@ -117,7 +117,7 @@ namespace Assets.Scripts.Persistence
             }
             catch (Exception ex)
             {
-                ((UnityEngine.Component) null).LogWarn("", ex);
+                DaoExtensions.Logger.LogWarn("", ex);
             }
 
             gameSettings = null;
@@ -145,7 +145,7 @@ namespace Assets.Scripts.Persistence
 
             var key = command.CreateParameter();
             key.ParameterName = "key";
-            key.Value = "GameSettings";
+            key.Value = Models.GameSettings.SettingsType;
 
             command.Parameters.Add(key);
 

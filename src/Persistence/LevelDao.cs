@@ -6,7 +6,6 @@ using Assets.Scripts.Core.Serialization;
 using Assets.Scripts.Core.Validate;
 using Assets.Scripts.Extensions;
 using Assets.Scripts.Models;
-using UnityEngine;
 
 namespace Assets.Scripts.Persistence
 {
@@ -137,7 +136,7 @@ namespace Assets.Scripts.Persistence
 			if (!string.IsNullOrEmpty(level.Name))
 				return Delete(level.Name);
 
-			LoggingExtensions.Log((Component) null, "Unable to delete level {0}, no id or name.", level);
+			LoggingExtensions.Log(null, "Unable to delete level {0}, no id or name.", level);
 			return false;
 		}
 
@@ -194,7 +193,7 @@ namespace Assets.Scripts.Persistence
 						}
 						catch (Exception e)
 						{
-							LoggingExtensions.LogWarn((Component) null, "Caught unexpected exception processing level result for record {0}.", e, row);
+							LoggingExtensions.LogWarn(null, "Caught unexpected exception processing level result for record {0}.", e, row);
 						}
 
 						// The row counter counts every record read, including skipped ones, so
@@ -204,7 +203,7 @@ namespace Assets.Scripts.Persistence
 				}
 				catch (Exception e)
 				{
-					LoggingExtensions.LogWarn((Component) null, "Caught unexpected exception processing GetAll for record {0}.", e, row);
+					LoggingExtensions.LogWarn(null, "Caught unexpected exception processing GetAll for record {0}.", e, row);
 				}
 			}
 
@@ -274,10 +273,10 @@ namespace Assets.Scripts.Persistence
 			columnCountParam.Value = level.ColumnCount;
 			command.Parameters.Add(columnCountParam);
 
-			var maxMovesToWin = command.CreateParameter();
-			maxMovesToWin.ParameterName = "maxMovesToWin";
-			maxMovesToWin.Value = level.MaxMovesToWin;
-			command.Parameters.Add(maxMovesToWin);
+			var maxMovesToWinParam = command.CreateParameter();
+			maxMovesToWinParam.ParameterName = "maxMovesToWin";
+			maxMovesToWinParam.Value = level.MaxMovesToWin;
+			command.Parameters.Add(maxMovesToWinParam);
 
 			var board = level.Board.JsonStringify(false);
 			var boardParam = command.CreateParameter();
