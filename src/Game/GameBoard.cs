@@ -394,10 +394,10 @@ namespace Assets.Scripts.Game
 
                 // A missing direction becomes None, which both neighbour searches reject.
                 var direction = button.Direction ?? Direction.None;
-                var mappedType = Map(button.Type, direction);
+                var mappedButton = Map(button.Type, direction);
 
-                _boardState[location] = mappedType;
-                _locationsByButton[mappedType] = location;
+                _boardState[location] = mappedButton;
+                _locationsByButton[mappedButton] = location;
             }
         }
 

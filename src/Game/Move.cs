@@ -130,14 +130,14 @@ namespace Assets.Scripts.Game
                 foreach (var pair in before)
                 {
                     var location = pair.Key;
-                    var b = pair.Value;
+                    var beforeState = pair.Value;
                     // A location missing from after becomes null, and StateChange then throws
                     // ArgumentNullException("after"). Locations present only in after are never
                     // visited, so both snapshots must hold the same keys with non-null values.
-                    if (!after.TryGetValue(location, out var a)) a = null;
+                    if (!after.TryGetValue(location, out var afterState)) afterState = null;
                     // Unchanged buttons are left out, so Changes holds only differences and is
                     // empty when the two snapshots match.
-                    if (!Equals(b, a)) _changes[location] = new StateChange(b, a);
+                    if (!Equals(beforeState, afterState)) _changes[location] = new StateChange(beforeState, afterState);
                 }
                 return this;
             }
@@ -180,8 +180,8 @@ namespace Assets.Scripts.Game
             // A null other returns -1, so nulls sort after every move.
             if (other == null) return -1;
 
-            var ic = Source.CompareTo(other.Source);
-            if (ic != 0) return ic;
+            var cmp = Source.CompareTo(other.Source);
+            if (cmp != 0) return cmp;
             // Moves with the same Source but different Changes are ordered by a hash of the
             // Changes' contents, alike for equal Changes, so the order is transitive. That order
             // is stable only within one run, and distinct Changes whose hashes collide compare as
@@ -314,8 +314,8 @@ namespace Assets.Scripts.Game
             if (other == null) return -1;
 
             // Before decides the order; After only breaks ties.
-            var ic = Before.CompareTo(other.Before);
-            return ic != 0 ? ic : After.CompareTo(other.After);
+            var cmp = Before.CompareTo(other.Before);
+            return cmp != 0 ? cmp : After.CompareTo(other.After);
         }
     }
 }
