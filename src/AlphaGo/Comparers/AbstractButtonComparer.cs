@@ -63,11 +63,11 @@ namespace Assets.Scripts.AlphaGo.Comparers
                 return -1;
             }
 
-            var tmp1 = PropertyResolver(lhs);
-            var tmp2 = PropertyResolver(rhs);
+            var lhsValue = PropertyResolver(lhs);
+            var rhsValue = PropertyResolver(rhs);
             // With Stronger set, a resolver giving 3 for lhs and 5 for rhs returns -2, so lhs
             // sorts first. Otherwise the sign flips and larger values come first.
-            return Stronger ? tmp1 - tmp2 : tmp2 - tmp1;
+            return Stronger ? lhsValue - rhsValue : rhsValue - lhsValue;
         }
 
         public override int GetHashCode()

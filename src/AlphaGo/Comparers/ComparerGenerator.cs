@@ -62,8 +62,8 @@ namespace Assets.Scripts.AlphaGo.Comparers
     {
       // Each registered type is equally likely; the sort type is chosen later by the caller of the
       // returned factory.
-      var tComparer = WallNetRandom.Instance.Next(ComparerTypes);
-      return Generator[tComparer];
+      var comparerType = WallNetRandom.Instance.Next(ComparerTypes);
+      return Generator[comparerType];
     }
 
     public static IButtonComparer ReplacementComparer(IButtonComparer comparer)
@@ -98,13 +98,13 @@ namespace Assets.Scripts.AlphaGo.Comparers
         }
         // Only the innermost core's type is kept; its stronger flag and settings are drawn again
         // by the generator.
-        var tComparer = comparer.GetType();
+        var comparerType = comparer.GetType();
         return delegate(IRandom random, SortType sortType) {
-          var gComparer  = Generator[tComparer](random, sortType);
+          var newComparer  = Generator[comparerType](random, sortType);
           // The closure reads the unwrapped core, so every call of this factory inherits from the
           // same original.
           var oldOrdered = comparer as AbstractOrderedButtonComparer;
-          var newOrdered = gComparer as AbstractOrderedButtonComparer;
+          var newOrdered = newComparer as AbstractOrderedButtonComparer;
           if (oldOrdered != null && newOrdered != null)
           {
             var oldOrder = oldOrdered.Order;
@@ -117,8 +117,8 @@ namespace Assets.Scripts.AlphaGo.Comparers
           }
           // Read without popping, so every call of this factory gets all the layers.
           foreach (var generator in generators)
-            gComparer = generator(gComparer);
-          return gComparer;
+            newComparer = generator(newComparer);
+          return newComparer;
         };
       }
       // Simple mode discards the proxy layers and regenerates only the core type.

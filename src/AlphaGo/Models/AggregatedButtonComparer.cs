@@ -33,9 +33,9 @@ namespace Assets.Scripts.AlphaGo.Models
         {
             for (int i = 0; i < Sorters.Count; i++)
             {
-                var sorter = Sorters[i].Compare(lhs, rhs);
-                if (sorter != 0)
-                    return sorter;
+                var result = Sorters[i].Compare(lhs, rhs);
+                if (result != 0)
+                    return result;
             }
             return 0;
         }

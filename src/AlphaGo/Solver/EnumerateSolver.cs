@@ -357,10 +357,10 @@ namespace Assets.Scripts.AlphaGo.Solver
                             surroundedSwaps += 1;
                         // A Swap with no strict neighbour of type Last counts as unlinked.
                         // Unlinked swaps offset NearNothing demands later.
-                        if (!(gameBoard.TryGetStrictNeighbor(button,Direction.Up   ,out var nb) && nb.Type == ButtonType.Last) &&
-                            !(gameBoard.TryGetStrictNeighbor(button,Direction.Right,out     nb) && nb.Type == ButtonType.Last) &&
-                            !(gameBoard.TryGetStrictNeighbor(button,Direction.Down ,out     nb) && nb.Type == ButtonType.Last) &&
-                            !(gameBoard.TryGetStrictNeighbor(button,Direction.Left ,out     nb) && nb.Type == ButtonType.Last))
+                        if (!(gameBoard.TryGetStrictNeighbor(button,Direction.Up   ,out var swapNeighbor) && swapNeighbor.Type == ButtonType.Last) &&
+                            !(gameBoard.TryGetStrictNeighbor(button,Direction.Right,out     swapNeighbor) && swapNeighbor.Type == ButtonType.Last) &&
+                            !(gameBoard.TryGetStrictNeighbor(button,Direction.Down ,out     swapNeighbor) && swapNeighbor.Type == ButtonType.Last) &&
+                            !(gameBoard.TryGetStrictNeighbor(button,Direction.Left ,out     swapNeighbor) && swapNeighbor.Type == ButtonType.Last))
                             unlinkedSwaps += 1;
                         // These counts total how many swaps have a neighbour on each side. They
                         // are compared with the move demands in each direction.
@@ -375,29 +375,29 @@ namespace Assets.Scripts.AlphaGo.Solver
                         continue;
                     case ButtonType.Inside:
                         // Counts Inside buttons that lack a strict neighbour on at least one side.
-                        if (!(gameBoard.TryGetStrictNeighbor(button,Direction.Up   ,out var nbr) &&
-                              gameBoard.TryGetStrictNeighbor(button,Direction.Right,out     nbr) &&
-                              gameBoard.TryGetStrictNeighbor(button,Direction.Down ,out     nbr) &&
-                              gameBoard.TryGetStrictNeighbor(button,Direction.Left ,out     nbr)))
+                        if (!(gameBoard.TryGetStrictNeighbor(button,Direction.Up   ,out var insideNeighbor) &&
+                              gameBoard.TryGetStrictNeighbor(button,Direction.Right,out     insideNeighbor) &&
+                              gameBoard.TryGetStrictNeighbor(button,Direction.Down ,out     insideNeighbor) &&
+                              gameBoard.TryGetStrictNeighbor(button,Direction.Left ,out     insideNeighbor)))
                             insides += 1;
                         continue;
                     case ButtonType.NearNothing:
-                        if ( gameBoard.TryGetStrictNeighbor(button,Direction.Up   ,out var nbbr) && nbbr.Type == ButtonType.Last ||
-                             gameBoard.TryGetStrictNeighbor(button,Direction.Right,out     nbbr) && nbbr.Type == ButtonType.Last ||
-                             gameBoard.TryGetStrictNeighbor(button,Direction.Down ,out     nbbr) && nbbr.Type == ButtonType.Last ||
-                             gameBoard.TryGetStrictNeighbor(button,Direction.Left ,out     nbbr) && nbbr.Type == ButtonType.Last )
+                        if ( gameBoard.TryGetStrictNeighbor(button,Direction.Up   ,out var nearNothingNeighbor) && nearNothingNeighbor.Type == ButtonType.Last ||
+                             gameBoard.TryGetStrictNeighbor(button,Direction.Right,out     nearNothingNeighbor) && nearNothingNeighbor.Type == ButtonType.Last ||
+                             gameBoard.TryGetStrictNeighbor(button,Direction.Down ,out     nearNothingNeighbor) && nearNothingNeighbor.Type == ButtonType.Last ||
+                             gameBoard.TryGetStrictNeighbor(button,Direction.Left ,out     nearNothingNeighbor) && nearNothingNeighbor.Type == ButtonType.Last )
                             nearNothings.Add(button);
-                        // Pairs adjacent NearNothing buttons that are not yet paired. nbbr holds
-                        // the neighbour from the branch that matched, because || stops at the
-                        // first true test.
+                        // Pairs adjacent NearNothing buttons that are not yet paired.
+                        // nearNothingNeighbor holds the neighbour from the branch that matched,
+                        // because || stops at the first true test.
                         if (!potentialNearNothings.Contains(button) &&
-                            ((gameBoard.TryGetStrictNeighbor(button,Direction.Up   ,out     nbbr) && nbbr.Type == ButtonType.NearNothing && !potentialNearNothings.Contains(nbbr)) ||
-                             (gameBoard.TryGetStrictNeighbor(button,Direction.Right,out     nbbr) && nbbr.Type == ButtonType.NearNothing && !potentialNearNothings.Contains(nbbr)) ||
-                             (gameBoard.TryGetStrictNeighbor(button,Direction.Down ,out     nbbr) && nbbr.Type == ButtonType.NearNothing && !potentialNearNothings.Contains(nbbr)) ||
-                             (gameBoard.TryGetStrictNeighbor(button,Direction.Left ,out     nbbr) && nbbr.Type == ButtonType.NearNothing && !potentialNearNothings.Contains(nbbr))))
+                            ((gameBoard.TryGetStrictNeighbor(button,Direction.Up   ,out     nearNothingNeighbor) && nearNothingNeighbor.Type == ButtonType.NearNothing && !potentialNearNothings.Contains(nearNothingNeighbor)) ||
+                             (gameBoard.TryGetStrictNeighbor(button,Direction.Right,out     nearNothingNeighbor) && nearNothingNeighbor.Type == ButtonType.NearNothing && !potentialNearNothings.Contains(nearNothingNeighbor)) ||
+                             (gameBoard.TryGetStrictNeighbor(button,Direction.Down ,out     nearNothingNeighbor) && nearNothingNeighbor.Type == ButtonType.NearNothing && !potentialNearNothings.Contains(nearNothingNeighbor)) ||
+                             (gameBoard.TryGetStrictNeighbor(button,Direction.Left ,out     nearNothingNeighbor) && nearNothingNeighbor.Type == ButtonType.NearNothing && !potentialNearNothings.Contains(nearNothingNeighbor))))
                         {
                             potentialNearNothings.Add(button);
-                            potentialNearNothings.Add(nbbr);
+                            potentialNearNothings.Add(nearNothingNeighbor);
                         }
                         continue;
                 }
@@ -475,8 +475,8 @@ namespace Assets.Scripts.AlphaGo.Solver
                     // stranded directional button, a key or lock with no partner, an unusable
                     // Empty, a lone Half, an unsurrounded Inside, or a NearNothing next to Last
                     // with no unlinked swap.
-                    var bdis = button.Type == ButtonType.Disable;
-                    var btup =  button.Direction != Direction.None &&
+                    var isDisable = button.Type == ButtonType.Disable;
+                    var strandedDirectional =  button.Direction != Direction.None &&
                         !button.TryGetRelevantNeighbor(out _) &&
                         (button.Type != ButtonType.Follow || !button.MustUse) &&
                         (button.Direction == Direction.Up && neighborUp <= 0 ||
@@ -484,27 +484,27 @@ namespace Assets.Scripts.AlphaGo.Solver
                          button.Direction == Direction.Down && neighborDown <= 0 ||
                          button.Direction == Direction.Left && neighborLeft <= 0);
 
-                    var buns = button.Type == ButtonType.Key && locks == 0;
-                    var bunl = button.Type == ButtonType.Lock && keys == 0;
+                    var keyWithoutLock = button.Type == ButtonType.Key && locks == 0;
+                    var lockWithoutKey = button.Type == ButtonType.Lock && keys == 0;
 
-                    var bune = button.Type == ButtonType.Empty && halves == 0 && solids == 0;
+                    var emptyWithoutFiller = button.Type == ButtonType.Empty && halves == 0 && solids == 0;
 
-                    var buh = button.Type == ButtonType.Half && halves == 1 && emptys == 0;
+                    var loneHalf = button.Type == ButtonType.Half && halves == 1 && emptys == 0;
 
-                    var bui = button.Type == ButtonType.Inside && surroundedSwaps == 0 &&
+                    var unsurroundedInside = button.Type == ButtonType.Inside && surroundedSwaps == 0 &&
                               (!gameBoard.TryGetStrictNeighbor(button, Direction.Up   , out _) ||
                                !gameBoard.TryGetStrictNeighbor(button, Direction.Right, out _) ||
                                !gameBoard.TryGetStrictNeighbor(button, Direction.Down , out _) ||
                                !gameBoard.TryGetStrictNeighbor(button, Direction.Left , out _));
 
-                    var bunn = button.Type == ButtonType.NearNothing && unlinkedSwaps == 0 &&
-                               (gameBoard.TryGetStrictNeighbor(button, Direction.Up   , out var nb) && nb.Type == ButtonType.Last ||
-                                gameBoard.TryGetStrictNeighbor(button, Direction.Right, out     nb) && nb.Type == ButtonType.Last ||
-                                gameBoard.TryGetStrictNeighbor(button, Direction.Down , out     nb) && nb.Type == ButtonType.Last ||
-                                gameBoard.TryGetStrictNeighbor(button, Direction.Left , out     nb) && nb.Type == ButtonType.Last);
+                    var nearNothingBesideLast = button.Type == ButtonType.NearNothing && unlinkedSwaps == 0 &&
+                               (gameBoard.TryGetStrictNeighbor(button, Direction.Up   , out var neighbor) && neighbor.Type == ButtonType.Last ||
+                                gameBoard.TryGetStrictNeighbor(button, Direction.Right, out     neighbor) && neighbor.Type == ButtonType.Last ||
+                                gameBoard.TryGetStrictNeighbor(button, Direction.Down , out     neighbor) && neighbor.Type == ButtonType.Last ||
+                                gameBoard.TryGetStrictNeighbor(button, Direction.Left , out     neighbor) && neighbor.Type == ButtonType.Last);
 
-                    var bune2 = buns || bunl || bune || buh || bui || bunn;
-                    if (bdis || btup || bune2)
+                    var typeNeedsRemoval = keyWithoutLock || lockWithoutKey || emptyWithoutFiller || loneHalf || unsurroundedInside || nearNothingBesideLast;
+                    if (isDisable || strandedDirectional || typeNeedsRemoval)
                     {
                         eraserNecessities += 1;
                         // Each scan walks outward from the button along one row or column and
