@@ -77,8 +77,8 @@ namespace Assets.Scripts.AlephGenerator
             var levelBuilder = new LevelBuilder()
                 .WithId(0)
                 .WithName("Not completed")
-                .WithColumnCount(5)
-                .WithRowCount(8);
+                .WithColumnCount(Level.DefaultColumns)
+                .WithRowCount(Level.DefaultRows);
 
             var lastMoveElements = new List<MoveElement>();
             var moves = 0;
@@ -187,8 +187,8 @@ namespace Assets.Scripts.AlephGenerator
             var levelBuilder = new LevelBuilder()
                 .WithId(0)
                 .WithName("Not completed")
-                .WithColumnCount(5)
-                .WithRowCount(8);
+                .WithColumnCount(Level.DefaultColumns)
+                .WithRowCount(Level.DefaultRows);
             
             generatedMoveElements = new List<List<MoveElement>>();
             var lastMoveElements = new List<MoveElement>();
@@ -634,13 +634,13 @@ namespace Assets.Scripts.AlephGenerator
                 return ButtonGenerationFailed(out moveElements, out moves);
 
             // Follow and First actors cannot be Next targets.
-            var nextInvalidLocations = lastMoveElements
+            var nextTargetLocations = lastMoveElements
                 .Where(moveElement => moveElement.Button.Type != ButtonType.Follow)
                 .Where(moveElement => moveElement.Button.Type != ButtonType.First)
                 .Where(moveElement => moveElement.Actor)
                 .Select(moveElement => moveElement.Location);
             
-            foreach (var nextLocation in nextInvalidLocations.Shuffled())
+            foreach (var nextLocation in nextTargetLocations.Shuffled())
             {
                 if (!shape.TryGetRandomEmptyNeighbor(nextLocation, out var buttonLocation, out var buttonDirection))
                     continue;
@@ -698,20 +698,20 @@ namespace Assets.Scripts.AlephGenerator
                 }
             }
 
-            foreach (var followTuple in lastMoveElements
+            foreach (var followedElement in lastMoveElements
                 .Where(moveElement => moveElement.Button.Type != ButtonType.Last)
                 .Where(moveElement => moveElement.Button.Type != ButtonType.Next)
                 .Where(moveElement => moveElement.Actor)
                 .Where(moveElement => !invalidFollowLocations.Contains(moveElement.Location))
                 .Shuffled())
             {
-                var followLocation = followTuple.Location;
+                var followLocation = followedElement.Location;
                 if (!shape.TryGetRandomEmptyNeighbor(followLocation, out var buttonLocation, out var buttonDirection))
                     continue;
 
                 // A NearNothing target rejects a Follow placed right next to it in the sampled
                 // direction, since that would give it a neighbour.
-                if (followTuple.Button.Type == ButtonType.NearNothing
+                if (followedElement.Button.Type == ButtonType.NearNothing
                     && (buttonDirection == Direction.Up && followLocation.Y + 1 == buttonLocation.Y
                         || buttonDirection == Direction.Down && followLocation.Y - 1 == buttonLocation.Y
                         || buttonDirection == Direction.Left && followLocation.X - 1 == buttonLocation.X
@@ -721,7 +721,7 @@ namespace Assets.Scripts.AlephGenerator
                 var buttonDirectionRelativeToButton = buttonDirection.Opposite();
 
                 // A Follow may not take the cell a Destroy target points at.
-                if (followTuple.Button.Type == ButtonType.Destroy && buttonDirection == followTuple.Button.Direction)
+                if (followedElement.Button.Type == ButtonType.Destroy && buttonDirection == followedElement.Button.Direction)
                     continue;
 
                 // Rejects cells that a directional button from the last step points at along its
@@ -1038,38 +1038,36 @@ namespace Assets.Scripts.AlephGenerator
         /// </summary>
         private bool TryGenerateHalf(Level currentLevel, PuzzleShape shape, List<MoveElement> lastMoveElements, int maxMoves, out List<MoveElement> moveElements, out int moves)
         {
-            var electricColors = new HashSet<ButtonType>();
-            electricColors.Add(_distribution.Sample());
-            electricColors.Add(_distribution.Sample());
+            var sampledTypes = new HashSet<ButtonType>();
+            sampledTypes.Add(_distribution.Sample());
+            sampledTypes.Add(_distribution.Sample());
 
             if (maxMoves >= 3 && shape.Spaces >= 3 &&
-                electricColors.Contains(ButtonType.Solid) &&
-                electricColors.Contains(ButtonType.Half))
+                sampledTypes.Contains(ButtonType.Solid) &&
+                sampledTypes.Contains(ButtonType.Half))
             {
-                var solidLocation = Random.Next(shape.Shape);
-                Location half1Location;
+                var half1Location = Random.Next(shape.Shape);
+                Location half2Location;
                 do
                 {
-                    half1Location = Random.Next(shape.Shape);
-                }
-                while(solidLocation == half1Location);
-                Location half2Location;
-                do {
                     half2Location = Random.Next(shape.Shape);
                 }
-                while(solidLocation == half2Location || half1Location == half2Location);
+                while(half1Location == half2Location);
+                Location solidLocation;
+                do {
+                    solidLocation = Random.Next(shape.Shape);
+                }
+                while(half1Location == solidLocation || half2Location == solidLocation);
                 var moveElementList = new List<MoveElement>();
-                // The first location was named for a Solid but gets a Half here; the non-actor
-                // Solid goes on half2Location.
-                moveElementList.Add(new MoveElement(solidLocation, new Button(ButtonType.Half), true));
                 moveElementList.Add(new MoveElement(half1Location, new Button(ButtonType.Half), true));
-                moveElementList.Add(new MoveElement(half2Location, new Button(ButtonType.Solid), false));
+                moveElementList.Add(new MoveElement(half2Location, new Button(ButtonType.Half), true));
+                moveElementList.Add(new MoveElement(solidLocation, new Button(ButtonType.Solid), false));
                 moveElements = moveElementList;
                 moves = 3;
                 return true;
             }
             if (maxMoves >= 2 && shape.Spaces >= 2 &&
-                electricColors.Contains(ButtonType.Half))
+                sampledTypes.Contains(ButtonType.Half))
             {
                 var half1Location = Random.Next(shape.Shape);
                 Location half2Location;

@@ -327,7 +327,7 @@ namespace Assets.Scripts.AlephGenerator
                 snakeHead,
             };
 
-            var turnsCounterCounterClockwise = _random.NextBool();
+            var turnsClockwise = _random.NextBool();
             var nextDirection = _random.Next(ValidDirections);
 
             var nextLocation = snakeHead;
@@ -337,7 +337,7 @@ namespace Assets.Scripts.AlephGenerator
                 // One turn sense is kept for the whole snake, so with a 25% turn chance per step
                 // it curls one way.
                 nextDirection = _random.NextDouble() < 0.25
-                    ? turnsCounterCounterClockwise
+                    ? turnsClockwise
                         ? nextDirection.NextClockwise()
                         : nextDirection.NextCounterClockwise()
                     : nextDirection;
@@ -422,7 +422,7 @@ namespace Assets.Scripts.AlephGenerator
             for (var moveCountReduction = 0; moveCountReduction < targetMoveCount && !xSize.HasValue; moveCountReduction++)
             {
                 var remainingMoves = targetMoveCount - moveCountReduction;
-                var iterations = (int)Math.Round(Math.Sqrt((double)remainingMoves)) + 1;
+                var iterations = (int)Math.Round(Math.Sqrt(remainingMoves)) + 1;
                 if (iterations <= MinRectSize)
                 {
                     continue;
