@@ -71,22 +71,22 @@ namespace Assets.Scripts.UI.Game
                 // The sound prefab is parented to this tile at local zero, so its sounds play from
                 // the tile's position.
                 GameObject spawnedSfx = Instantiate(Sfx);
-                Transform triggerTransform = spawnedSfx.transform;
-                triggerTransform.SetParent(_transform, false);
-                triggerTransform.localPosition = Vector3.zero;
+                Transform sfxTransform = spawnedSfx.transform;
+                sfxTransform.SetParent(_transform, false);
+                sfxTransform.localPosition = Vector3.zero;
                 _sfx = spawnedSfx.GetComponent<DoxSoundEffects>();
             }
 
             // The tile expects three children: the Underlay, the Overlay and one more that is not
             // checked here.
             int expectedChildren = 3;
-            int rtransformChildCount = _transform.childCount;
-            if (rtransformChildCount != expectedChildren)
+            int childCount = _transform.childCount;
+            if (childCount != expectedChildren)
             {
-                this.LogWarn("Expected {0} children, found {1}.", expectedChildren, rtransformChildCount);
+                this.LogWarn("Expected {0} children, found {1}.", expectedChildren, childCount);
             }
 
-            for (int index = 0; index < rtransformChildCount; index++)
+            for (int index = 0; index < childCount; index++)
             {
                 Transform child = _transform.GetChild(index);
 
@@ -815,7 +815,7 @@ namespace Assets.Scripts.UI.Game
             // tile whose bounds center is nearest the point wins, which can be this tile itself.
             if (Intersects(worldPoint, collideables))
             {
-                button = collideables.OrderBy(result => (worldPoint - (Vector3) result.Item1.bounds.center).sqrMagnitude)
+                button = collideables.OrderBy(result => (worldPoint - result.Item1.bounds.center).sqrMagnitude)
                                      .Select(result => result.Item2)
                                      .First();
 

@@ -116,7 +116,7 @@ namespace Assets.Scripts.UI.Game
             _transform = GetComponent<RectTransform>();
             // The grid is spawned before the child count check and before the search for
             // LevelComplete. The spawned holders are counted as children too.
-            SpawnGameBoard(_transform.rect, 5, 8);
+            SpawnGameBoard(_transform.rect, Level.DefaultColumns, Level.DefaultRows);
 
             var transformChildCount = _transform.childCount;
             if (transformChildCount < ExpectedChildCount)
@@ -308,8 +308,8 @@ namespace Assets.Scripts.UI.Game
                         // The move is rebuilt from the live buttons when the action runs, not
                         // taken from the saved record. This way it reflects the board state left
                         // by the moves replayed before it.
-                        var move2 = sourceButton.InteractWith(interactedButton);
-                        MakeMove(move2);
+                        var replayedMove = sourceButton.InteractWith(interactedButton);
+                        MakeMove(replayedMove);
                     };
                     _delayedMoves.Enqueue(interactMove);
                 }
@@ -317,8 +317,8 @@ namespace Assets.Scripts.UI.Game
                 {
                     Action tapMove = () =>
                     {
-                        var move2 = sourceButton.Tap();
-                        MakeMove(move2);
+                        var replayedMove = sourceButton.Tap();
+                        MakeMove(replayedMove);
                     };
                     _delayedMoves.Enqueue(tapMove);
                 }
@@ -446,7 +446,7 @@ namespace Assets.Scripts.UI.Game
                 }
             }
             
-            LoggingExtensions.Log(this, "Enabling button overlay.");
+            this.Log("Enabling button overlay.");
             _buttonOverlay.gameObject.SetActive(true);
             _buttonOverlay.FadeIn();
             while (_buttonOverlay.Fading)
@@ -454,7 +454,7 @@ namespace Assets.Scripts.UI.Game
                 yield return null;
             }
             
-            LoggingExtensions.Log(this, "Button overlay fade in finished.");
+            this.Log("Button overlay fade in finished.");
 
             // The buttons are blanked only after the button overlay has fully covered them, so the
             // player never sees them reset.
@@ -463,11 +463,11 @@ namespace Assets.Scripts.UI.Game
                 buttonInstance?.UpdateTo(ButtonType.Empty, Direction.Up);
             }
             
-            LoggingExtensions.Log(this, "Enabling menu overlay.");
+            this.Log("Enabling menu overlay.");
             _menuOverlay.gameObject.SetActive(true);
             _menuOverlay.FadeIn();
 
-            LoggingExtensions.Log(this, "Invoking level complete methods.");
+            this.Log("Invoking level complete methods.");
             // An inactive LevelComplete is activated first and given one frame to start. Only
             // after that are its mode and OnComplete applied.
             if (!LevelComplete.isActiveAndEnabled)
@@ -483,9 +483,9 @@ namespace Assets.Scripts.UI.Game
                 yield return null;
             }
             
-            LoggingExtensions.Log(this, "Menu overlay fade in finished.");
+            this.Log("Menu overlay fade in finished.");
 
-            LoggingExtensions.Log(this, "Cleaning up and disabling menus.");
+            this.Log("Cleaning up and disabling menus.");
             // The menus are hidden only after the menu overlay is fully opaque. FadeGameIn turns
             // them back on.
             foreach (var menu in Menus)
@@ -560,7 +560,6 @@ namespace Assets.Scripts.UI.Game
                 var location = locationAndChange.Key;
                 var change = locationAndChange.Value;
                 Validate.Hard.IsFalse(change.Before.Removed, () => $"Move {move} had a before removed value of false.");
-                var localPlaceAndChange = locationAndChange;
                 // Changes that leave removal, MustUse and type as they were need no UI update.
                 // Direction does not count here.
                 if (UiEquals(change.Before, change.After))
@@ -568,14 +567,14 @@ namespace Assets.Scripts.UI.Game
                     continue;
                 }
                 
-                var abstractUiButton = _unityButtons[location];
+                var unityButton = _unityButtons[location];
                 var beforeType = change.Before.Type;
                 var afterType = change.After.Type;
                 var changed = false;
                 if (change.Before.MustUse != change.After.MustUse)
                 {
                     changed = true;
-                    abstractUiButton.MustUse(change.After.MustUse, true);
+                    unityButton.MustUse(change.After.MustUse, true);
                 }
 
                 // The animation is chosen from the source button's type together with the before
@@ -598,7 +597,7 @@ namespace Assets.Scripts.UI.Game
                             
                             var destroyedButton = move.Changes
                                 .First(changeElement => changeElement.Value.After.Removed && move.Source != changeElement.Value.Before);
-                            abstractUiButton.Destroying(destroyedButton.Value.Before, destroyedButton.Key);
+                            unityButton.Destroying(destroyedButton.Value.Before, destroyedButton.Key);
                             continue;
                         }
                         break;
@@ -607,10 +606,10 @@ namespace Assets.Scripts.UI.Game
                         {
                             if (move.Source == change.Before)
                             {
-                                abstractUiButton.SolvedByDrag();
+                                unityButton.SolvedByDrag();
                                 continue;
                             }
-                            abstractUiButton.Erased();
+                            unityButton.Erased();
                             continue;
                         }
                         break;
@@ -619,7 +618,7 @@ namespace Assets.Scripts.UI.Game
                             && beforeType == ButtonType.First
                             && afterType == ButtonType.First)
                         {
-                            abstractUiButton.SolvedByTap();
+                            unityButton.SolvedByTap();
                             continue;
                         }
                         break;
@@ -628,35 +627,35 @@ namespace Assets.Scripts.UI.Game
                             && beforeType == ButtonType.Empty
                             && afterType == ButtonType.Half)
                         {
-                             abstractUiButton.EmptyToHalf();
+                             unityButton.EmptyToHalf();
                              continue;
                         }
                         if (!change.After.Removed
                             && beforeType == ButtonType.Half
                             && afterType == ButtonType.Solid)
                         {
-                            abstractUiButton.HalfToSolid();
+                            unityButton.HalfToSolid();
                             continue;
                         }
                         if (change.After.Removed
                             && beforeType == ButtonType.Half
                             && afterType == ButtonType.Half)
                         {
-                            abstractUiButton.SolvedByDrag();
+                            unityButton.SolvedByDrag();
                             continue;
                         }
                         break;
                     case ButtonType.Follow:
                         if (change.After.Removed)
                         {
-                            abstractUiButton.SolvedByTap();
+                            unityButton.SolvedByTap();
                             continue;
                         }
                         break;
                     case ButtonType.Inside:
                         if (change.After.Removed)
                         {
-                            abstractUiButton.SolvedByTap();
+                            unityButton.SolvedByTap();
                             continue;
                         }
                         break;
@@ -665,12 +664,12 @@ namespace Assets.Scripts.UI.Game
                         {
                             if (beforeType == ButtonType.Lock && afterType == ButtonType.Lock)
                             {
-                                abstractUiButton.Unlocked();
+                                unityButton.Unlocked();
                                 continue;
                             }
                             if (beforeType == ButtonType.Key && afterType == ButtonType.Key)
                             {
-                                abstractUiButton.SolvedByDrag();
+                                unityButton.SolvedByDrag();
                                 continue;
                             }
                         }
@@ -680,7 +679,7 @@ namespace Assets.Scripts.UI.Game
                             && beforeType == ButtonType.Last
                             && afterType == ButtonType.Last)
                         {
-                            abstractUiButton.SolvedByTap();
+                            unityButton.SolvedByTap();
                             continue;
                         }
                         break;
@@ -689,7 +688,7 @@ namespace Assets.Scripts.UI.Game
                             && beforeType == ButtonType.NearNothing
                             && afterType == ButtonType.NearNothing)
                         {
-                            abstractUiButton.SolvedByTap();
+                            unityButton.SolvedByTap();
                             continue;
                         }
                         break;
@@ -698,7 +697,7 @@ namespace Assets.Scripts.UI.Game
                             && beforeType == ButtonType.Next
                             && afterType == ButtonType.Next)
                         {
-                            abstractUiButton.SolvedByTap();
+                            unityButton.SolvedByTap();
                             continue;
                         }
                         break;
@@ -706,7 +705,7 @@ namespace Assets.Scripts.UI.Game
                         if (beforeType == ButtonType.Empty && !change.After.Removed
                                                            && afterType == ButtonType.Solid)
                         {
-                            abstractUiButton.EmptyToSolid();
+                            unityButton.EmptyToSolid();
                             continue;
                         }
                         if (beforeType == ButtonType.Solid && afterType == ButtonType.Solid
@@ -722,12 +721,12 @@ namespace Assets.Scripts.UI.Game
                                 .Count(state => state.Type == ButtonType.Solid);
                             if (beforeSolidCount == afterSolidCount)
                             {
-                                abstractUiButton.SolvedByTap();
+                                unityButton.SolvedByTap();
                                 continue;
                             }
                             if (beforeSolidCount < afterSolidCount)
                             {
-                                abstractUiButton.SolvedByDrag();
+                                unityButton.SolvedByDrag();
                                 continue;
                             }
                         }
@@ -738,31 +737,31 @@ namespace Assets.Scripts.UI.Game
                         if (beforeType != afterType)
                         {
                             changed = true;
-                            abstractUiButton.UpdateTo(change.After);
+                            unityButton.UpdateTo(change.After);
                         }
                         if (change.After.Removed && afterType == ButtonType.Swap)
                         {
-                            abstractUiButton.PostSwap();
+                            unityButton.PostSwap();
                             continue;
                         }
                         break;
                     case ButtonType.Twice_First:
                         if (!change.After.Removed && afterType == ButtonType.Twice_Second)
                         {
-                            abstractUiButton.TwiceToTurned();
+                            unityButton.TwiceToTurned();
                             continue;
                         }
                         break;
                     case ButtonType.Twice_Second:
                         if (change.After.Removed && afterType == ButtonType.Twice_Second)
                         {
-                            abstractUiButton.SolvedByTap();
+                            unityButton.SolvedByTap();
                             continue;
                         }
                         break;
                 }
 
-                Validate.Hard.IsTrue(changed, () => $"Can't understand move {localPlaceAndChange}.");
+                Validate.Hard.IsTrue(changed, () => $"Can't understand move {locationAndChange}.");
             }
         }
 
@@ -889,19 +888,19 @@ namespace Assets.Scripts.UI.Game
         {
             CleanupExistingButtons();
 
-            LoggingExtensions.Log(this, "Spawning GameBoard with width {0}, height {1} (from {2}).", width, height, space);
+            this.Log("Spawning GameBoard with width {0}, height {1} (from {2}).", width, height, space);
             for (var i = 0; i < width; i++)
             {
                 for (var j = 0; j < height; j++)
                 {
                     var location = new Location(i, j);
                     
-                    var buttonLoc = new GameObject("ButtonHolder", typeof(RectTransform));
-                    var rect = buttonLoc.GetComponent<RectTransform>();
+                    var buttonHolder = new GameObject("ButtonHolder", typeof(RectTransform));
+                    var rect = buttonHolder.GetComponent<RectTransform>();
                     rect.SetParent(_transform, false);
                     rect.sizeDelta = new Vector2(1f, 1f);
                     rect.localScale = new Vector3(1f, 1f, 1f);
-                    rect.localPosition = (Vector3)location;
+                    rect.localPosition = location;
                     
                     var buttonObj = Instantiate(ButtonPrefab);
                     var unityButton = buttonObj.GetComponent<UnityButton>();
@@ -923,11 +922,11 @@ namespace Assets.Scripts.UI.Game
         {
             if (_unityButtons.Count == 0)
             {
-                LoggingExtensions.Log(this, "No stale state to clean up.");
+                this.Log("No stale state to clean up.");
                 return;
             }
             
-            LoggingExtensions.Log(this, "Destroying {0} active unity buttons in SpawnGameBoard.", _unityButtons.Count);
+            this.Log("Destroying {0} active unity buttons in SpawnGameBoard.", _unityButtons.Count);
             foreach (var unityButton in _unityButtons.Values)
             {
                 // Only the button objects are destroyed. Their ButtonHolder parents stay under
