@@ -316,7 +316,7 @@ namespace Assets.Scripts.UI.Buttons
                 _shouldTriggerTap = false;
                 this.Log("Triggering.");
                 Tap();
-                (_vibration)?.Success();
+                _vibration?.Success();
             }
         }
 

@@ -130,7 +130,7 @@ namespace Assets.Scripts.UI.Buttons
                 return;
             }
 
-            (_sfx)?.ToolbarSettings();
+            _sfx?.ToolbarSettings();
             _animator.SetTrigger("SettingSpinBegin");
 
             _sliding = true;
@@ -254,7 +254,7 @@ namespace Assets.Scripts.UI.Buttons
             Vector3 latchedPosition = _inLevelSettingsTransform.localPosition;
             List<Tuple<float, float>> bounceTuples;
             {
-                float boundHeightUnits = SlideAmount * InitialBounceHeightMultiplier;
+                float bounceHeightUnits = SlideAmount * InitialBounceHeightMultiplier;
                 float remainingBounceDuration = SpringAnimationDurationSeconds - TimeToInitialEdgeLatchSeconds;
                 // Exponential decay for bounces.
                 bounceTuples = new List<Tuple<float, float>>(Math.Max(0, NumBounces));
@@ -266,8 +266,8 @@ namespace Assets.Scripts.UI.Buttons
                     // then 0.219 and 0.055.
                     float bounceDuration = remainingBounceDuration * (1 - BounceDurationDecrease);
                     remainingBounceDuration -= bounceDuration;
-                    boundHeightUnits *= BounceHeightMultiplier;
-                    bounceTuples.Add(Tuple.Create(boundHeightUnits, bounceDuration));
+                    bounceHeightUnits *= BounceHeightMultiplier;
+                    bounceTuples.Add(Tuple.Create(bounceHeightUnits, bounceDuration));
                 }
 
                 if (direction == Direction.Right)
@@ -280,18 +280,18 @@ namespace Assets.Scripts.UI.Buttons
             foreach (Tuple<float, float> bounce in bounceTuples)
             {
                 // This is an absolute position change that we want to add to our final latched position.
-                float boundHeightUnits = bounce.Item1;
-                float remainingBounceDuration = bounce.Item2;
-                var parabola = new Parabola(boundHeightUnits, remainingBounceDuration);
+                float bounceHeightUnits = bounce.Item1;
+                float bounceDuration = bounce.Item2;
+                var parabola = new Parabola(bounceHeightUnits, bounceDuration);
 
                 var elapsedBounceSeconds = 0f;
-                while (elapsedBounceSeconds < remainingBounceDuration)
+                while (elapsedBounceSeconds < bounceDuration)
                 {
                     // E.g. If we were up against the length of the bounce, we wouldn't want our next position
                     // to be relative future length of this bounce.
-                    bool shouldBreak = (remainingBounceDuration - elapsedBounceSeconds) < Time.deltaTime;
+                    bool shouldBreak = (bounceDuration - elapsedBounceSeconds) < Time.deltaTime;
 
-                    elapsedBounceSeconds += ClampDeltaTime(remainingBounceDuration - elapsedBounceSeconds);
+                    elapsedBounceSeconds += ClampDeltaTime(bounceDuration - elapsedBounceSeconds);
                     float positionDifference;
                     // If the parabola reports no value, the remaining bounces are skipped.
                     if (parabola.ValueAt(elapsedBounceSeconds, out positionDifference))
@@ -308,17 +308,17 @@ namespace Assets.Scripts.UI.Buttons
                     else
                     {
                         this.LogWarn("Bounce had no value at {0:0.00}, expected max of {1:0.00}.", elapsedBounceSeconds,
-                            remainingBounceDuration);
+                            bounceDuration);
                         yield break;
                     }
                 }
             }
         }
 
-        private float ClampDeltaTime(float elapsed)
+        private float ClampDeltaTime(float remaining)
         {
             // Caps a frame step at the time left, so a step never overshoots its interval.
-            return Math.Min(Time.deltaTime, elapsed);
+            return Math.Min(Time.deltaTime, remaining);
         }
     }
 }

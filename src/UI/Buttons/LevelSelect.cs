@@ -4,19 +4,19 @@ namespace Assets.Scripts.UI.Buttons
 {
     public sealed class LevelSelect : AbstractUIButton
     {
-        private GameObserver _interpreter = null;
+        private GameObserver _observer = null;
 
         protected override void Start()
         {
             base.Start();
             // Tap depends on this assignment, so it assumes Start has already run.
-            _interpreter = GameObserver.Load(this);
+            _observer = GameObserver.Load(this);
         }
         
         public override void Tap()
         {
             _sfx?.GenericUiTap();
-            _interpreter.SwitchToLevelSelect(false);
+            _observer.SwitchToLevelSelect(false);
         }
 
         /// <summary>
