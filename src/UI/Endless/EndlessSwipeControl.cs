@@ -325,10 +325,9 @@ namespace Assets.Scripts.UI.Endless
         /// <returns>AbstractUIButton, if any.</returns>
         private AbstractUIButton ButtonWithActiveConfirmation()
         {
-            var gameBoard = _gameBoard as UnityGameBoard;
             // With several confirmations pending, the one with the latest ConfirmationTime is
             // returned.
-            return gameBoard?.Menus
+            return _gameBoard?.Menus
                 .Select(menuObject => menuObject.GetComponent<AbstractUIButton>())
                 .Where(uiButton => uiButton)
                 .Where(uiButton => uiButton.isActiveAndEnabled)

@@ -47,7 +47,7 @@ namespace Assets.Scripts.UI.Endless
         /// Genome to use as a source of button sorters.
         /// </summary>
         [HideInInspector]
-        public ButtonComparerBundle ComparerBundler;
+        public ButtonComparerBundle ComparerBundle;
 
         /// <summary>
         /// Finds an existing Genome in the scene to clone, or null if one could not be found.
@@ -124,7 +124,7 @@ namespace Assets.Scripts.UI.Endless
                 // StreamingAssets only on platforms that package files this way.
                 var expectedGenomePath = "jar:file://" + Application.dataPath + "!/assets/" + GenomePath;
 
-                ButtonComparerBundle bundler = null;
+                ButtonComparerBundle bundle = null;
                 using (var loadGenome = UnityWebRequest.Get(expectedGenomePath))
                 {
                     yield return loadGenome.SendWebRequest();
@@ -133,7 +133,7 @@ namespace Assets.Scripts.UI.Endless
                     if (loadGenome.isNetworkError)
                     {
                         this.LogError("Failed to load {0} with error {1}.", expectedGenomePath, loadGenome.error);
-                        ComparerBundler = null;
+                        ComparerBundle = null;
                         _loaded = false;
                         yield break;
                     }
@@ -157,16 +157,16 @@ namespace Assets.Scripts.UI.Endless
                             }
                         }
 
-                        bundler = new ButtonComparerBundle(comparers);
+                        bundle = new ButtonComparerBundle(comparers);
                     });
                     while (!deserialize.IsCompleted)
                     {
                         yield return null;
                     }
 
-                    // A faulted task never assigns bundler, so a null bundler is also treated as a
+                    // A faulted task never assigns bundle, so a null bundle is also treated as a
                     // failure.
-                    if (deserialize.IsFaulted || bundler == null)
+                    if (deserialize.IsFaulted || bundle == null)
                     {
                         if (deserialize.Exception != null)
                         {
@@ -177,7 +177,7 @@ namespace Assets.Scripts.UI.Endless
                             this.LogError("Deserialize failed with unknown exception.");
                         }
 
-                        ComparerBundler = null;
+                        ComparerBundle = null;
                         _loaded = false;
                         yield break;
                     }
@@ -185,7 +185,7 @@ namespace Assets.Scripts.UI.Endless
 
                 this.Log("Loaded Genome {0}.", expectedGenomePath);
 
-                ComparerBundler = bundler;
+                ComparerBundle = bundle;
                 _loaded = true;
             }
             finally

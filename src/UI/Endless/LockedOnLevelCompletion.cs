@@ -104,8 +104,8 @@ namespace Assets.Scripts.UI.Endless
 				return;
 			}
 
-			var progression = _persistence.ProgressionDao.GetAll();
-			if (progression.Count < LevelsRequiredToUnlock) {
+			var progressions = _persistence.ProgressionDao.GetAll();
+			if (progressions.Count < LevelsRequiredToUnlock) {
 				Lock();
 				return;
 			}
@@ -115,12 +115,12 @@ namespace Assets.Scripts.UI.Endless
 				var id = ordered[i];
 				// A level without progression data counts as not yet known, so the entry stays
 				// locked rather than being judged on partial data.
-				if (!progression.TryGetValue(id, out var instance) || instance == null) {
+				if (!progressions.TryGetValue(id, out var levelProgression) || levelProgression == null) {
 					Lock();
 					return;
 				}
 
-				if (instance.Availability == LevelAvailability.Solved) {
+				if (levelProgression.Availability == LevelAvailability.Solved) {
 					solved += 1;
 				}
 			}

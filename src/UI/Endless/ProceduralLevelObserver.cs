@@ -62,7 +62,7 @@ namespace Assets.Scripts.UI.Endless
 		private Persistence.Persistence _persistence;
 		private Genome _genome;
 
-		private ButtonComparerBundle ComparerBundle => _genome.ComparerBundler;
+		private ButtonComparerBundle ComparerBundle => _genome.ComparerBundle;
 
 		private int? _lastMoveCount;
 		private int _currentFramesWithSameMoves;
@@ -256,8 +256,8 @@ namespace Assets.Scripts.UI.Endless
 				this.LogWarn($"Failed to find previous level, defaulting to generating a new one.");
 
 				// Runs the generation for its side effects only; the yielded values are dropped.
-				var switchToGame = PostGenerateNewLevel(forceCreate: true);
-				while (switchToGame.MoveNext()) {
+				var generateNewLevel = PostGenerateNewLevel(forceCreate: true);
+				while (generateNewLevel.MoveNext()) {
 					yield return null;
 				}
 			}
