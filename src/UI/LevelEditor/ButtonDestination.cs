@@ -313,11 +313,11 @@ namespace Assets.Scripts.UI.LevelEditor
             }
 
             // First try getting an Image, then a SpriteRenderer for the button to get the sprite.
-            var newSprite = draggableButton.GetComponent<Image>();
+            var image = draggableButton.GetComponent<Image>();
             Sprite sprite;
-            if (newSprite)
+            if (image)
             {
-                sprite = newSprite.sprite;
+                sprite = image.sprite;
             }
             else
             {

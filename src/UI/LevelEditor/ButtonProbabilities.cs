@@ -20,37 +20,37 @@ namespace Assets.Scripts.UI.LevelEditor
         public const double DefaultProbability = 0.5;
 
         [Header("Probabilities")]
-        [Range(0f, 1f)] public double SolidProbability = 0.5;
+        [Range(0f, 1f)] public double SolidProbability = DefaultProbability;
 
-        [Range(0f, 1f)] public double EmptyProbability = 0.5;
+        [Range(0f, 1f)] public double EmptyProbability = DefaultProbability;
 
-        [Range(0f, 1f)] public double HalfProbability = 0.5;
+        [Range(0f, 1f)] public double HalfProbability = DefaultProbability;
 
-        [Range(0f, 1f)] public double LockProbability = 0.5;
+        [Range(0f, 1f)] public double LockProbability = DefaultProbability;
 
-        [Range(0f, 1f)] public double KeyProbability = 0.5;
+        [Range(0f, 1f)] public double KeyProbability = DefaultProbability;
 
-        [Range(0f, 1f)] public double FirstProbability = 0.5;
+        [Range(0f, 1f)] public double FirstProbability = DefaultProbability;
 
-        [Range(0f, 1f)] public double LastProbability = 0.5;
+        [Range(0f, 1f)] public double LastProbability = DefaultProbability;
 
         [Range(0f, 1f)] public double SwapProabability = 0.5;
 
-        [Range(0f, 1f)] public double InsideProbability = 0.5;
+        [Range(0f, 1f)] public double InsideProbability = DefaultProbability;
 
-        [Range(0f, 1f)] public double NearNothingProbability = 0.5;
+        [Range(0f, 1f)] public double NearNothingProbability = DefaultProbability;
 
-        [Range(0f, 1f)] public double TwiceProbability = 0.5;
+        [Range(0f, 1f)] public double TwiceProbability = DefaultProbability;
 
-        [Range(0f, 1f)] public double NextProbability = 0.5;
+        [Range(0f, 1f)] public double NextProbability = DefaultProbability;
 
-        [Range(0f, 1f)] public double FollowProbability = 0.5;
+        [Range(0f, 1f)] public double FollowProbability = DefaultProbability;
 
-        [Range(0f, 1f)] public double EraseProbability  = 0.5;
+        [Range(0f, 1f)] public double EraseProbability  = DefaultProbability;
 
-        [Range(0f, 1f)] public double DisableProbability = 0.5;
+        [Range(0f, 1f)] public double DisableProbability = DefaultProbability;
 
-        [Range(0f, 1f)] public double DestroyProbability = 0.5;
+        [Range(0f, 1f)] public double DestroyProbability = DefaultProbability;
 
         /// <summary>
         /// Builds a new dictionary on each read, so edits to it never reach the fields.
