@@ -30,14 +30,14 @@ namespace Assets.Scripts.UI
                 return;
             }
 
-            var canvasRecTransform = parentGo.GetComponent<RectTransform>();
-            if (!canvasRecTransform)
+            var parentRectTransform = parentGo.GetComponent<RectTransform>();
+            if (!parentRectTransform)
             {
                 this.LogWarn("Failed to find RectTransform for GameBoard parent.");
                 return;
             }
 
-            var parentBounds = canvasRecTransform.rect;
+            var parentBounds = parentRectTransform.rect;
             var unityGameBoardBounds = _transform.rect;
             
             // we want to default to the game board being in the middle of the parent.

@@ -164,10 +164,10 @@ namespace Assets.Scripts.UI
 
             var maxMovement = MaxDragDistance;
 
-            var initialPosition = _localPointerPositionLastFrame.Value;
+            var lastFramePosition = _localPointerPositionLastFrame.Value;
             if (TryGetPointerPositionAsLocal(pointerEventData, out var localPointerPosition))
             {
-                var diff = (localPointerPosition.x - initialPosition.x) * Config.InDragSpeedMultiplier;
+                var diff = (localPointerPosition.x - lastFramePosition.x) * Config.InDragSpeedMultiplier;
                 // Limits a single event to one page width, so a jump in pointer position cannot
                 // skip a page.
                 if (maxMovement < Math.Abs(diff))
@@ -276,16 +276,16 @@ namespace Assets.Scripts.UI
             var initialPosition = _initialPointerLocalPosition.Value;
             var diff = currentPosition - initialPosition;
 
-            var buff = Config.DistancePercentTrigger * MaxDragDistance;
+            var distanceTrigger = Config.DistancePercentTrigger * MaxDragDistance;
 
-            var absX = diff.x;
+            var xDistance = diff.x;
             // First test: the drag went further than DistancePercentTrigger of a page. For
             // example, 0.35 × 1000 gives 350.
-            if (buff < System.Math.Abs(absX))
+            if (distanceTrigger < System.Math.Abs(xDistance))
             {
                 this.Log(
                     "Swiping due to drag (abs threshold triggered). {0:0.00} distance, min required was {1:0.00}.", 
-                    absX, buff);
+                    xDistance, distanceTrigger);
                 return diff.x < 0
                     ? Direction.Left
                     : Direction.Right;
@@ -451,10 +451,9 @@ namespace Assets.Scripts.UI
             }
         }
 
-        private float ClampDeltaTime(float elapsed)
+        private float ClampDeltaTime(float remaining)
         {
-            // Despite its name, the argument is the time still remaining.
-            return System.Math.Min(Time.deltaTime, elapsed);
+            return System.Math.Min(Time.deltaTime, remaining);
         }
 
         private bool TryGetPointerPositionAsLocal(PointerEventData pointerEventData, out Vector2 localPointerPosition)

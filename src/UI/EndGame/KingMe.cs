@@ -53,9 +53,9 @@ namespace Assets.Scripts.UI.EndGame
             }
 
             var ordered = _persistence.LevelDao.OrderedLevels;
-            var progression = _persistence.ProgressionDao.GetAll();
+            var progressions = _persistence.ProgressionDao.GetAll();
             var beaten = LevelsToKing <= ordered.Count && ordered.Take(LevelsToKing)
-                .All(id => progression.TryGetValue(id, out var levelProgression) && levelProgression?.Availability == LevelAvailability.Solved);
+                .All(id => progressions.TryGetValue(id, out var levelProgression) && levelProgression?.Availability == LevelAvailability.Solved);
             if (beaten)
             {
                 State = _beaten == null ? KingState.Beaten : KingState.FreshlyBeaten;

@@ -419,22 +419,22 @@ namespace Assets.Scripts.UI.LevelSelect
         private void InternalNextLevel(LevelCompletionMode completionMode)
         {
             this.Log("Handling completion mode {0}.", completionMode);
-            var levelComplete = GameBoard.GameBoard.Level;
-            if (levelComplete == null)
+            var completedLevel = GameBoard.GameBoard.Level;
+            if (completedLevel == null)
             {
                 this.LogWarn("Current level is null, moving back to level select.");
                 InternalSwitchToLevelSelect();
                 return;
             }
 
-            if (levelComplete.Id == null)
+            if (completedLevel.Id == null)
             {
-                this.LogWarn("Current level {0} does not have an Id, unable to determine next level.", levelComplete);
+                this.LogWarn("Current level {0} does not have an Id, unable to determine next level.", completedLevel);
                 InternalSwitchToLevelSelect();
                 return;
             }
 
-            var currentId = levelComplete.Id.Value;
+            var currentId = completedLevel.Id.Value;
             switch (completionMode)
             {
                 // Replay, FinalLevel and UnlockedEndless are handled in full here. Every other

@@ -89,14 +89,14 @@ namespace Assets.Scripts.UI.LevelSelect {
                     // at or past this index by one.
                     _kingMeRow = _kingMe.LevelsToKing / LevelsPerRow;
                     this.Log("Found KingMe row at {0} for final level {1}.", _kingMeRow, _kingMe.LevelsToKing);
-                    var rt = _kingMe.GetComponent<RectTransform>();
-                    if (rt is null) {
+                    var kingMeTransform = _kingMe.GetComponent<RectTransform>();
+                    if (kingMeTransform is null) {
                         this.LogWarn("Failed to find RectTransform on KingMe.");
                     } else {
-                        rt.localRotation = Quaternion.Euler(new Vector3(0, 180, 180));
+                        kingMeTransform.localRotation = Quaternion.Euler(new Vector3(0, 180, 180));
                         // Positions are in grid units, one unit per row. A KingMe row of 4 puts it
                         // at y = -1, centred horizontally by half its own width.
-                        rt.localPosition = new Vector3(rt.rect.width / 2.0f, _kingMeRow - LevelsPerRow);
+                        kingMeTransform.localPosition = new Vector3(kingMeTransform.rect.width / 2.0f, _kingMeRow - LevelsPerRow);
                     }
                     var animator = _kingMe.GetComponent<Animator>();
                     if (animator is null) {
@@ -434,15 +434,15 @@ namespace Assets.Scripts.UI.LevelSelect {
             var updated = false;
             foreach (var levelAndSelector in _selectors) {
                 var level = levelAndSelector.Key;
-                if (!_persistence.ProgressionDao.TryGet(level, out var lp)) {
+                if (!_persistence.ProgressionDao.TryGet(level, out var progression)) {
                     continue;
                 }
                 var selector = levelAndSelector.Value;
                 var previousProgression = selector.Progression;
-                selector.Progression = lp;
+                selector.Progression = progression;
                 // Once any selector's availability has changed, the result stays true for the
                 // remainder of the loop.
-                if (updated || previousProgression?.Availability != lp?.Availability) {
+                if (updated || previousProgression?.Availability != progression?.Availability) {
                     updated = true;
                 }
             }
@@ -605,11 +605,11 @@ namespace Assets.Scripts.UI.LevelSelect {
                     if (!_rowNumbers.TryGetValue(row, out var currentRow)) {
                         var rowObject = Instantiate(RowNumber);
                         rowObject.name = $"Row {row}";
-                        var transform = rowObject.transform;
-                        transform.SetParent(scrollObject, false);
-                        transform.localPosition = new Location(-1, row) + new Vector2(.125f, 0);
-                        transform.Rotate(Vector3.forward * 180);
-                        transform.localScale = new Vector2(-.5f, .5f);
+                        var rowTransform = rowObject.transform;
+                        rowTransform.SetParent(scrollObject, false);
+                        rowTransform.localPosition = new Location(-1, row) + new Vector2(.125f, 0);
+                        rowTransform.Rotate(Vector3.forward * 180);
+                        rowTransform.localScale = new Vector2(-.5f, .5f);
                         var rowNumber = rowObject.GetComponent<RowNumber>();
                         _rowNumbers[row] = rowNumber;
                         currentRow = rowNumber;
@@ -631,22 +631,22 @@ namespace Assets.Scripts.UI.LevelSelect {
                 var name = $"{level} Progression";
                 this.Log("Spawning {0} at {1}.", name, location);
                 var levelContainer = new GameObject(name, typeof(RectTransform));
-                var rt = levelContainer.GetComponent<RectTransform>();
-                rt.SetParent(scrollObject, false);
-                rt.sizeDelta = new Vector2(1, 1);
-                rt.localScale = new Vector3(1f, 1f, 1f);
-                rt.localPosition = location;
+                var containerTransform = levelContainer.GetComponent<RectTransform>();
+                containerTransform.SetParent(scrollObject, false);
+                containerTransform.sizeDelta = new Vector2(1, 1);
+                containerTransform.localScale = new Vector3(1f, 1f, 1f);
+                containerTransform.localPosition = location;
                 var levelObj = Instantiate(Progress);
                 levelObj.name = name;
-                var lp = levelObj.GetComponent<LevelProgress>();
-                lp.LevelId = level;
+                var levelProgress = levelObj.GetComponent<LevelProgress>();
+                levelProgress.LevelId = level;
                 var selectorTransform = levelObj.GetComponent<RectTransform>();
-                selectorTransform.SetParent(rt, false);
+                selectorTransform.SetParent(containerTransform, false);
                 selectorTransform.localRotation = Quaternion.Euler(new Vector3(0, 180, 180));
                 selectorTransform.sizeDelta = new Vector2(1, 1);
                 selectorTransform.localScale = new Vector3(1f, 1f, 1f);
                 selectorTransform.localPosition = new Vector2(0, 0);
-                _selectors[level] = lp;
+                _selectors[level] = levelProgress;
             }
             // Levels that no longer exist are destroyed along with their container, and then
             // removed from the map.

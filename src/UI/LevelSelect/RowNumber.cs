@@ -101,9 +101,9 @@ namespace Assets.Scripts.UI.LevelSelect
                 // The sound prefab is instantiated under this marker at its local origin, so each
                 // row owns its own sound effects.
                 var soundEffects = Instantiate(Sfx);
-                var transform = soundEffects.transform;
-                transform.SetParent(_transform, false);
-                transform.localPosition = Vector3.zero;
+                var sfxTransform = soundEffects.transform;
+                sfxTransform.SetParent(_transform, false);
+                sfxTransform.localPosition = Vector3.zero;
 
                 _sfx = soundEffects.GetComponent<DoxSoundEffects>();
             }
