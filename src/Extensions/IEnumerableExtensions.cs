@@ -17,16 +17,16 @@ namespace Assets.Scripts.Extensions
                 return Location.Invalid;
             }
 
-            var tx = 0f;
-            var ty = 0f;
+            var totalX = 0f;
+            var totalY = 0f;
 
             foreach (var location in collection) {
-                tx += location.X;
-                ty += location.Y;
+                totalX += location.X;
+                totalY += location.Y;
             }
 
-            var x = tx / collection.Count;
-            var y = ty / collection.Count;
+            var x = totalX / collection.Count;
+            var y = totalY / collection.Count;
             return new Vector2(x, y);
         }
     }

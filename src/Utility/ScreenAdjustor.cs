@@ -15,12 +15,12 @@ namespace Assets.Scripts.Utility
         /// </summary>
         public float TargetAspectRatio = 0.5625f; // 9:16 inverse.
         private Canvas _canvas;
-        private CanvasScaler _scalar;
+        private CanvasScaler _scaler;
 
         [UsedImplicitly]
         private void Start()
         {
-            _scalar = this.GetComponent<CanvasScaler>();
+            _scaler = this.GetComponent<CanvasScaler>();
             ResizeOnInit();
         }
 
@@ -42,12 +42,12 @@ namespace Assets.Scripts.Utility
                 float difference = aspectRatioFactor - 1;
                 // E.g. 1080x2340: aspect 0.4615, factor 1.2188, match 0.7812, which moves scaling
                 // toward width so the sides stay on screen.
-                float newWidth = (float) Math.Min(1d, 1d - difference);
-                float currentWidth = _scalar.matchWidthOrHeight;
+                float newMatch = (float) Math.Min(1d, 1d - difference);
+                float currentMatch = _scaler.matchWidthOrHeight;
 
-                this.Log("Adjusting match from [{0:0.0000}] to [{1:0.0000}] based on aspect ratio [{2:0.0000}] differing from target [{3:0.0000}]. Found screen size [{4}, {5}].", currentWidth, newWidth, TargetAspectRatio, aspectRatio, resolutionX, resolutionY);
+                this.Log("Adjusting match from [{0:0.0000}] to [{1:0.0000}] based on aspect ratio [{2:0.0000}] differing from target [{3:0.0000}]. Found screen size [{4}, {5}].", currentMatch, newMatch, TargetAspectRatio, aspectRatio, resolutionX, resolutionY);
 
-                _scalar.matchWidthOrHeight = newWidth;
+                _scaler.matchWidthOrHeight = newMatch;
             }
         }
     }

@@ -98,10 +98,10 @@ namespace Assets.Scripts.Utility
             {
                 // Unity stops progress at 0.9 while allowSceneActivation is false, so this is the
                 // "loaded, waiting to activate" point.
-                var quarterProgress = asyncLoad.progress >= 0.9f; //0.9f is scene async loaded and ready to activate
+                var sceneLoaded = asyncLoad.progress >= 0.9f; //0.9f is scene async loaded and ready to activate
                 var persistenceLoaded = !LoadPersistence || _persistence.Enabled;
                 var genomeIntegrated = !LoadGenome || _genome.Enabled;
-                var readyToActivate = quarterProgress && persistenceLoaded && genomeIntegrated;
+                var readyToActivate = sceneLoaded && persistenceLoaded && genomeIntegrated;
 
                 _animationTriggerable = readyToActivate;
 
